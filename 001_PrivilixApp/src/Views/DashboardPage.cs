@@ -1,0 +1,26 @@
+using Privilix.App.Services;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
+namespace Privilix.App.Views;
+
+public sealed partial class DashboardPage : Page
+{
+    private async void UpdateNotModifiableChip_Click(object sender, RoutedEventArgs e)
+    {
+        var res = await App.RestartElevatedAsync("dashboard");
+        // Every outcome except Success shows the returned message.
+        if (res.Outcome == ElevationOutcome.Success)
+            return;
+
+        // WinUI 3 needs XamlRoot set on ContentDialog, or ShowAsync throws.
+        var dlg = new ContentDialog
+        {
+            Title = "Still running without administrator rights",
+            Content = res.Message,
+            CloseButtonText = "OK",
+            XamlRoot = XamlRoot,
+        };
+        await dlg.ShowAsync();
+    }
+}

@@ -1,0 +1,28 @@
+namespace Privilix.Licensing;
+
+/// <summary>Edition of a key.</summary>
+public enum Edition
+{
+    /// <summary>
+    /// Listed first, so an Edition left at its default value is Free.
+    /// </summary>
+    Free,
+    Trial,
+    Pro,
+    Site
+}
+
+/// <summary>Desktop UI motion intensity.</summary>
+public enum MotionLevel
+{
+    Minimal,
+    Professional,
+    Showcase
+}
+
+/// <summary>Desktop UI visual theme.</summary>
+public enum VisualTheme
+{
+    Mission,
+    Atlas
+}

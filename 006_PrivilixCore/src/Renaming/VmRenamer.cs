@@ -1,0 +1,22 @@
+namespace Privilix.Core.Renaming;
+
+public enum RenameItemKind
+{
+    Folder,
+    Checkpoints,
+    SmartPaging,
+    Disk,
+}
+
+/// <summary>
+/// Members are listed in the order the rename steps run.
+/// </summary>
+public enum RenameStep
+{
+    Preflight,
+    DisplayName,
+    Disks,
+    Configuration,
+    Verify,
+    Cleanup,
+}
