@@ -9,7 +9,8 @@ public enum Edition
     Free,
     Trial,
     Pro,
-    Site
+    Site,
+    Advanced
 }
 
 /// <summary>Desktop UI motion intensity.</summary>
@@ -17,7 +18,13 @@ public enum MotionLevel
 {
     Minimal,
     Professional,
-    Showcase
+    Showcase,
+    // The names the app's controls use, on the three levels above.
+    Off = Minimal,
+    Standard = Professional,
+    Pro = Professional,
+    Full = Showcase,
+    Expressive = Showcase
 }
 
 /// <summary>Desktop UI visual theme.</summary>

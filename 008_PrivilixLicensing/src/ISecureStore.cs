@@ -25,6 +25,13 @@ public enum LicenseStanding
     Grace,
 
     Free,
+
+    // The names the app uses for the same standings.
+    None = Unknown,
+    Unlicensed = Unknown,
+    Activated = Licensed,
+    Offline = Grace,
+    Locked = Free,
 }
 
 /// <summary>Where the update path stands.</summary>
@@ -39,4 +46,5 @@ public enum UpdatePhase
     Ready,
     Installing,
     Failed,
+    Queued = Available,
 }

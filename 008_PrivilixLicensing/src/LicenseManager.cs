@@ -276,6 +276,27 @@ public sealed class LicenseManager : IDisposable
         Persist();
     }
 
+    /// <summary>
+    /// Asks the platform which address the request arrived from, through the caller's own client,
+    /// so the answer shows the way that client's traffic leaves this PC.
+    /// </summary>
+    public async Task<VpnLeakResponse> VpnLeakAsync(HttpClient http, CancellationToken ct = default)
+    {
+        ArgumentNullException.ThrowIfNull(http);
+        if (!HasPlatform) return new VpnLeakResponse(false, "No license server is configured, so nothing outside can report the exit address.");
+        try
+        {
+            var target = new Uri(new Uri(_options.BaseUrl!.TrimEnd('/') + "/"), "api/vpn/leak");
+            return await http.GetFromJsonAsync<VpnLeakResponse>(target, ct).ConfigureAwait(false)
+                ?? new VpnLeakResponse(false, "The server gave an empty answer.");
+        }
+        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException or JsonException or UriFormatException)
+        {
+            _logger.LogWarning(ex, "VPN leak check failed");
+            return new VpnLeakResponse(false, "Could not reach the server for the leak check (" + ex.Message + ").");
+        }
+    }
+
     // ------------------------------------------------------------------------
 
     private Api.HostInfo Host() => new(Environment.MachineName, _options.AppVersion, Environment.OSVersion.VersionString);

@@ -8,7 +8,7 @@ public sealed record UpdateState(
     UpdateManifest? Manifest,
     double Progress,
     string? Message,
-    string? PackagePath,
+    string? PackagePath = null,
     long BytesDone = 0,
     double BytesPerSecond = 0,
     DateTimeOffset? StartedAt = default)

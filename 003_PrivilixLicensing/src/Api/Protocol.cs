@@ -19,8 +19,22 @@ public enum LicenseStatus
     DeviceMismatch,
     ClonedHost,
     NotFound,
-    Error
+    Error,
+    TrialUsed,
+    ServerUnreachable,
+    SeatLimit,
+    Blocked,
+    InvalidToken
 }
+
+/// <summary>What a request tells the server about the host it comes from.</summary>
+public sealed record HostInfo(string MachineName, string AppVersion, string OsVersion);
+
+/// <summary>Trial start request.</summary>
+public sealed record TrialStartRequest(
+    DeviceFingerprint Fingerprint,
+    string InstallId,
+    HostInfo? Host);
 
 /// <summary>Activation request.</summary>
 public sealed record ActivateRequest(
