@@ -26,14 +26,14 @@ public sealed partial class UpdateManager : IDisposable
 
     public UpdateManager(
         UpdateOptions options,
-        Func<string> channel,
-        Func<string> deviceId,
+        Func<string> channelProvider,
+        Func<string> deviceIdProvider,
         HttpClient? http = null,
         ILogger? logger = null)
     {
         _options = options ?? throw new ArgumentNullException(nameof(options));
-        _channel = channel ?? throw new ArgumentNullException(nameof(channel));
-        _deviceId = deviceId ?? throw new ArgumentNullException(nameof(deviceId));
+        _channel = channelProvider ?? throw new ArgumentNullException(nameof(channelProvider));
+        _deviceId = deviceIdProvider ?? throw new ArgumentNullException(nameof(deviceIdProvider));
         // Thirty minutes, not the default hundred seconds, so a large package on a slow link is
         // not cut off mid-download.
         _http = http ?? new HttpClient { Timeout = TimeSpan.FromMinutes(30) };
