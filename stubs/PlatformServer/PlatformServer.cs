@@ -65,6 +65,9 @@ public sealed class PlatformServer : IAsyncDisposable
             // Request bodies are read and not needed: no answer depends on what a licence call sends.
             if (headers.TryGetValue("Content-Length", out var length))
                 await stream.ReadExactlyAsync(new byte[int.Parse(length)]);
+            else if (headers.TryGetValue("Transfer-Encoding", out var encoding) && encoding.Contains("chunked", StringComparison.OrdinalIgnoreCase))
+                for (int size; (size = Convert.ToInt32((await ReadLineAsync(stream)).Split(';')[0], 16)) > 0;)
+                    await stream.ReadExactlyAsync(new byte[size + 2]);
             var target = new Uri(new Uri(BaseUrl), request[1]);
             var remote = ((IPEndPoint)client.Client.RemoteEndPoint!).Address;
             await RouteAsync(stream, request[0], target, headers, remote);
@@ -145,14 +148,21 @@ public sealed class PlatformServer : IAsyncDisposable
 
     private static async Task<string> ReadHeadAsync(NetworkStream stream)
     {
-        var head = new List<byte>();
+        var head = new StringBuilder();
+        for (string line; (line = await ReadLineAsync(stream)).Length > 0;) head.Append(line).Append("\r\n");
+        return head.ToString();
+    }
+
+    private static async Task<string> ReadLineAsync(NetworkStream stream)
+    {
+        var line = new List<byte>();
         var one = new byte[1];
-        while (!(head.Count >= 4 && head[^4] == '\r' && head[^3] == '\n' && head[^2] == '\r' && head[^1] == '\n'))
+        while (line.Count < 2 || line[^2] != '\r' || line[^1] != '\n')
         {
             if (await stream.ReadAsync(one) == 0) throw new IOException("The connection closed before the request was complete.");
-            head.Add(one[0]);
+            line.Add(one[0]);
         }
-        return Encoding.ASCII.GetString(head.ToArray());
+        return Encoding.ASCII.GetString(line.ToArray(), 0, line.Count - 2);
     }
 
     private static Task SendJsonAsync<T>(NetworkStream stream, T body) =>
