@@ -8,9 +8,6 @@ public sealed record RenameRequest(Guid VmId, string NewName, bool RenameFiles =
         = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 }
 
-/// <summary>Type på det element der omdøbes.</summary>
-public enum RenameItemKind { VmFolder, Disk, ManifestEntry }
-
 /// <summary>Element-ændring ved omdøbning.</summary>
 public sealed record RenameItem(RenameItemKind Kind, string OldPath, string NewPath, long Bytes = 0)
 {
