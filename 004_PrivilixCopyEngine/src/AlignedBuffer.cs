@@ -12,6 +12,11 @@ internal sealed unsafe class AlignedBuffer : MemoryManager<byte>
     private void* _pointer;
     private readonly int _length;
 
+    /// <summary>A buffer aligned to 4 KiB, which covers 512- and 4096-byte sectors.</summary>
+    public AlignedBuffer(int length) : this(length, 4096)
+    {
+    }
+
     public AlignedBuffer(int length, int alignment)
     {
         ArgumentOutOfRangeException.ThrowIfNegativeOrZero(length);
@@ -35,6 +40,9 @@ internal sealed unsafe class AlignedBuffer : MemoryManager<byte>
     public override void Unpin()
     {
     }
+
+    /// <summary>Frees the native block; MemoryManager only exposes Dispose through IDisposable.</summary>
+    public void Dispose() => ((IDisposable)this).Dispose();
 
     protected override void Dispose(bool disposing)
     {

@@ -1,4 +1,4 @@
-namespace Privilix.CopyEngine.Transfer;
+namespace Privilix.CopyEngine;
 
 /// <summary>The target drive went away or stopped responding during an operation.</summary>
 public sealed class DeviceLostException : IOException

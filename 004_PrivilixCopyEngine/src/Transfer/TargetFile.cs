@@ -198,6 +198,46 @@ public sealed class TargetFile : IDisposable
         Commit(length);
     }
 
+    /// <summary>How long a small write such as the journal keeps retrying on a flaky drive before it fails.</summary>
+    public static readonly TimeSpan RecoveryBudget = TimeSpan.FromMinutes(2);
+
+    /// <summary>
+    /// After a device loss: waits for the same drive and the file to be back (for ever unless
+    /// DeviceTimeout is set), lets the controller settle, reopens the file and checks that the
+    /// committed bytes are still there. <paramref name="waiting"/> hears true while it waits and
+    /// false once the file is open again.
+    /// </summary>
+    public async Task RecoverAsync(Action<bool>? waiting, CancellationToken ct)
+    {
+        _handle?.Dispose();
+        _handle = null;
+        if (!_options.WaitForDevice)
+            throw new DeviceLostException($"The drive holding {Path} went away.");
+
+        SetCondition(TargetCondition.WaitingForDevice);
+        waiting?.Invoke(true);
+        var watch = Stopwatch.StartNew();
+        while (!RemovableDrives.IsPresent(_root, _serial) || !File.Exists(Path))
+        {
+            if (_options.DeviceTimeout is { } limit && watch.Elapsed > limit)
+                throw new DeviceLostException($"The drive holding {Path} did not come back within {limit.TotalSeconds:0} s.");
+            await Task.Delay(1000, ct).ConfigureAwait(false);
+        }
+        await Task.Delay(_options.SettleDelay, ct).ConfigureAwait(false);
+
+        _handle = File.OpenHandle(Path, FileMode.Open, FileAccess.ReadWrite,
+            FileShare.Read, FileOptions.Asynchronous | FileOptions.WriteThrough);
+        if (RandomAccess.GetLength(_handle) < CommittedLength)
+        {
+            Dispose();
+            throw new IOException($"{Path} is shorter than what was committed before the drive went away; it cannot be resumed.");
+        }
+        Reconnects++;
+        _slowStreak = 0;
+        SetCondition(TargetCondition.Normal);
+        waiting?.Invoke(false);
+    }
+
     public void Dispose()
     {
         _handle?.Dispose();

@@ -28,7 +28,7 @@ public static class CapacityProber
         BlockMap map,
         IProgress<UsbToolProgress> progress,
         UsbEngineOptions? options = null,
-        CancellationToken ct = default)
+        CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(device);
         ArgumentNullException.ThrowIfNull(map);
@@ -71,7 +71,7 @@ public static class CapacityProber
         map.Fill(CellState.Unread);
         foreach (var offset in points)
         {
-            ct.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             Privilix.CopyEngine.Erase.ErasePatternGenerator.FillParallel(buffer.Memory, offset, ErasePattern.PseudorandomStream, key);
             map.Mark(offset, block, CellState.Reading);
             device.Write(offset, buffer.GetSpan());
@@ -89,7 +89,7 @@ public static class CapacityProber
         var realBlocks = 0;
         foreach (var offset in points)
         {
-            ct.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             var ok = Verify(device, offset, block, key, buffer);
             if (ok)
             {
@@ -138,7 +138,7 @@ public static class CapacityProber
         long low = Math.Max(0, lastRealOffset), high = firstFailure.Value;
         while (high - low > block)
         {
-            ct.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             // Rounding down to a block boundary keeps mid aligned. Mid stays strictly above low,
             // because high - low is more than one block.
             var mid = (low + (high - low) / 2) / block * block;

@@ -19,9 +19,9 @@ public static class DeviceBenchmark
         BlockMap map,
         IProgress<UsbToolProgress> progress,
         UsbEngineOptions? options = null,
-        TimeSpan? randomDuration = null,
-        long? sequentialBytes = null,
-        CancellationToken ct = default)
+        TimeSpan? testLength = null,
+        long? maxBytes = null,
+        CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(device);
         ArgumentNullException.ThrowIfNull(map);
@@ -34,12 +34,12 @@ public static class DeviceBenchmark
         // and defaults to 256 MiB.
         var seqTotal = Math.Min(
             (device.Length / chunk) * chunk,
-            sequentialBytes ?? (256L << 20));   // 256 MiB by default.
+            maxBytes ?? (256L << 20));   // 256 MiB by default.
         // The size is raised to at least one chunk. On a device smaller than one chunk this reads
         // past its length.
         seqTotal = Math.Max(chunk, (seqTotal / chunk) * chunk);
 
-        var randomSpan = randomDuration ?? TimeSpan.FromSeconds(2);
+        var randomSpan = testLength ?? TimeSpan.FromSeconds(2);
         var randomAlign = Math.Max(4096, device.SectorSize);
 
         using var buffer = new AlignedBuffer(chunk, 4096);
@@ -59,7 +59,7 @@ public static class DeviceBenchmark
         var sw = Stopwatch.StartNew();
         for (long at = 0; at < seqTotal; at += chunk)
         {
-            ct.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             device.Read(at, buffer.GetSpan());
             map.Mark(at, chunk, CellState.Good);
             pacer.Advance(chunk, UsbToolStage.Benchmarking, "Sequential read");
@@ -72,7 +72,7 @@ public static class DeviceBenchmark
         var at2 = 0;
         while (sw.Elapsed < randomSpan)
         {
-            ct.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             // Offsets are random 4 KiB-aligned positions across the whole device, with at least
             // one slot so the bound is never zero.
             var offset = random.NextInt64(0, Math.Max(1, device.Length / randomAlign)) * randomAlign;
@@ -102,7 +102,7 @@ public static class DeviceBenchmark
             sw.Restart();
             for (long offsetWrite = 0; offsetWrite < seqTotal; offsetWrite += chunk)
             {
-                ct.ThrowIfCancellationRequested();
+                cancellationToken.ThrowIfCancellationRequested();
                 Privilix.CopyEngine.Erase.ErasePatternGenerator.FillParallel(buffer.Memory, offsetWrite, ErasePattern.PseudorandomStream, key);
                 device.Write(offsetWrite, buffer.GetSpan());
                 map.Mark(offsetWrite, chunk, CellState.Written);
@@ -116,7 +116,7 @@ public static class DeviceBenchmark
             var at3 = 0;
             while (sw.Elapsed < randomSpan)
             {
-                ct.ThrowIfCancellationRequested();
+                cancellationToken.ThrowIfCancellationRequested();
                 // Random writes stay inside the sequential span, which has already been
                 // overwritten.
                 var offset = random.NextInt64(0, Math.Max(1, seqTotal / randomAlign)) * randomAlign;

@@ -19,7 +19,7 @@ public static class DeviceEraser
         BlockMap map,
         IProgress<UsbToolProgress> progress,
         UsbEngineOptions? options = null,
-        CancellationToken ct = default)
+        CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(device);
         ArgumentNullException.ThrowIfNull(passes);
@@ -60,7 +60,7 @@ public static class DeviceEraser
             var pattern = passes[p];
             for (long offset = 0; offset < device.Length; offset += chunk)
             {
-                ct.ThrowIfCancellationRequested();
+                cancellationToken.ThrowIfCancellationRequested();
                 var length = (int)Math.Min(chunk, device.Length - offset);
                 // The pattern is seeded by absolute offset and the pass key, so the verify sweep
                 // can regenerate the same bytes chunk by chunk.
@@ -86,7 +86,7 @@ public static class DeviceEraser
             var finalKey = keys[^1];
             for (long offset = 0; offset < device.Length; offset += chunk)
             {
-                ct.ThrowIfCancellationRequested();
+                cancellationToken.ThrowIfCancellationRequested();
                 var length = (int)Math.Min(chunk, device.Length - offset);
                 map.Mark(offset, length, CellState.Reading);
 

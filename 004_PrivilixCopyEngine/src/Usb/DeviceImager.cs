@@ -29,7 +29,7 @@ public static class DeviceImager
         BlockMap map,
         IProgress<UsbToolProgress> progress,
         UsbEngineOptions? options = null,
-        CancellationToken ct = default)
+        CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(device);
         ArgumentNullException.ThrowIfNull(map);
@@ -64,7 +64,7 @@ public static class DeviceImager
 
                 for (long offset = 0; offset < device.Length; offset += chunk)
                 {
-                    ct.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
 
                     var take = (int)Math.Min(chunk, device.Length - offset);
                     var span = pool.GetSpan().Slice(0, take);
@@ -82,7 +82,7 @@ public static class DeviceImager
                         missed > 0
                             ? $"Copying the drive: {unreadable / 1024} KiB unreadable so far (saved as zeros)"
                             : "Copying the drive into the image",
-                        progressPass: 1, passes: passes);
+                        pass: 1, passCount: passes);
                 }
                 // The image reaches the disk before it is reopened for the read-back.
                 image.Flush(flushToDisk: true);
@@ -103,7 +103,7 @@ public static class DeviceImager
                     long offset = 0;
                     while (offset < device.Length)
                     {
-                        ct.ThrowIfCancellationRequested();
+                        cancellationToken.ThrowIfCancellationRequested();
                         var read = image.Read(span);
                         if (read <= 0)
                         {
@@ -117,7 +117,7 @@ public static class DeviceImager
                         offset += read;
                         pacer.Advance(read, UsbToolStage.Verifying,
                             "Reading the image back to check its fingerprint",
-                            progressPass: 2, passes: passes);
+                            pass: 2, passCount: passes);
                     }
                     verified = Convert.ToHexStringLower(check.GetHashAndReset()) == digest;
                     // Only the whole fingerprint is compared here, so the count is 0 or 1.
@@ -148,7 +148,7 @@ public static class DeviceImager
         BlockMap map,
         IProgress<UsbToolProgress> progress,
         UsbEngineOptions? options = null,
-        CancellationToken ct = default)
+        CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(device);
         ArgumentNullException.ThrowIfNull(map);
@@ -190,7 +190,7 @@ public static class DeviceImager
         {
             for (long offset = 0; offset < imageSize; offset += chunk)
             {
-                ct.ThrowIfCancellationRequested();
+                cancellationToken.ThrowIfCancellationRequested();
 
                 var take = (int)Math.Min(chunk, imageSize - offset);
                 // The pool holds chunk bytes and chunk is a whole number of sectors, so padded
@@ -207,7 +207,7 @@ public static class DeviceImager
                 device.Write(offset, span.Slice(0, padded));
                 map.Mark(offset, take, CellState.Written);
                 pacer.Advance(take, UsbToolStage.Restoring, "Writing " + info.Description,
-                    progressPass: 1, passes: passes);
+                    pass: 1, passCount: passes);
             }
         }
 
@@ -254,7 +254,7 @@ public static class DeviceImager
             {
                 for (long offset = 0; offset < imageSize; offset += chunk)
                 {
-                    ct.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
 
                     var take = (int)Math.Min(chunk, imageSize - offset);
                     var padded = ((take + sector - 1) / sector) * sector;
@@ -273,7 +273,7 @@ public static class DeviceImager
                     pacer.Advance(take, UsbToolStage.Verifying,
                         mismatches == 0 ? "Reading the drive back and comparing it with the image"
                                         : $"{mismatches} chunk(s) read back differently",
-                        progressPass: 2, passes: passes);
+                        pass: 2, passCount: passes);
                 }
             }
         }

@@ -19,7 +19,7 @@ public static class SurfaceScanner
         BlockMap map,
         IProgress<UsbToolProgress> progress,
         UsbEngineOptions? options = null,
-        CancellationToken ct = default)
+        CancellationToken cancellationToken = default)
     {
         ArgumentNullException.ThrowIfNull(device);
         ArgumentNullException.ThrowIfNull(map);
@@ -43,7 +43,7 @@ public static class SurfaceScanner
 
         for (long offset = 0; offset < device.Length; offset += chunk)
         {
-            ct.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             // The last chunk is cut to what remains, so a device length that is not a multiple of
             // the chunk is still read exactly to its end.
             var length = (int)Math.Min(chunk, device.Length - offset);
@@ -91,12 +91,12 @@ public static class SurfaceScanner
         return new SurfaceScanResult(
             BytesRead: pacer.Done,
             BadRanges: bad,
-            SlowRanges: slow,
-            FastestMilliseconds: timings.Count == 0 ? 0 : min,
-            AverageMilliseconds: avg,
-            SlowestMilliseconds: max,
+            SlowCells: slow,
+            MinLatencyMs: timings.Count == 0 ? 0 : min,
+            AverageLatencyMs: avg,
+            MaxLatencyMs: max,
             BytesPerSecond: pacer.Done / Math.Max(clock.Elapsed.TotalSeconds, 0.001),
-            Duration: clock.Elapsed);
+            Elapsed: clock.Elapsed);
     }
 
     private static IEnumerable<BadRange> Narrow(

@@ -14,7 +14,10 @@ public enum UsbToolStage
     Benchmarking,
     Finishing,
     Done,
-    Failed
+    Failed,
+    // Names the USB engines use for the same stages.
+    BackingUp = Reading,
+    Restoring = Writing,
 }
 
 public enum DiskImageKind
@@ -23,7 +26,9 @@ public enum DiskImageKind
     HybridIso,
     DvdOnlyIso,
     Compressed,
-    Unknown
+    Unknown,
+    // A raw image read off a whole device.
+    WholeDevice = RawDisk,
 }
 
 public enum PartitionScheme
@@ -61,7 +66,8 @@ public enum CapacityVerdict
 {
     Genuine,
     Fake,
-    Inconclusive
+    Inconclusive,
+    Counterfeit = Fake,
 }
 
 /// <summary>
@@ -76,5 +82,15 @@ public enum CellState : byte
     Bad,
     Written,
     Verified,
-    Trimmed
+    Trimmed,
+    // Names the USB engines use for the same states.
+    Unread = Pending,
+    Untouched = Pending,
+    Reading = Working,
+    Good = Ok,
+    Done = Ok,
+    Suspect = Slow,
+    Checked = Verified,
+    Unreadable = Bad,
+    Erased = Trimmed,
 }
