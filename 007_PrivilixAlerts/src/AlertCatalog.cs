@@ -65,6 +65,7 @@ public static class AlertCatalog
         new("job.started", Jobs, "Job started", "A job was started. Off by default: you usually started it yourself.", AlertSeverity.Info, EnabledByDefault: false),
         new("usb.disconnected", Jobs, "USB drive disconnected", "The drive of a running USB copy went away; the copy waits for it to come back.", AlertSeverity.Warning),
         new("usb.reconnected", Jobs, "USB copy resumed", "The drive came back and the USB copy continued.", AlertSeverity.Info),
+        new("torrent.complete", Jobs, "Torrent complete", "A torrent finished downloading, every piece verified, and is seeding.", AlertSeverity.Success),
         new("vm.stopped", Machines, "VM stopped outside XeroGent", "A running VM turned off, saved or paused without a request from XeroGent (guest shutdown, crash, another tool).", AlertSeverity.Warning, Cooldown: TimeSpan.FromMinutes(2)),
         new("vm.health", Machines, "VM health critical", "Hyper-V reports a major or critical failure for a VM.", AlertSeverity.Critical, Cooldown: TimeSpan.FromHours(1)),
         new("vm.created", Machines, "VM created", "A new VM appeared on the host.", AlertSeverity.Info, EnabledByDefault: false),

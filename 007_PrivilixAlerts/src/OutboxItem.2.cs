@@ -10,4 +10,4 @@ namespace Privilix.Alerts;
 public enum OutboxStatus { Pending, Sent, Failed, Expired }
 
 [JsonConverter(typeof(JsonStringEnumConverter<AlertSeverity>))]
-public enum AlertSeverity { Info, Success, Warning, Critical }
+public enum AlertSeverity { Info, Success, Warning, Critical, Ok = Success, Error = Critical }
