@@ -197,9 +197,13 @@ public sealed class BString : BValue
 }
 
 /// <summary>A bencoded list of values.</summary>
-public sealed class BList : BValue
+public sealed class BList : BValue, IEnumerable<BValue>
 {
     public List<BValue> Items { get; } = new();
+
+    public IEnumerator<BValue> GetEnumerator() => Items.GetEnumerator();
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
     public int Count => Items.Count;
 

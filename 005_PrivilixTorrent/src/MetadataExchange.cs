@@ -22,6 +22,10 @@ public static class MetadataExchange
   /// The id we advertise for ut_metadata; peers tag their replies with it, which the loop checks.
   /// </summary>
   internal const int OurId = 2;
+  /// <summary>The ut_metadata id a session advertises in its own extension handshake: the same as <see cref="OurId"/>.</summary>
+  internal const int ExtensionId = OurId;
+  /// <summary>msg_type of a ut_metadata request (1 is data, 2 is reject).</summary>
+  internal const int Request = 0;
 
   /// <summary>Asks one peer for the `info` dictionary, checking it hashes to the info hash.</summary>
   public static async Task<byte[]> FetchAsync(IPEndPoint peer, byte[] infoHash, byte[] ourId, IPAddress? bindTo,

@@ -10,7 +10,9 @@ public enum EngineState
     /// <summary>The engine is set to open traffic only over the VPN, and no VPN address has been seen.</summary>
     WaitingForVpn,
     /// <summary>Sockets are open and the torrents are running.</summary>
-    Running
+    Running,
+    /// <summary>The name the app waits on while the engine is held to the VPN; the same state as <see cref="WaitingForVpn"/>.</summary>
+    Bound = WaitingForVpn
 }
 
 /// <summary>
