@@ -45,7 +45,7 @@ public sealed partial class TelegramClient
         var chats = new List<TelegramChat>();
         foreach (var update in result.Value!.AsArray().Reverse())
         {
-            var chat = (update as JsonObject)?.Select(p => p.Value?["chat"]).FirstOrDefault(c => c is not null);
+            var chat = (update as JsonObject)?.Select(p => (p.Value as JsonObject)?["chat"]).FirstOrDefault(c => c is not null);
             if (chat is null)
                 continue;
             var id = chat["id"]!.ToJsonString();
@@ -91,7 +91,7 @@ public sealed partial class TelegramClient
     {
         try
         {
-            using var response = await _http.PostAsJsonAsync(new Uri(_base, "bot" + _token + "/" + method), body, cancellationToken)
+            using var response = await _http.PostAsJsonAsync(new Uri(_base.AbsoluteUri.TrimEnd('/') + "/bot" + _token + "/" + method), body, cancellationToken)
                 .ConfigureAwait(false);
             var reply = await response.Content.ReadFromJsonAsync<JsonObject>(cancellationToken).ConfigureAwait(false);
             if (reply?["ok"]?.GetValue<bool>() == true)
