@@ -44,4 +44,14 @@ public interface IHyperVService
     /// Renames a virtual machine.
     /// </summary>
     Task RenameAsync(Guid virtualMachineId, string newName, CancellationToken cancellationToken = default);
+
+    /// <summary>Whether each machine's Time Synchronization service is on; null where it cannot be read.</summary>
+    Task<IReadOnlyDictionary<Guid, bool?>> GetTimeSyncServiceStateAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>Sets one machine's clock from the host, the way <see cref="ClockSync.ClockSyncPlanner.PlanFor"/> chooses.</summary>
+    Task<ClockSync.ClockSyncResult> SyncClockToHostAsync(
+        Guid virtualMachineId,
+        ClockSync.ClockSyncMode mode,
+        IProgress<string>? log = null,
+        CancellationToken cancellationToken = default);
 }

@@ -42,5 +42,24 @@ public interface IUsbToolService
     Task<FormatResult> FormatAsync(FormatRequest request, BlockMap map,
         IProgress<UsbToolProgress> progress, CancellationToken cancellationToken = default);
 
+    /// <summary>Reads the whole device into an image file.</summary>
+    Task<DiskImageResult> BackupImageAsync(ImageBackupRequest request, BlockMap map,
+        IProgress<UsbToolProgress> progress, CancellationToken cancellationToken = default);
+
+    /// <summary>Writes an image file over the whole device.</summary>
+    Task<DiskImageResult> WriteImageAsync(ImageWriteRequest request, BlockMap map,
+        IProgress<UsbToolProgress> progress, CancellationToken cancellationToken = default);
+
+    /// <summary>Writes a saved partition table back; returns what was done, in words.</summary>
+    Task<string> RestorePartitionTableAsync(string root, string snapshotPath, CancellationToken cancellationToken = default);
+
     (bool Ok, string Message) Eject(string root);
+
+    /// <summary><see cref="ListDrives"/> off the calling thread.</summary>
+    Task<UsbDriveScan> ListDrivesAsync(CancellationToken cancellationToken = default) =>
+        Task.Run(() => UsbDriveScan.Of(ListDrives()), cancellationToken);
+
+    /// <summary><see cref="Eject"/> off the calling thread.</summary>
+    Task<(bool Ok, string Message)> EjectAsync(string root, CancellationToken cancellationToken = default) =>
+        Task.Run(() => Eject(root), cancellationToken);
 }

@@ -39,6 +39,12 @@ public enum ClockSyncAction
     /// restores and the machine is left paused as it was.
     /// </summary>
     SaveStartPause,
+    // The runner's names for the actions above.
+    BouncedTimeService = SetNow,
+    EnabledTimeService = EnableAndSetNow,
+    RestoredRunning = SaveAndStart,
+    RestoredPaused = SaveStartPause,
+    StoppedNothingToDo = Wait,
 }
 
 /// <summary>How a running or paused machine's clock is to be set.</summary>
@@ -64,6 +70,7 @@ public enum ClockSyncOutcome
 
     /// <summary>Not changed.</summary>
     Failed,
+    Pending = Scheduled,
 }
 
 

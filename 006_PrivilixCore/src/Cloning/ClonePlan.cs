@@ -1,5 +1,3 @@
-using Privilix.Core.Models;
-
 namespace Privilix.Core.Cloning;
 
 /// <summary>What the clone dialog asks for.</summary>
@@ -28,7 +26,7 @@ public sealed record ClonePlan
     public IReadOnlyList<PlannedFile> Files { get; init; } = [];
     public long TotalBytes { get; init; }
     public long DestinationFreeBytes { get; init; } = -1;
-    public FileSystemKind DestinationFileSystem { get; init; }
+    public string DestinationFileSystem { get; init; } = string.Empty;
     public IReadOnlyList<string> Blockers { get; init; } = [];
     public IReadOnlyList<string> Warnings { get; init; } = [];
     public bool CanRun => Blockers.Count == 0;

@@ -9,6 +9,9 @@ public enum DeleteMethod
     DeleteFiles,
     SecureErase,
     SecureErase3Pass,
+    FastDelete = DeleteFiles,
+    DeleteVm = DeleteFiles,
+    RemoveVm = RemoveFromHyperV,
 }
 
 /// <summary>
@@ -21,6 +24,8 @@ public enum DeletionAction
     Delete,
     Keep,
     Missing,
+    /// <summary>A file the job itself added, removed again at the end.</summary>
+    UndoAdditions,
 }
 
 public enum DeletionFileKind
@@ -32,6 +37,16 @@ public enum DeletionFileKind
     RuntimeState,
     GuestState,
     Other,
+    // Other spellings for the kinds above.
+    Disk = VirtualDisk,
+    DifferencingDisk = CheckpointDisk,
+    Checkpoint = CheckpointDisk,
+    BaseDisk = ParentDisk,
+    Parent = ParentDisk,
+    Config = Configuration,
+    Runtime = RuntimeState,
+    GuardedState = GuestState,
+    State = GuestState,
 }
 
 public enum ErasePattern
@@ -39,4 +54,5 @@ public enum ErasePattern
     Zeros,
     Ones,
     Random,
+    PseudorandomStream = Random,
 }

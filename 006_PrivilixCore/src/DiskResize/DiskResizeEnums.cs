@@ -4,6 +4,9 @@ public enum DiskResizeDirection
 {
     Extend,
     Shrink,
+    Increase = Extend,
+    Grow = Extend,
+    Decrease = Shrink,
 }
 
 /// <summary>The steps a resize runs, in the order the planner can list them.</summary>
@@ -16,6 +19,18 @@ public enum DiskResizeStep
     ExtendVolume,
     Dismount,
     Verify,
+    /// <summary>The guest is told of the new size; no step of the plan runs it.</summary>
+    ResizeInGuest,
+    // The names the resize runners switch on, for the steps above.
+    Inspect = Check,
+    OpenGuestDisk = Mount,
+    ShrinkFilesystem = ShrinkVolume,
+    ResizePartition = ShrinkVolume,
+    GrowFile = ResizeDisk,
+    ResizeFile = ResizeDisk,
+    ExtendFilesystem = ExtendVolume,
+    ExtendPartition = ExtendVolume,
+    DetachDisk = Dismount,
 }
 
 public enum DiskResizeStepState
@@ -25,4 +40,6 @@ public enum DiskResizeStepState
     Done,
     Skipped,
     Failed,
+    Working = Running,
+    Active = Running,
 }

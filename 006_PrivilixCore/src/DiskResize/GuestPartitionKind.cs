@@ -19,4 +19,10 @@ public enum GuestPartitionKind
 
     /// <summary>Other unknown kind.</summary>
     Other,
+    // Other spellings for the kinds above.
+    FileSystem = Data,
+    Basic = Data,
+    System = Efi,
+    Esp = Efi,
+    ReservedSystem = Reserved,
 }

@@ -22,6 +22,13 @@ public sealed record JobProgress
     public string? Message { get; init; }
     public int Pass { get; init; }
     public int PassCount { get; init; }
+    public int Reconnects { get; init; }
+    /// <summary>The target drive went away and the job waits for it.</summary>
+    public bool WaitingForDevice { get; init; }
+    /// <summary>The target is struggling and writes are slowed down.</summary>
+    public bool Pacing { get; init; }
+    public double LatencyMs { get; init; }
+    public long CompressedBytes { get; init; }
 }
 
 /// <summary>Pauses a running job between chunks; the job waits in <see cref="WaitIfPausedAsync"/>.</summary>

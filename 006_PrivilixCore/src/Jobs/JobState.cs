@@ -15,6 +15,16 @@ public enum JobState
     Completed,
     Failed,
     Cancelled,
+    // Other spellings the job runners and pages use for the same states.
+    Preparing = Preflight,
+    Copying = Running,
+    Exporting = Running,
+    Finalizing = Running,
+    Importing = Registering,
+    Done = Completed,
+    Aborted = Cancelled,
+    /// <summary>A removable target went away; the job waits for it to come back.</summary>
+    WaitingForDevice,
 }
 
 /// <summary>

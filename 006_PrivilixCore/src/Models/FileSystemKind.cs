@@ -12,4 +12,5 @@ public enum FileSystemKind
     Fat,
     ExFat,
     Other,
+    ReFs = ReFS,
 }

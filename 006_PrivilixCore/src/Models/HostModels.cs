@@ -41,6 +41,16 @@ public sealed record HostCapabilities
     public bool VirtualizationFirmwareEnabled { get; init; }
     public bool NestedVirtualizationLikely { get; init; }
     public string Diagnostic { get; init; } = string.Empty;
+
+    /// <summary>Elevated or a member of Hyper-V Administrators.</summary>
+    public bool CanManageHyperV => IsElevated || IsHyperVAdministrator;
+
+    /// <summary>How the program can serve this host.</summary>
+    public HostMode Mode => !HyperVManagementNamespaceReachable ? HostMode.Demo
+        : CanManageHyperV ? HostMode.Live : HostMode.ReadOnlyLimited;
+
+    /// <summary>Hyper-V is reachable, but only an elevated start could manage it.</summary>
+    public bool WouldBenefitFromElevation => HyperVManagementNamespaceReachable && !CanManageHyperV;
 }
 
 public sealed record GpuInfo

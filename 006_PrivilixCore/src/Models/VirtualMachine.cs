@@ -12,6 +12,7 @@ public enum HeartbeatStatus
     LostCommunication,
     Paused,
     Disabled,
+    OkApplicationsHealthy = Ok,
 }
 
 public enum HostMode
@@ -19,6 +20,10 @@ public enum HostMode
     Live,
     ReadOnlyLimited,
     Demo,
+    // Other spellings: Managed is Live with management rights, Direct and Limited are Live without.
+    Managed = Live,
+    Direct = ReadOnlyLimited,
+    Limited = ReadOnlyLimited,
 }
 
 public enum ReplicationHealth
@@ -47,6 +52,7 @@ public enum ReplicationState
     FailbackInProgress,
     FailbackComplete,
     Unknown,
+    NotApplicable = Disabled,
 }
 
 public enum SwitchType
@@ -71,6 +77,7 @@ public enum VhdType
     Fixed,
     Dynamic,
     Differencing,
+    Child = Differencing,
 }
 
 public enum VmGeneration
@@ -78,6 +85,7 @@ public enum VmGeneration
     Unknown,
     Generation1,
     Generation2,
+    Second = Generation2,
 }
 
 /// <summary>
@@ -120,6 +128,10 @@ public enum VmState
     ForceReboot = 32782,
     Hibernated = 32783,
     ComponentServicing = 32784,
+    // Other spellings for the same raw state codes.
+    ShuttingDown = Stopping,
+    Resetting = Reset,
+    FastSuspending = FastSaving,
 }
 
 /// <summary>
@@ -134,4 +146,7 @@ public enum VmStateRequest
     Pause = 4,
     Resume = 5,
     Reset = 6,
+    /// <summary>Discards a saved machine's memory state, leaving it Off.</summary>
+    DeleteSavedState = 7,
+    Shutdown = ShutDown,
 }

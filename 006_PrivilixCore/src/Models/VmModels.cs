@@ -51,6 +51,8 @@ public sealed record VirtualHardDisk
     public string ControllerType { get; init; } = string.Empty;
     public int ControllerLocation { get; init; }
 
+    public string FileName => System.IO.Path.GetFileName(Path);
+
     /// <summary>Checkpoint (differencing) disks carry the .avhd/.avhdx extension.</summary>
     public bool IsCheckpointDisk =>
         Path.EndsWith(".avhdx", StringComparison.OrdinalIgnoreCase) || Path.EndsWith(".avhd", StringComparison.OrdinalIgnoreCase);

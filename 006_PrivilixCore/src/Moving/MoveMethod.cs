@@ -8,4 +8,9 @@ public enum MoveMethod
     Verified,
     /// <summary>Hyper-V's own storage migration.</summary>
     Live,
+    // Other spellings callers use for the two methods.
+    Copy = Verified,
+    Transfer = Verified,
+    HyperV = Live,
+    LiveMigration = Live,
 }

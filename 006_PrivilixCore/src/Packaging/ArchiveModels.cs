@@ -10,6 +10,8 @@ public enum ArchiveLevel
     Fast,
     Balanced,
     Smallest,
+    /// <summary>No compression at all.</summary>
+    Store,
 }
 
 public enum PackageFileKind
@@ -17,6 +19,8 @@ public enum PackageFileKind
     Disk,
     Configuration,
     Other,
+    VirtualDisk = Disk,
+    VirtualHardDisk = Disk,
 }
 
 public enum RestoreSourceKind
@@ -29,4 +33,8 @@ public enum UsbCopyMode
 {
     VmFolder,
     Archive,
+    // Other spellings: the ready-to-use folder is copied with the exported configuration.
+    ExportedConfiguration = VmFolder,
+    Mirror = VmFolder,
+    CompressedArchive = Archive,
 }

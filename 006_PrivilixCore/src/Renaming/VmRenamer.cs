@@ -19,4 +19,10 @@ public enum RenameStep
     Configuration,
     Verify,
     Cleanup,
+    // The runners' and the dialog's names for the steps above.
+    RenameDisplayName = DisplayName,
+    RenameVm = DisplayName,
+    RenameDevice = Disks,
+    RenameDisks = Disks,
+    MoveConfiguration = Configuration,
 }

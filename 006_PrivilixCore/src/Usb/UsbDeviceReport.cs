@@ -23,40 +23,40 @@ public sealed record UsbDeviceReport
     public int PhysicalSectorBytes { get; init; } = 512;
 
     public string Model { get; init; } = string.Empty;
-    public string Manufacturer { get; init; } = string.Empty;
-    public string SerialNumber { get; init; } = string.Empty;
-    public string Firmware { get; init; } = string.Empty;
+    public string Manufacturer { get; set; } = string.Empty;
+    public string SerialNumber { get; set; } = string.Empty;
+    public string Firmware { get; set; } = string.Empty;
 
     /// <summary>SSD, HDD, SD card, USB flash, or Unknown.</summary>
-    public string MediaType { get; init; } = "Unknown";
+    public string MediaType { get; set; } = "Unknown";
 
     /// <summary>
     /// Null when the partition scheme was not read.
     /// </summary>
-    public PartitionScheme? Scheme { get; init; }
-    public int PartitionCount { get; init; }
+    public PartitionScheme? Scheme { get; set; }
+    public int PartitionCount { get; set; }
 
     /// <summary>Whether the device accepts TRIM.</summary>
-    public bool SupportsTrim { get; init; }
+    public bool SupportsTrim { get; set; }
 
     /// <summary>
     /// Null when the device gives no temperature.
     /// </summary>
-    public int? TemperatureC { get; init; }
+    public int? TemperatureC { get; set; }
 
     /// <summary>Wear consumed, 0 to 100; null when the device does not report it.</summary>
-    public int? WearPercent { get; init; }
+    public int? WearPercent { get; set; }
 
     /// <summary>
     /// These counters are null when not reported, which differs from a reported zero.
     /// </summary>
-    public long? PowerOnHours { get; init; }
-    public long? ReadErrors { get; init; }
-    public long? WriteErrors { get; init; }
+    public long? PowerOnHours { get; set; }
+    public long? ReadErrors { get; set; }
+    public long? WriteErrors { get; set; }
 
     /// <summary>Provider's healthy/predict-failure/unhealthy reading.</summary>
-    public string HealthStatus { get; init; } = "Not reported";
+    public string HealthStatus { get; set; } = "Not reported";
 
     /// <summary>Reasons a format or clone should stop.</summary>
-    public IReadOnlyList<string> Notes { get; init; } = [];
+    public IReadOnlyList<string> Notes { get; set; } = [];
 }

@@ -14,7 +14,13 @@ public enum UsbToolStage
     Benchmarking,
     Finishing,
     Done,
-    Failed
+    Failed,
+    // Other spellings the USB engines report.
+    BackingUp = Reading,
+    Erasing = Writing,
+    Restoring = Writing,
+    FormattingCustom = Formatting,
+    Finished = Done,
 }
 
 public enum DiskImageKind
@@ -23,7 +29,11 @@ public enum DiskImageKind
     HybridIso,
     DvdOnlyIso,
     Compressed,
-    Unknown
+    Unknown,
+    DiskImage = RawDisk,
+    WholeDevice = RawDisk,
+    Iso = HybridIso,
+    BootableIso = HybridIso,
 }
 
 public enum PartitionScheme
@@ -61,7 +71,12 @@ public enum CapacityVerdict
 {
     Genuine,
     Fake,
-    Inconclusive
+    Inconclusive,
+    Ok = Genuine,
+    Verified = Genuine,
+    Counterfeit = Fake,
+    Failed = Fake,
+    Unverifiable = Inconclusive,
 }
 
 /// <summary>
@@ -76,5 +91,22 @@ public enum CellState : byte
     Bad,
     Written,
     Verified,
-    Trimmed
+    Trimmed,
+    // Other spellings the USB engines mark cells with.
+    Untouched = Pending,
+    Unread = Pending,
+    Free = Pending,
+    Reading = Working,
+    Erasing = Working,
+    Allocation = Working,
+    Good = Ok,
+    Tested = Ok,
+    Checked = Ok,
+    Done = Ok,
+    Suspect = Slow,
+    Unreadable = Bad,
+    Overwritten = Written,
+    BenchmarkWritten = Written,
+    Used = Written,
+    Erased = Trimmed,
 }

@@ -8,7 +8,7 @@ public static class ByteFormatter
     private static readonly string[] Units = ["B", "KB", "MB", "GB", "TB", "PB"];
 
     /// <summary>Formats a byte count, e.g. 1_610_612_736 -> "1.5 GB".</summary>
-    public static string Format(long bytes, int decimals = 1)
+    public static string Format(this long bytes, int decimals = 1)
     {
         // Negating long.MinValue overflows back to itself and would recurse without end.
         if (bytes < 0)
