@@ -13,7 +13,7 @@ public static class DeletePlanner
     public sealed record Candidate(string Path, DeletionFileKind Kind);
 
     /// <summary>The key under which paths are compared (with a case-insensitive comparer).</summary>
-    public static string Normalize(string path) => RenamePlanner.Clean(path);
+    public static string Normalize(string? path) => RenamePlanner.Clean(path);
 
     public static string ShortName(DeleteMethod method) => method switch
     {
