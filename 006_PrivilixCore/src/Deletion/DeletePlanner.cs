@@ -7,7 +7,7 @@ namespace Privilix.Core.Deletion;
 /// The decisions behind a deletion, free of any call to Hyper-V or the file system: the caller
 /// lists the files, their sizes and which of them other machines use.
 /// </summary>
-public static class DeletePlanner
+public static partial class DeletePlanner
 {
     /// <summary>A file the machine owns, as the caller found it.</summary>
     public sealed record Candidate(string Path, DeletionFileKind Kind);
@@ -32,13 +32,6 @@ public static class DeletePlanner
         DeleteMethod.SecureErase => "NIST SP 800-88 Clear: one random pass",
         DeleteMethod.SecureErase3Pass => "DoD 5220.22-M: zeros, ones, random",
         _ => string.Empty,
-    };
-
-    public static string PatternName(ErasePattern pattern) => pattern switch
-    {
-        ErasePattern.Zeros => "zeros",
-        ErasePattern.Ones => "ones",
-        _ => "random",
     };
 
     /// <summary>The overwrite passes of a method, in order; empty when nothing is overwritten.</summary>

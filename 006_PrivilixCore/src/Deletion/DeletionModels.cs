@@ -54,5 +54,6 @@ public enum ErasePattern
     Zeros,
     Ones,
     Random,
+    // The keyed stream the erase generator writes for Random.
     PseudorandomStream = Random,
 }

@@ -101,7 +101,7 @@ public enum CellState : byte
     Allocation = Working,
     Good = Ok,
     Tested = Ok,
-    Checked = Ok,
+    Checked = Verified,
     Done = Ok,
     Suspect = Slow,
     Unreadable = Bad,
