@@ -217,6 +217,7 @@ public sealed class ResilientCopier
             var committedBase = state.Meter.Processed - offset;
             while (offset < jf.Length)
             {
+              var read = Task.FromResult(0);
               try
               {
                 if (pause is not null) { await pause.WaitIfPausedAsync(ct).ConfigureAwait(false); }
@@ -228,7 +229,7 @@ public sealed class ResilientCopier
                 var hasher = new XxHash3();
                 // Reads are double-buffered: the next chunk goes into the other buffer while the
                 // current one is hashed and written, and the buffers swap each pass.
-                var read = ReadChunkAsync(source, buffers.A, offset, Math.Min(_options.ChunkBytes, segLen), ct);
+                read = ReadChunkAsync(source, buffers.A, offset, Math.Min(_options.ChunkBytes, segLen), ct);
                 var current = buffers.A;
                 var next = buffers.B;
                 for (var pos = 0; pos < segLen;)
@@ -262,6 +263,8 @@ public sealed class ResilientCopier
                   // Bytes past that point were never journalled, so the
                   // rewrite starts clean.
                   _logger.LogWarning(ex, "Drive lost while copying {File}; waiting", jf.RelativePath);
+                  // The read-ahead still fills a shared buffer; let it land before the rewrite reuses it.
+                  await Task.WhenAny(read).ConfigureAwait(false);
                   await target.RecoverAsync(w => state.Waiting = w, ct).ConfigureAwait(false);
                   // Any part of a segment written before the drive dropped is discarded, and the
                   // meter rolls back to match.
