@@ -107,6 +107,28 @@ public sealed class FileEngineTests : IDisposable
     }
 
     [Fact]
+    public async Task Zip_writer_resumes_from_its_last_commit_when_the_drive_drops()
+    {
+        var disk = Make("disk.vhdx", 500_000, 12);
+        var archive = Path.Combine(_dir, "usb.zip");
+        var writer = new ParallelZipWriter(new ZipWriterOptions
+        {
+            ChunkBytes = 64 * 1024,
+            CommitBytes = 128 * 1024,
+            Target = new TargetOptions { SettleDelay = TimeSpan.Zero },
+        });
+        var dropped = false;
+        writer.ConfigureTarget = target => target.FaultInjector = offset =>
+            !dropped && offset >= 300_000 && (dropped = true) ? new IOException("The device is not connected.") : null;
+
+        var result = await writer.WriteAsync(archive, [new ZipSource("disk.vhdx", disk)]);
+
+        Assert.Equal(1, result.Reconnects);
+        using var reader = await ParallelZipReader.OpenAsync(archive);
+        Assert.Equal(File.ReadAllBytes(disk), await reader.ReadAllBytesAsync("disk.vhdx"));
+    }
+
+    [Fact]
     public async Task Zip_verification_finds_a_damaged_chunk()
     {
         var disk = Make("disk.vhdx", 300_000, 7);
