@@ -70,10 +70,10 @@ internal static class DeleteSteps
     public static string Outcome(DeletionAction action, int passes, bool verified, bool removed, string? note) =>
         action switch
         {
-            DeletionAction.Delete when removed => $"overwritten {passes}×{(verified ? " · verified" : string.Empty)} · name scrubbed · deleted",
-            DeletionAction.Delete => "not erased (job stopped)",
-            DeletionAction.UndoAdditions when removed => note ?? "deleted",
-            DeletionAction.UndoAdditions => "not deleted (job stopped)",
+            DeletionAction.Erase when removed => $"overwritten {passes}×{(verified ? " · verified" : string.Empty)} · name scrubbed · deleted",
+            DeletionAction.Erase => "not erased (job stopped)",
+            DeletionAction.Delete or DeletionAction.UndoAdditions when removed => note ?? "deleted",
+            DeletionAction.Delete or DeletionAction.UndoAdditions => "not deleted (job stopped)",
             DeletionAction.Missing => "not found",
             _ => note ?? "kept",
         };

@@ -121,6 +121,7 @@ public sealed class DemoHyperVService : IHyperVService, IDisposable
             VmStateRequest.Save => (VmState.Saving, VmState.Saved),
             VmStateRequest.Pause => (VmState.Pausing, VmState.Paused),
             VmStateRequest.Reset => (VmState.Resetting, VmState.Running),
+            VmStateRequest.DeleteSavedState => (VmState.Stopping, VmState.Off),
             _ => throw new ArgumentOutOfRangeException(nameof(request)),
         };
 
@@ -428,6 +429,7 @@ public sealed class DemoHyperVService : IHyperVService, IDisposable
             VmStateRequest.Save => state is VmState.Running or VmState.Paused,
             VmStateRequest.Pause => state is VmState.Running,
             VmStateRequest.Reset => state is VmState.Running or VmState.Paused,
+            VmStateRequest.DeleteSavedState => state is VmState.Saved,
             _ => false,
         };
         if (!valid)

@@ -12,6 +12,10 @@ namespace Privilix.HyperV.Packaging;
 
 internal static class PackageSteps
 {
+    public const string ManifestName = VmPackageManifest.FileName;
+    public const string ReadmeName = "README.txt";
+    public const string ImportScriptName = "Import-VM.ps1";
+
     /// <summary>
     /// Enums are written as names rather than numbers so the manifest stays readable, and the
     /// PowerShell script reads VmName from it by property name.

@@ -743,7 +743,7 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
         }, cancellationToken);
 
     /// <inheritdoc />
-    public (bool Ejected, string Message) Eject(string driveRoot) => RemovableDrives.Eject(driveRoot);
+    public (bool Ok, string Message) Eject(string driveRoot) => RemovableDrives.Eject(driveRoot);
 
     // --- Shared ----------------------------------------------------------------
 

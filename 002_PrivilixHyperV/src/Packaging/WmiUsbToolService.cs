@@ -578,7 +578,7 @@ public sealed class WmiUsbToolService : IUsbToolService
                 $"{root.TrimEnd('\\')} is FAT32, which cannot hold a file of 4 GB or more. Choose an NTFS or exFAT drive.");
     }
 
-    public (bool Success, string Message) Eject(string root)
+    public (bool Ok, string Message) Eject(string root)
     {
         // Only a bare-disk root takes this branch; drives with a volume are flushed and ejected
         // through RemovableDrives.
