@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Net.NetworkInformation;
 using Privilix.Core.Abstractions;
 using Privilix.Core.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -38,9 +39,25 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
     [ObservableProperty]
     public partial long DiskBytesPerSecond { get; set; }
 
+    [ObservableProperty]
+    public partial long NetworkInBytesPerSecond { get; set; }
+
+    [ObservableProperty]
+    public partial long NetworkOutBytesPerSecond { get; set; }
+
     public ObservableCollection<double> CpuHistory { get; } = new();
 
+    public ObservableCollection<double> MemoryHistory { get; } = new();
+
     public ObservableCollection<double> DiskHistory { get; } = new();
+
+    public ObservableCollection<double> NetworkHistory { get; } = new();
+
+    /// <summary>Raised on the UI thread after each sample has been applied.</summary>
+    public event EventHandler? Sampled;
+
+    /// <summary>Time since the host started.</summary>
+    public static TimeSpan HostUptime => TimeSpan.FromMilliseconds(Environment.TickCount64);
 
     public HostMetricsService(IHostInfoService hostInfo, DispatcherQueue dispatcher, ILogger<HostMetricsService> logger)
     {
@@ -80,23 +97,37 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
                 MemoryTotalBytes = info.TotalMemoryBytes;
             });
 
+            var network = NetworkTotals();
+            var sampledAt = Environment.TickCount64;
             await foreach (var m in _hostInfo.WatchMetricsAsync(TimeSpan.FromSeconds(1), ct))
             {
+                // The network rates come from the adapters' byte counters, as the change since the
+                // previous sample.
+                var now = NetworkTotals();
+                var seconds = Math.Max(0.001, (Environment.TickCount64 - sampledAt) / 1000d);
+                var inRate = (long)(Math.Max(0, now.In - network.In) / seconds);
+                var outRate = (long)(Math.Max(0, now.Out - network.Out) / seconds);
+                (network, sampledAt) = (now, Environment.TickCount64);
                 // Each sample is applied on the UI thread; TryEnqueue's result is ignored, so a
                 // sample that cannot be queued is dropped.
                 _dispatcher.TryEnqueue(() =>
                 {
-                    CpuPercent = m.CpuPercent;
-                    MemoryInUseBytes = m.MemoryInUseBytes;
+                    CpuPercent = m.CpuUtilizationPercent;
+                    MemoryInUseBytes = m.MemoryUsedBytes;
                     MemoryTotalBytes = m.MemoryTotalBytes;
-                    MemoryFraction = m.MemoryFraction;
+                    MemoryFraction = m.MemoryTotalBytes > 0 ? Math.Clamp((double)m.MemoryUsedBytes / m.MemoryTotalBytes, 0, 1) : 0;
                     DiskQueueLength = m.DiskQueueLength;
                     // Read back from the property just set, so the history point matches the
                     // displayed total; the sum is a long, converted to double by Push.
-                    DiskBytesPerSecond = m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond;
+                    DiskBytesPerSecond = (long)(m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond);
+                    NetworkInBytesPerSecond = inRate;
+                    NetworkOutBytesPerSecond = outRate;
 
-                    Push(CpuHistory, m.CpuPercent);
+                    Push(CpuHistory, m.CpuUtilizationPercent);
+                    Push(MemoryHistory, MemoryFraction * 100);
                     Push(DiskHistory, DiskBytesPerSecond);
+                    Push(NetworkHistory, inRate + outRate);
+                    Sampled?.Invoke(this, EventArgs.Empty);
                 });
             }
         }
@@ -107,6 +138,28 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
         {
             _logger.LogError(ex, "Host metrics stream failed");
         }
+    }
+
+    /// <summary>Bytes received and sent so far by the adapters that are up, loopback left out.</summary>
+    private static (long In, long Out) NetworkTotals()
+    {
+        long received = 0, sent = 0;
+        try
+        {
+            foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (nic.OperationalStatus != OperationalStatus.Up || nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                    continue;
+                var stats = nic.GetIPStatistics();
+                received += stats.BytesReceived;
+                sent += stats.BytesSent;
+            }
+        }
+        catch (NetworkInformationException)
+        {
+        }
+
+        return (received, sent);
     }
 
     private static void Push(ObservableCollection<double> history, double value)

@@ -170,6 +170,32 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
         return path;
     }
 
+    /// <summary>
+    /// Writes the current read to <paramref name="path"/>: the HTML report, or the snapshot as
+    /// JSON. Serials are masked unless shown. False when nothing has been read yet or the file
+    /// could not be written.
+    /// </summary>
+    public async Task<bool> ExportAsync(string path, AtlasExportFormat format)
+    {
+        var current = Current;
+        if (current is null) return false;
+        var baseline = Baseline?.Snapshot;
+        var serials = ShowSerials;
+        try
+        {
+            await Task.Run(() => File.WriteAllText(path, format == AtlasExportFormat.Html
+                ? AtlasReport.Render(current, baseline is null ? null : AtlasDiff.Compare(baseline, current), baseline?.TakenAt, serials)
+                : System.Text.Json.JsonSerializer.Serialize(serials ? current : AtlasReport.Masked(current), AtlasStore.Json)));
+            StatusText = $"Exported: {Path.GetFileName(path)}{(serials ? " (serials shown in full)" : " (serials masked)")}.";
+            return true;
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            _logger.LogError(ex, "System Atlas export to {Path} failed", path);
+            return false;
+        }
+    }
+
     private void LoadSnapshots(IReadOnlyList<(string Path, AtlasSnapshot Snapshot)> list)
     {
         // Captured before Clear so the chosen baseline survives a reload, matched by file path
@@ -221,15 +247,15 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
         Score = report.Score / 100d;
         ScoreText = report.Score.ToString(CultureInfo.CurrentCulture);
         Verdict = report.Verdict;
-        // Any Blocked check makes the verdict red, even when NeedsWork checks are present too.
-        VerdictKind = report.Checks.Any(c => c.Status == ReadinessStatus.Blocked) ? "r"
-                    : report.Checks.Any(c => c.Status == ReadinessStatus.NeedsWork) ? "a" : "g";
+        // Any Fail check makes the verdict red, even when Warn checks are present too.
+        VerdictKind = report.Checks.Any(c => c.Status == ReadinessStatus.Fail) ? "r"
+                    : report.Checks.Any(c => c.Status == ReadinessStatus.Warn) ? "a" : "g";
 
         Replace(Checks, report.Checks.Select(c => new AtlasCheckRow(
             c.Title, c.Detail,
             c.Status == ReadinessStatus.Pass ? string.Empty : c.Fix,
-            c.Status switch { ReadinessStatus.Pass => "g", ReadinessStatus.NeedsWork => "a", ReadinessStatus.Blocked => "r", ReadinessStatus.NotApplicable => "b", _ => "m" },
-            c.Status switch { ReadinessStatus.Pass => "\uE73E", ReadinessStatus.NeedsWork => "\uE7BA", ReadinessStatus.Blocked => "\uE711", ReadinessStatus.NotApplicable => "\uE946", _ => "\uE9CE" },
+            c.Status switch { ReadinessStatus.Pass => "g", ReadinessStatus.Warn => "a", ReadinessStatus.Fail => "r", ReadinessStatus.Info => "b", _ => "m" },
+            c.Status switch { ReadinessStatus.Pass => "\uE73E", ReadinessStatus.Warn => "\uE7BA", ReadinessStatus.Fail => "\uE711", ReadinessStatus.Info => "\uE946", _ => "\uE9CE" },
             c.Status.ToString().ToUpperInvariant())));
 
         // Without a boot time the uptime row shows "—". Otherwise 1 day 3 h 40 min reads "1 d 3
@@ -397,4 +423,11 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
     /// rebuilds every group.
     /// </summary>
     partial void OnShowSerialsChanged(bool value) => Render();
+}
+
+/// <summary>The file kinds the atlas can be exported as.</summary>
+public enum AtlasExportFormat
+{
+    Json,
+    Html,
 }

@@ -184,6 +184,10 @@ public sealed partial class UsbLabViewModel : ObservableObject
     /// than its disk or absent. The result is 0 with no drive and no report.
     /// </summary>
     public long DiskBytes => Report is { DiskBytes: > 0 } r ? r.DiskBytes : SelectedDrive?.TotalBytes ?? 0;
+    /// <summary>The selected drive as the destructive-action prompt names it: its name, the inspected model and its bus.</summary>
+    public string DiskName => SelectedDrive?.DisplayName ?? string.Empty;
+    public string DiskModel => Report?.Model ?? string.Empty;
+    public string DiskBus => SelectedDrive?.Bus ?? string.Empty;
     public string FormatSummary
     {
         get
@@ -625,7 +629,7 @@ public sealed partial class UsbLabViewModel : ObservableObject
         if (p.BytesPerSecond > 0)
         {
             // The rate is stored in decimal GB/s, e.g. 250,000,000 B/s → 0.25.
-            Samples.Add(new(at, p.BytesPerSecond / 1_000_000_000d, phase));
+            Samples.Add(new(at, p.BytesPerSecond / 1_000_000_000d, phase, false));
             // Once a sample passes 90 % of the domain, the domain grows to 1.4 × elapsed, never
             // below 60. For example, a sample at 55 s with a 60 s domain gives 77 s.
             if (at > ChartDomainSeconds * 0.9) ChartDomainSeconds = Math.Max(60, at * 1.4);
@@ -703,17 +707,17 @@ public sealed partial class UsbLabViewModel : ObservableObject
     {
         var facts = new List<FactRow>
         {
-            new("Sequential read", ByteFormatter.FormatRate(r.SequentialReadBps, 2), "b"),
-            new("Sequential write", r.SequentialWriteBps is { } w ? ByteFormatter.FormatRate(w, 2) : "not tested (read-only run)",
-                r.SequentialWriteBps is null ? "m" : "b"),
-            new("Random 4 KiB read", $"{r.RandomReadIops:N0} IOPS · p50 {r.ReadLatencyP50Ms:0.##} ms · p99 {r.ReadLatencyP99Ms:0.##} ms", "b"),
+            new("Sequential read", ByteFormatter.FormatRate(r.SequentialReadBytesPerSecond, 2), "b"),
+            new("Sequential write", r.SequentialWriteBytesPerSecond is { } w ? ByteFormatter.FormatRate(w, 2) : "not tested (read-only run)",
+                r.SequentialWriteBytesPerSecond is null ? "m" : "b"),
+            new("Random 4 KiB read", $"{r.RandomReadIops:N0} IOPS · p50 {r.RandomReadLatencyMs:0.##} ms · p99 {r.RandomReadLatencyP99Ms:0.##} ms", "b"),
             new("Random 4 KiB write", r.RandomWriteIops is { } iops ? $"{iops:N0} IOPS" : "not tested (read-only run)",
                 r.RandomWriteIops is null ? "m" : "b"),
             new("Class", r.Classification, r.Classification.Contains("counterfeit", StringComparison.OrdinalIgnoreCase) ? "r" : r.Classification.Contains("2.0", StringComparison.Ordinal) ? "a" : "g"),
-            new("Time", ByteFormatter.FormatDuration(r.Elapsed), "m")
+            new("Time", ByteFormatter.FormatDuration(r.Duration), "m")
         };
         return (r.Classification,
-            $"{drive.DisplayName} reads at {ByteFormatter.FormatRate(r.SequentialReadBps, 2)} sequentially and {r.RandomReadIops:N0} small reads per second. Disk I/O is bound by the stick's controller and port: no GPU or NPU can change these numbers; unbuffered large sequential I/O gets the most out of them.", "b", facts);
+            $"{drive.DisplayName} reads at {ByteFormatter.FormatRate(r.SequentialReadBytesPerSecond, 2)} sequentially and {r.RandomReadIops:N0} small reads per second. Disk I/O is bound by the stick's controller and port: no GPU or NPU can change these numbers; unbuffered large sequential I/O gets the most out of them.", "b", facts);
     }
 
     private static (string, string, string, List<FactRow>) SummarizeErase(DeviceEraseResult r, UsbDrive drive)

@@ -9,8 +9,8 @@ public sealed partial class DashboardPage : Page
     private async void UpdateNotModifiableChip_Click(object sender, RoutedEventArgs e)
     {
         var res = await App.RestartElevatedAsync("dashboard");
-        // Every outcome except Success shows the returned message.
-        if (res.Outcome == ElevationOutcome.Success)
+        // Every outcome except Restarting shows the returned message.
+        if (res.Outcome == ElevationOutcome.Restarting)
             return;
 
         // WinUI 3 needs XamlRoot set on ContentDialog, or ShowAsync throws.

@@ -57,7 +57,7 @@ public sealed partial class SystemAtlasPage : Page
         // WinUI 3 desktop pickers must be given the owner window handle; without it
         // PickSaveFileAsync throws.
         WinRT.Interop.InitializeWithWindow.Initialize(
-            picker, WinRT.Interop.WindowNative.GetWindowHandle(App.MainWindow));
+            picker, WinRT.Interop.WindowNative.GetWindowHandle(App.Current.MainWindow!));
         picker.SuggestedFileName = "privilix-atlas";
         picker.FileTypeChoices.Add("JSON",
             [".json"]);

@@ -58,6 +58,7 @@ public enum JobPhase
     CopyingDisk = Copy,
     Verifying = Verify,
     VerifyingDisk = Verify,
+    Hashing = Verify,
     ImportingConfig = Register,
     Configuring = Register,
     Completed = Done,

@@ -21,6 +21,12 @@ public enum UsbToolStage
     Restoring = Writing,
     FormattingCustom = Formatting,
     Finished = Done,
+    // The spellings the USB lab uses for the same stages.
+    Complete = Done,
+    BenchmarkRead = Benchmarking,
+    BenchmarkWrite = Benchmarking,
+    ImageRead = Reading,
+    Probe = Verifying,
 }
 
 public enum DiskImageKind

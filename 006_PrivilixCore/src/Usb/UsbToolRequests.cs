@@ -36,7 +36,7 @@ public sealed record FormatResult(
     long VolumeBytes,
     string Label,
     string? SnapshotPath,
-    bool Verified,
+    bool UsedOwnFat32Formatter,
     TimeSpan Elapsed);
 
 public sealed record ImageBackupRequest(string Root, string DestinationPath, bool Verify = true);
