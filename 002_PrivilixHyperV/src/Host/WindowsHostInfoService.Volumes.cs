@@ -20,7 +20,14 @@ public sealed partial class WindowsHostInfoService
                 {
                     Root = drive.RootDirectory.FullName,
                     Label = drive.VolumeLabel,
-                    FileSystem = drive.DriveFormat,
+                    FileSystem = drive.DriveFormat.ToUpperInvariant() switch
+                    {
+                        "NTFS" => FileSystemKind.Ntfs,
+                        "REFS" => FileSystemKind.ReFs,
+                        "FAT" or "FAT32" => FileSystemKind.Fat,
+                        "EXFAT" => FileSystemKind.ExFat,
+                        _ => FileSystemKind.Other,
+                    },
                     TotalBytes = drive.TotalSize,
                     FreeBytes = drive.AvailableFreeSpace,
                 });

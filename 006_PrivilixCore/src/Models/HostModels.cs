@@ -73,9 +73,11 @@ public sealed record VolumeInfo
 {
     public string Root { get; init; } = string.Empty;
     public string Label { get; init; } = string.Empty;
-    public string FileSystem { get; init; } = string.Empty;
+    public FileSystemKind FileSystem { get; init; }
     public long TotalBytes { get; init; }
     public long FreeBytes { get; init; }
+    /// <summary>ReFS clones blocks, so a copy on the same volume takes no new space.</summary>
+    public bool SupportsBlockClone => FileSystem == FileSystemKind.ReFs;
     public long UsedBytes => Math.Max(0, TotalBytes - FreeBytes);
     public double UsedFraction => TotalBytes > 0 ? Math.Clamp((double)UsedBytes / TotalBytes, 0, 1) : 0;
 }
