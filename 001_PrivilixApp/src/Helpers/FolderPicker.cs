@@ -119,6 +119,12 @@ internal static partial class FolderPicker
 	private const int ErrorCancelled = unchecked((int)0x800704C7);
 	private const uint FosFileMustExist = 0x00001000;
 
+	/// <summary>The shell's common file dialog (CLSID_FileOpenDialog).</summary>
+	[ComImport, Guid("DC1C5A9C-E88A-4DDE-A5A1-60F82A20AEF7")]
+	private class FileOpenDialogCoClass
+	{
+	}
+
 	[ComImport, Guid("d57c7288-d4ad-4768-be02-9d969532d960"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	private interface IFileOpenDialog
 	{

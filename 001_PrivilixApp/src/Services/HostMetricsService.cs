@@ -86,16 +86,16 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
                 // sample that cannot be queued is dropped.
                 _dispatcher.TryEnqueue(() =>
                 {
-                    CpuPercent = m.CpuPercent;
-                    MemoryInUseBytes = m.MemoryInUseBytes;
+                    CpuPercent = m.CpuUtilizationPercent;
+                    MemoryInUseBytes = m.MemoryUsedBytes;
                     MemoryTotalBytes = m.MemoryTotalBytes;
-                    MemoryFraction = m.MemoryFraction;
+                    MemoryFraction = m.MemoryTotalBytes > 0 ? (double)m.MemoryUsedBytes / m.MemoryTotalBytes : 0;
                     DiskQueueLength = m.DiskQueueLength;
                     // Read back from the property just set, so the history point matches the
                     // displayed total; the sum is a long, converted to double by Push.
-                    DiskBytesPerSecond = m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond;
+                    DiskBytesPerSecond = (long)(m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond);
 
-                    Push(CpuHistory, m.CpuPercent);
+                    Push(CpuHistory, m.CpuUtilizationPercent);
                     Push(DiskHistory, DiskBytesPerSecond);
                 });
             }

@@ -431,7 +431,7 @@ public sealed partial class JobService : ObservableObject
                 // The archive path is offered on the restore page from now on.
                 RememberPackage(result.Path);
                 _inventory.AddActivity("\uE8D9", $"Archive ready: {Path.GetFileName(result.Path)} "
-                    + $"({ByteFormatter.Format(result.ArchiveBytes)}, {result.Ratio:P0})", ActivityKind.Success);
+                    + $"({ByteFormatter.Format(result.CompressedBytes)}, {result.Ratio:P0})", ActivityKind.Success);
             },
             what: "Archive",
             name: plan.VmName,
@@ -457,7 +457,7 @@ public sealed partial class JobService : ObservableObject
                 job.Complete(result);
                 // A USB copy's destination is remembered as a package too, so it can be restored
                 // from.
-                RememberPackage(result.Destination);
+                RememberPackage(result.Path);
                 _inventory.AddActivity("\uE88E",
                     $"USB copy finished: {result.VmName} on {plan.Drive?.Letter}"
                     + (result.Reconnects > 0 ? $" ({result.Reconnects} disconnect(s) survived)" : string.Empty),

@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using LicenseManager = Privilix.Licensing.LicenseManager;
 
 namespace Privilix.App.Services;
 

@@ -421,7 +421,7 @@ public sealed partial class JobViewModel : ObservableObject
         ArgumentNullException.ThrowIfNull(result);
 
         ArchiveResult = result;
-        CompressedBytes = result.ArchiveBytes;
+        CompressedBytes = result.CompressedBytes;
         // Keeps the larger count, so a value already reported during progress is never lowered by
         // the result.
         Reconnects = Math.Max(Reconnects, result.Reconnects);
@@ -431,18 +431,18 @@ public sealed partial class JobViewModel : ObservableObject
         Refresh();
 
         // The share of the VM's size that the archive takes up.
-        var kept = TotalBytes > 0 ? (double)result.ArchiveBytes / TotalBytes : result.Ratio;
+        var kept = TotalBytes > 0 ? (double)result.CompressedBytes / TotalBytes : result.Ratio;
         ResultMessage = $"{result.VmName} is packed into {Path.GetFileName(result.Path)}: {ByteFormatter.Format(TotalBytes)} → " +
-                        $"{ByteFormatter.Format(result.ArchiveBytes)} ({kept:P0} of the VM)" +
+                        $"{ByteFormatter.Format(result.CompressedBytes)} ({kept:P0} of the VM)" +
                         (result.Verified ? ", read back and verified." : ".") +
-                        (result.CompactionSavedBytes > 0
-                            ? $" Compaction reclaimed {ByteFormatter.Format(result.CompactionSavedBytes)} of that before compressing."
+                        (result.CompactedBytes > 0
+                            ? $" Compaction reclaimed {ByteFormatter.Format(result.CompactedBytes)} of that before compressing."
                             : string.Empty);
-        Stat1Value = ByteFormatter.Format(result.ArchiveBytes);
+        Stat1Value = ByteFormatter.Format(result.CompressedBytes);
         Stat1Label = $"archive · {kept:P0} of the VM";
         // Clamped at zero so an archive larger than its input shows 0 rather than a negative
         // saving.
-        Stat2Value = ByteFormatter.Format(Math.Max(0, TotalBytes - result.ArchiveBytes));
+        Stat2Value = ByteFormatter.Format(Math.Max(0, TotalBytes - result.CompressedBytes));
         Stat2Label = "smaller than the VM";
         Stat3Value = ElapsedText;
         Stat3Label = result.Verified ? "verified · every chunk" : "not verified";
@@ -466,13 +466,13 @@ public sealed partial class JobViewModel : ObservableObject
         Refresh();
 
         ResultMessage = $"{result.VmName} is on {UsbPlan?.Drive?.DisplayName}: {ByteFormatter.Format(result.Bytes)}" +
-                        (result.Mode == UsbCopyMode.Archive ? $" packed into {ByteFormatter.Format(result.WrittenBytes)}" : " as a ready-to-use VM folder") +
+                        (result.Mode == UsbCopyMode.Archive ? $" packed into {ByteFormatter.Format(result.BytesWritten)}" : " as a ready-to-use VM folder") +
                         (result.Verified ? ", read back from the drive and verified." : ".") +
                         (result.Reconnects > 0
                             ? $" The drive disconnected {result.Reconnects} time(s); the copy resumed each time without starting over."
                             : string.Empty) +
                         (result.ResumedBytes > 0 ? $" {ByteFormatter.Format(result.ResumedBytes)} was resumed from an earlier run." : string.Empty) +
-                        $" {result.EjectMessage}";
+                        $" {result.EjectNote}";
         Stat1Value = ByteFormatter.Format(result.Bytes);
         Stat1Label = result.Verified ? "on the drive · verified" : "on the drive";
         // Copied from CopyAvgText, which is already fixed above, so the stat and the closing
@@ -718,7 +718,7 @@ public sealed partial class JobViewModel : ObservableObject
         Refresh();
 
         // Files kept because they are shared count as kept, not deleted.
-        var shared = result.Files.Count(f => f.Action == DeletionAction.KeptShared);
+        var shared = result.Files.Count(f => f.Action == DeletionAction.Keep);
         var empty = result.RemovedFolders.Count;
         var foldersNote = empty > 0 ? $" and {empty} empty folder(s) removed." : ".";
         var keptNote = shared > 0 ? $" {shared} shared file(s) were kept." : string.Empty;
@@ -770,15 +770,15 @@ public sealed partial class JobViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Ends the job without success. cancelled picks Aborted over Failed. EndPhase runs first so
+    /// Ends the job without success. aborted picks Aborted over Failed. EndPhase runs first so
     /// the interrupted phase's time is recorded.
     /// </summary>
-    public void Fail(string message, bool cancelled)
+    public void Fail(string message, bool aborted)
     {
         EndPhase();
         _finishedAt = DateTimeOffset.Now;
-        State = cancelled ? JobState.Aborted : JobState.Failed;
-        StatusText = cancelled ? (IsDelete ? "Aborted" : "Aborted · rolled back") : "Failed";
+        State = aborted ? JobState.Aborted : JobState.Failed;
+        StatusText = aborted ? (IsDelete ? "Aborted" : "Aborted · rolled back") : "Failed";
         ResultMessage = message;
 
         // Only the step that was running is marked failed. Done and pending steps keep their
@@ -786,9 +786,9 @@ public sealed partial class JobViewModel : ObservableObject
         foreach (var step in Steps.Where(s => s.State == StepState.Active)) step.State = StepState.Failed;
         Refresh();
         if (IsDelete)
-            AddLog(cancelled ? message : "Failed: " + message, LogKind.Warn);
+            AddLog(aborted ? message : "Failed: " + message, LogKind.Warn);
         else
-            AddLog(cancelled ? "Aborted by user. Partial files removed; nothing registered; source unchanged." : "Failed: " + message, LogKind.Warn);
+            AddLog(aborted ? "Aborted by user. Partial files removed; nothing registered; source unchanged." : "Failed: " + message, LogKind.Warn);
         Finished?.Invoke(this, false);
     }
 

@@ -680,7 +680,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
             DownloadFolder = DownloadFolder.Trim(),
             ListenPort = int.TryParse(ListenPortText.Trim(), System.Globalization.CultureInfo.InvariantCulture, out int port) ? port : 0,
             RequireVpn = RequireVpn,
-            Encryption = (EncryptionPolicy)Math.Clamp(EncryptionIndex, 0, 2),
+            Encryption = (EncryptionMode)Math.Clamp(EncryptionIndex, 0, 2),
             Dht = Dht,
             Anonymous = Anonymous,
             DownloadLimit = Kb(DownloadLimitText),

@@ -31,7 +31,7 @@ public sealed partial class UpdateDialog : ContentDialog
     {
         InitializeComponent();
 
-        var path = Path.Combine(AppContext.BaseDirectory, "Assets", "Privilix-256.png");
+        var path = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Privilix-256.png");
         // If the image file is missing, the mark stays empty instead of failing to load.
         if (File.Exists(path))
         {

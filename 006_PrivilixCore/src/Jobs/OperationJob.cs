@@ -19,6 +19,13 @@ public enum JobKind
     ArchiveVm,
     UsbCopy,
     RestoreVm,
+    /// <summary>A VM's storage moved to another folder or drive.</summary>
+    Move,
+    // The app's spellings for the kinds above.
+    Clone = CloneVm,
+    Delete = DeleteVm,
+    Archive = ArchiveVm,
+    Restore = RestoreVm,
 }
 
 /// <summary>
@@ -72,4 +79,5 @@ public enum JobPhase
     Finalizing = Finalize,
     Finalising = Finalize,
     Switching = Finalize,
+    Complete = Done,
 }

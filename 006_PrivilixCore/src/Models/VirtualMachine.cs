@@ -24,6 +24,12 @@ public enum HostMode
     Managed = Live,
     Direct = ReadOnlyLimited,
     Limited = ReadOnlyLimited,
+    Production = Live,
+    Recovery = ReadOnlyLimited,
+    // The demo host: sample VMs driven by their own timers, without a console to connect to.
+    Sample = Demo,
+    Mock = Demo,
+    HyperVOnMac = Demo,
 }
 
 public enum ReplicationHealth
@@ -98,6 +104,7 @@ public enum VmHealth
     Ok = 5,
     MajorFailure = 20,
     CriticalFailure = 25,
+    Critical = CriticalFailure,
 }
 
 /// <summary>
@@ -132,6 +139,10 @@ public enum VmState
     ShuttingDown = Stopping,
     Resetting = Reset,
     FastSuspending = FastSaving,
+    FastPaused = FastSaved,
+    // A state Hyper-V reports only as Other, such as a crashed or critical VM.
+    Crashed = Other,
+    Critical = Other,
 }
 
 /// <summary>

@@ -7,6 +7,8 @@ public sealed record VirtualMachine
     public required string Name { get; init; }
     public VmState State { get; init; }
     public VmHealth Health { get; init; }
+    /// <summary>Health reports a major or critical failure.</summary>
+    public bool IsCritical => Health is VmHealth.MajorFailure or VmHealth.CriticalFailure;
     public VmGeneration Generation { get; init; }
     public string ConfigurationVersion { get; init; } = string.Empty;
     public int ProcessorCount { get; init; }

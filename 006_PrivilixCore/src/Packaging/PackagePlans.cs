@@ -33,7 +33,11 @@ public sealed record ArchiveResult(
     bool Verified,
     TimeSpan Elapsed,
     int Reconnects,
-    IReadOnlyList<string> Warnings);
+    IReadOnlyList<string> Warnings)
+{
+    /// <summary>The archive's size as a share of the VM's, 0 for an empty VM.</summary>
+    public double Ratio => UncompressedBytes > 0 ? (double)CompressedBytes / UncompressedBytes : 0;
+}
 
 public sealed record RestoreRequest
 {

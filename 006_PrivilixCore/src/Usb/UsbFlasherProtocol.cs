@@ -110,4 +110,6 @@ public enum CellState : byte
     BenchmarkWritten = Written,
     Used = Written,
     Erased = Trimmed,
+    Active = Working,
+    Skipped = Trimmed,
 }

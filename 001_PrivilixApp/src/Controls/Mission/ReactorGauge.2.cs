@@ -144,7 +144,7 @@ public sealed partial class ReactorGauge : Win2DHost
             var major = i % 5 == 0;
             // Copy and Erase colour the first half of the dial differently from the second; other
             // modes use the single status colour.
-            var col = i < lit ? (float)i / 90 switch
+            var col = i < lit ? ((float)i / 90) switch
             {
                 _ when (GaugeMode)_mode == GaugeMode.Copy => (float)i / 90 < 0.5f ? Hud.Blue : Hud.Indigo,
                 _ when (GaugeMode)_mode == GaugeMode.Erase => (float)i / 90 < 0.5f ? Hud.Red : Hud.Indigo,

@@ -1,0 +1,13 @@
+using Privilix.Licensing;
+
+namespace Privilix.App.Services;
+
+/// <summary>The visual theme the licence's presentation policy asks for: Mission (HUD) or Atlas.</summary>
+public sealed class ThemeService
+{
+    private readonly PlatformService _platform;
+
+    public ThemeService(PlatformService platform) => _platform = platform;
+
+    public bool IsAtlas => (_platform.License.Policy ?? ClientPolicy.Default).Theme == VisualTheme.Atlas;
+}
