@@ -115,7 +115,7 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
                     CpuPercent = m.CpuUtilizationPercent;
                     MemoryInUseBytes = m.MemoryUsedBytes;
                     MemoryTotalBytes = m.MemoryTotalBytes;
-                    MemoryFraction = m.MemoryTotalBytes > 0 ? Math.Clamp((double)m.MemoryUsedBytes / m.MemoryTotalBytes, 0, 1) : 0;
+                    MemoryFraction = m.MemoryTotalBytes > 0 ? (double)m.MemoryUsedBytes / m.MemoryTotalBytes : 0;
                     DiskQueueLength = m.DiskQueueLength;
                     // Read back from the property just set, so the history point matches the
                     // displayed total; the sum is a long, converted to double by Push.

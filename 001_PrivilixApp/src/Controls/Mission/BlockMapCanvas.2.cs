@@ -125,13 +125,13 @@ public sealed class BlockMapCanvas : Win2DHost
             var state = states?[index] ?? CellState.Pending;
             var color = state switch
             {
-                CellState.Cached => Hud.A(Hud.BlueLight, 0.45 + 0.55 * pulse),
-                CellState.BadBlock => Hud.A(Hud.Green, 0.55),
-                CellState.Skipped => AmberLight,
-                CellState.Corrupt => Hud.Red,
+                CellState.Working => Hud.A(Hud.BlueLight, 0.45 + 0.55 * pulse),
+                CellState.Ok => Hud.A(Hud.Green, 0.55),
+                CellState.Slow => AmberLight,
+                CellState.Bad => Hud.Red,
                 CellState.Verified => Hud.Blue,
                 CellState.Written => Hud.Green,
-                CellState.Scrapped => Hud.A(Hud.Indigo, 0.35),
+                CellState.Trimmed => Hud.A(Hud.Indigo, 0.35),
                 _ => Pending,
             };
             ds.FillRectangle(x + gap / 2, y + gap / 2, cellSize - gap, cellSize - gap, color);
@@ -143,9 +143,9 @@ public sealed class BlockMapCanvas : Win2DHost
         {
             var x = originX + (_frontier % cols) * cellSize + cellSize / 2;
             var y = originY + (_frontier / cols) * cellSize + cellSize / 2;
-            var lit = states[_frontier] == CellState.Corrupt
+            var lit = states[_frontier] == CellState.Bad
                 ? Hud.Red
-                : states[_frontier] is CellState.Cached or CellState.Verified ? Hud.Blue : Hud.Indigo;
+                : states[_frontier] is CellState.Working or CellState.Verified ? Hud.Blue : Hud.Indigo;
             using var glow = new CanvasRadialGradientBrush(creator, Hud.A(lit, 0.45), Hud.A(lit, 0)) { Center = new Vector2(x, y), RadiusX = cellSize * 5, RadiusY = cellSize * 5 };
             ds.FillCircle(x, y, cellSize * 5, glow);
             ds.DrawRectangle(x - cellSize / 2, y - cellSize / 2, cellSize, cellSize, Colors(lit), MathF.Max(1, cellSize * 0.12f));
