@@ -141,6 +141,7 @@ public partial class App : Application
         // The VM list and the torrent list keep their state between pages.
         services.AddSingleton<VirtualMachinesViewModel>();
         services.AddSingleton<TorrentsViewModel>();
+        services.AddTransient<DashboardViewModel>();
         return services.BuildServiceProvider();
     }
 
