@@ -71,6 +71,8 @@ public enum ClockSyncOutcome
     /// <summary>Not changed.</summary>
     Failed,
     Pending = Scheduled,
+    Applied = Synced,
+    NotApplied = Failed,
 }
 
 

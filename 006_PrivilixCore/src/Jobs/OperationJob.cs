@@ -19,6 +19,11 @@ public enum JobKind
     ArchiveVm,
     UsbCopy,
     RestoreVm,
+    // The job pages' names for the kinds above.
+    Clone = CloneVm,
+    Delete = DeleteVm,
+    Archive = ArchiveVm,
+    Restore = RestoreVm,
 }
 
 /// <summary>
@@ -72,4 +77,5 @@ public enum JobPhase
     Finalizing = Finalize,
     Finalising = Finalize,
     Switching = Finalize,
+    Complete = Done,
 }

@@ -78,6 +78,7 @@ public enum VhdType
     Dynamic,
     Differencing,
     Child = Differencing,
+    Undefined = Unknown,
 }
 
 public enum VmGeneration
@@ -98,6 +99,7 @@ public enum VmHealth
     Ok = 5,
     MajorFailure = 20,
     CriticalFailure = 25,
+    Critical = CriticalFailure,
 }
 
 /// <summary>

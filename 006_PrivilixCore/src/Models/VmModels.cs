@@ -32,6 +32,9 @@ public sealed record VirtualMachine
     public IReadOnlyList<NetworkAdapter> NetworkAdapters { get; init; } = [];
     public IReadOnlyList<VirtualHardDisk> HardDrives { get; init; } = [];
     public IReadOnlyList<string> Tags { get; init; } = [];
+
+    /// <summary>Hyper-V reports a major or critical failure.</summary>
+    public bool IsCritical => Health is VmHealth.MajorFailure or VmHealth.CriticalFailure;
 }
 
 /// <summary>A virtual hard disk attached to a machine.</summary>

@@ -6,6 +6,12 @@ public enum RenameItemKind
     Checkpoints,
     SmartPaging,
     Disk,
+    // The dialog's and the runners' names for the kinds above.
+    VirtualMachine = Folder,
+    Checkpoint = Checkpoints,
+    File = Disk,
+    DiskFile = Disk,
+    VirtualDisk = Disk,
 }
 
 /// <summary>
