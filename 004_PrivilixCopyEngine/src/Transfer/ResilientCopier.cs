@@ -185,6 +185,14 @@ public sealed class ResilientCopier
         // Resume starts right after the last journalled segment. Any bytes written past it are
         // rewritten.
         var offset = jf.Segments.Count * (long)seg;
+        // The journal has segments but the file is gone, so all of it is copied again from
+        // offset zero. Checked before the target is opened, which creates the file.
+        if (offset > 0 && !File.Exists(dest))
+        {
+            state.Meter.Add(-offset);
+            jf.Segments.Clear();
+            offset = 0;
+        }
 
         // A partial tail segment left by a cancel or a failed run has no
         // journal entry, so copying restarts at the last recorded segment.
@@ -200,13 +208,6 @@ public sealed class ResilientCopier
             : TargetFile.Create(dest, jf.Length, _options.Target, _logger);
         try
         {
-            // The journal has segments but the file is gone, so all of it is copied again from
-            // offset zero.
-            if (offset > 0 && !File.Exists(dest))
-            {
-                jf.Segments.Clear();
-                offset = 0;
-            }
             ConfigureTarget?.Invoke(target);
             state.Attach(target);
 

@@ -172,6 +172,23 @@ public sealed class FileEngineTests : IDisposable
     }
 
     [Fact]
+    public async Task Transfer_resumed_after_its_partial_file_was_deleted_copies_the_file_again()
+    {
+        var disk = Make("src/disk.vhdx", 300_000, 13);
+        var usb = Path.Combine(_dir, "usb");
+        var options = new TransferOptions { SegmentBytes = 64 * 1024, ChunkBytes = 16 * 1024, Target = new TargetOptions { WaitForDevice = false } };
+        var failing = new ResilientCopier(options);
+        failing.ConfigureTarget = target => target.FaultInjector = offset => offset >= 150_000 ? new IOException("The device is not connected.") : null;
+        await Assert.ThrowsAsync<DeviceLostException>(() => failing.CopyAsync(usb, [new TransferFile(disk, "disk.vhdx")]));
+        File.Delete(Path.Combine(usb, "disk.vhdx"));
+
+        var result = await new ResilientCopier(options with { Target = new TargetOptions() }).CopyAsync(usb, [new TransferFile(disk, "disk.vhdx")]);
+
+        Assert.True(Assert.Single(result.Files).Verified);
+        Assert.Equal(File.ReadAllBytes(disk), File.ReadAllBytes(Path.Combine(usb, "disk.vhdx")));
+    }
+
+    [Fact]
     public async Task Transfer_refuses_a_folder_holding_another_copy()
     {
         var disk = Make("src/disk.vhdx", 10_000, 10);
