@@ -46,16 +46,18 @@ public sealed class UsbEngineTests : IDisposable
     }
 
     [Fact]
-    public void Capacity_probe_catches_a_device_that_wraps_and_passes_an_honest_one()
+    public void Capacity_probe_catches_devices_that_wrap_or_end_early_and_passes_an_honest_one()
     {
         using var fake = Device("fake.bin", 32 * MB, wrapAt: 8 * MB);
+        using var shortOne = Device("short.bin", 32 * MB).WithBadRange(20 * MB, 12 * MB);
         using var honest = Device("ssd.bin", 32 * MB);
 
-        var caught = CapacityProber.Probe(fake, false, new BlockMap(fake.Length), Quiet, Options);
+        var wrapped = CapacityProber.Probe(fake, false, new BlockMap(fake.Length), Quiet, Options);
+        var ended = CapacityProber.Probe(shortOne, false, new BlockMap(shortOne.Length), Quiet, Options);
         var passed = CapacityProber.Probe(honest, false, new BlockMap(honest.Length), Quiet, Options);
 
-        Assert.Equal(CapacityVerdict.Counterfeit, caught.Verdict);
-        Assert.Equal(8 * MB, caught.RealBytes);
+        Assert.Equal((CapacityVerdict.Counterfeit, 8 * MB), (wrapped.Verdict, wrapped.RealBytes));
+        Assert.Equal((CapacityVerdict.Counterfeit, 20 * MB), (ended.Verdict, ended.RealBytes));
         Assert.Equal(CapacityVerdict.Genuine, passed.Verdict);
     }
 
