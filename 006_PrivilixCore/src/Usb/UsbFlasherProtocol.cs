@@ -15,9 +15,12 @@ public enum UsbToolStage
     Finishing,
     Done,
     Failed,
-    // Names the USB engines use for the same stages.
+    // Other spellings the USB engines report.
     BackingUp = Reading,
+    Erasing = Writing,
     Restoring = Writing,
+    FormattingCustom = Formatting,
+    Finished = Done,
 }
 
 public enum DiskImageKind
@@ -27,8 +30,10 @@ public enum DiskImageKind
     DvdOnlyIso,
     Compressed,
     Unknown,
-    // A raw image read off a whole device.
+    DiskImage = RawDisk,
     WholeDevice = RawDisk,
+    Iso = HybridIso,
+    BootableIso = HybridIso,
 }
 
 public enum PartitionScheme
@@ -67,7 +72,11 @@ public enum CapacityVerdict
     Genuine,
     Fake,
     Inconclusive,
+    Ok = Genuine,
+    Verified = Genuine,
     Counterfeit = Fake,
+    Failed = Fake,
+    Unverifiable = Inconclusive,
 }
 
 /// <summary>
@@ -83,14 +92,21 @@ public enum CellState : byte
     Written,
     Verified,
     Trimmed,
-    // Names the USB engines use for the same states.
-    Unread = Pending,
+    // Other spellings the USB engines mark cells with.
     Untouched = Pending,
+    Unread = Pending,
+    Free = Pending,
     Reading = Working,
+    Erasing = Working,
+    Allocation = Working,
     Good = Ok,
+    Tested = Ok,
+    Checked = Ok,
     Done = Ok,
     Suspect = Slow,
-    Checked = Verified,
     Unreadable = Bad,
+    Overwritten = Written,
+    BenchmarkWritten = Written,
+    Used = Written,
     Erased = Trimmed,
 }
