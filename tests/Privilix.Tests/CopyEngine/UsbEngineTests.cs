@@ -71,7 +71,7 @@ public sealed class UsbEngineTests : IDisposable
 
         Assert.True(result.Verified);
         Assert.Equal(8 * MB, result.BytesWritten);
-        Assert.All(ReadAll(device), b => Assert.Equal(0, b));
+        Assert.Equal(-1, ReadAll(device).AsSpan().IndexOfAnyExcept((byte)0));
     }
 
     [Fact]
