@@ -85,6 +85,33 @@ internal static unsafe partial class StorageNative
     public static uint VolumeSerial(string root)
         => OperatingSystem.IsWindows() && GetVolumeInformationW(root, null, 0, out var serial, out _, out _, null, 0) ? serial : 0;
 
+    /// <summary>
+    /// Marks a preallocated file's bytes as written, so a write far into it does not first make
+    /// the file system zero everything before it. Needs the manage-volume privilege, which
+    /// administrators hold; false without it, and the writes then just take longer.
+    /// </summary>
+    public static bool TrySkipZeroFill(SafeFileHandle file, long length)
+    {
+        if (!OperatingSystem.IsWindows() || !OpenProcessToken(-1, 0x20 | 0x8, out var token))
+        {
+            return false;
+        }
+        using (token)
+        {
+            if (!LookupPrivilegeValueW(null, "SeManageVolumePrivilege", out var luid))
+            {
+                return false;
+            }
+            // TOKEN_PRIVILEGES with one LUID_AND_ATTRIBUTES, SE_PRIVILEGE_ENABLED.
+            var privileges = stackalloc uint[4] { 1, (uint)luid, (uint)(luid >> 32), 2 };
+            if (!AdjustTokenPrivileges(token, false, privileges, 0, nint.Zero, nint.Zero))
+            {
+                return false;
+            }
+        }
+        return SetFileValidData(file, length);
+    }
+
     private static bool Unsupported()
     {
         Marshal.SetLastPInvokeError(ErrorNotSupported);
@@ -112,4 +139,20 @@ internal static unsafe partial class StorageNative
     [LibraryImport("kernel32.dll", EntryPoint = "GetVolumeInformationW", SetLastError = true, StringMarshalling = StringMarshalling.Utf16)]
     [return: MarshalAs(UnmanagedType.Bool)]
     private static partial bool GetVolumeInformationW(string root, char* name, uint nameLength, out uint serial, out uint maxComponent, out uint flags, char* fileSystem, uint fileSystemLength);
+
+    [LibraryImport("advapi32.dll", SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static partial bool OpenProcessToken(nint process, uint access, out SafeAccessTokenHandle token);
+
+    [LibraryImport("advapi32.dll", SetLastError = true, StringMarshalling = StringMarshalling.Utf16)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static partial bool LookupPrivilegeValueW(string? system, string name, out long luid);
+
+    [LibraryImport("advapi32.dll", SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static partial bool AdjustTokenPrivileges(SafeAccessTokenHandle token, [MarshalAs(UnmanagedType.Bool)] bool disableAll, uint* state, uint length, nint previous, nint returned);
+
+    [LibraryImport("kernel32.dll", SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static partial bool SetFileValidData(SafeFileHandle file, long length);
 }

@@ -128,6 +128,7 @@ public static unsafe class RemovableDrives
 
             using (var file = File.OpenHandle(path, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None, FileOptions.WriteThrough, span))
             {
+                StorageNative.TrySkipZeroFill(file, span);
                 for (var i = 0; i < TestBlocks; i++)
                 {
                     ct.ThrowIfCancellationRequested();
