@@ -32,12 +32,15 @@ public static unsafe class RemovableDrives
 
     public static IReadOnlyList<RemovableDrive> List() => Scan(Timeout.InfiniteTimeSpan).Drives;
 
-    /// <summary>Every ready removable drive; drives that do not answer within <paramref name="timeout"/> are named apart.</summary>
+    /// <summary>
+    /// Every ready removable drive, and fixed drives on a USB or card-reader bus (USB SSDs report
+    /// as fixed); drives that do not answer within <paramref name="timeout"/> are named apart.
+    /// </summary>
     public static RemovableScan Scan(TimeSpan timeout)
     {
         var drives = new List<RemovableDrive>();
         var silent = new List<string>();
-        foreach (var info in DriveInfo.GetDrives().Where(d => d.DriveType == DriveType.Removable))
+        foreach (var info in DriveInfo.GetDrives().Where(d => d.DriveType is DriveType.Removable or DriveType.Fixed))
         {
             var probe = Task.Run(() => Describe(info));
             if (!probe.Wait(timeout))
@@ -185,6 +188,10 @@ public static unsafe class RemovableDrives
             }
             var root = info.RootDirectory.FullName;
             var (vendor, product, bus) = Identity(root);
+            if (info.DriveType == DriveType.Fixed && bus is not ("USB" or "SD" or "MMC"))
+            {
+                return null;
+            }
             return new RemovableDrive(root, info.VolumeLabel, info.DriveFormat, info.TotalSize, info.AvailableFreeSpace,
                 vendor, product, bus, SerialOf(root), VolumeDisk.NumberOf(root));
         }
