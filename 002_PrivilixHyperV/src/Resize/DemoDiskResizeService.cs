@@ -75,7 +75,7 @@ public sealed class DemoDiskResizeService : IDiskResizeService
         var clock = Stopwatch.StartNew();
         var info = plan.Info;
         var old = info.CurrentSizeBytes;
-        var step = DiskResizeStep.Check;
+        var step = DiskResizeStep.Inspect;
         var changed = false;
 
         // A percentage of −1 means the step reports none.
@@ -102,13 +102,13 @@ public sealed class DemoDiskResizeService : IDiskResizeService
             // −1 means no volume was resized; the result checks for a size above zero.
             long volumeSize = -1;
             // Inspect was already reported above.
-            foreach (var s in plan.Steps.Where(s => s != DiskResizeStep.Check))
+            foreach (var s in plan.Steps.Where(s => s != DiskResizeStep.Inspect))
             {
                 step = s;
                 Report(s, DiskResizeStepState.Working, DiskResizePlanner.Describe(s, plan) + "…");
                 switch (s)
                 {
-                    case DiskResizeStep.ResizeDisk:
+                    case DiskResizeStep.GrowFile:
                         // A dynamic disk that shrinks reports 10 progress steps, every other
                         // resize 4; the percentages are i * 100 / ticks, for example 25, 50, 75,
                         // 100.
@@ -121,12 +121,12 @@ public sealed class DemoDiskResizeService : IDiskResizeService
                         _demo.SetDiskSize(info.Path, plan.TargetBytes);
                         changed = true;
                         break;
-                    case DiskResizeStep.ShrinkVolume:
+                    case DiskResizeStep.ResizePartition:
                         await Task.Delay(_stepDelay * 2, cancellationToken).ConfigureAwait(false);
                         volumeSize = ResizeLast(info.Path, plan.PartitionTargetBytes);
                         changed = true;
                         break;
-                    case DiskResizeStep.ExtendVolume:
+                    case DiskResizeStep.ExtendPartition:
                         await Task.Delay(_stepDelay, cancellationToken).ConfigureAwait(false);
                         // ResizeLast takes the same lock again; C# locks are reentrant, so this
                         // doesn't deadlock.
@@ -152,8 +152,8 @@ public sealed class DemoDiskResizeService : IDiskResizeService
                 {
                     DiskResizeStep.Mount => "Mounted as a disk of this host, without a drive letter.",
                     DiskResizeStep.Dismount => "Dismounted; the disk belongs to the machine again.",
-                    DiskResizeStep.ShrinkVolume or DiskResizeStep.ExtendVolume => $"{plan.Partition?.DisplayName ?? "The volume"} is now {ByteFormatter.Format(volumeSize)}.",
-                    DiskResizeStep.ResizeDisk => $"Hyper-V reports {ByteFormatter.Format(plan.TargetBytes)}.",
+                    DiskResizeStep.ResizePartition or DiskResizeStep.ExtendPartition => $"{plan.Partition?.DisplayName ?? "The volume"} is now {ByteFormatter.Format(volumeSize)}.",
+                    DiskResizeStep.GrowFile => $"Hyper-V reports {ByteFormatter.Format(plan.TargetBytes)}.",
                     DiskResizeStep.Verify => $"The guest sees {ByteFormatter.Format(plan.TargetBytes)}" + (volumeSize > 0 ? $"; its volume is {ByteFormatter.Format(volumeSize)}." : "."),
                     _ => string.Empty,
                 });

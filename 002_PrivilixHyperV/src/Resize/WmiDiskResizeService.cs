@@ -132,7 +132,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
 
         // Where the changes have got to, so that a failure at any point can say
         // what is and is not done.
-        DiskResizeStep step = DiskResizeStep.Check;
+        DiskResizeStep step = DiskResizeStep.Inspect;
         bool volumeChanged = false;
         bool diskChanged = false;
         var volumeSize = -1L;
@@ -175,7 +175,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
 
             GuestPartition? targetPartition = null;
 
-            foreach (var s in plan.Steps.Where(s => s != DiskResizeStep.Check))
+            foreach (var s in plan.Steps.Where(s => s != DiskResizeStep.Inspect))
             {
                 step = s;
                 // Cancellation is honoured only while nothing has been changed. Once the volume or
@@ -187,7 +187,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                 string detail;
                 switch (s)
                 {
-                    case DiskResizeStep.Mount:
+                    case DiskResizeStep.OpenGuestDisk:
                         mount = VirtualDiskMount.Attach(plan.Info.Path, readOnly: false);
                         GuestStorage.Prepare(mount.DiskNumber, writable: true, ct);
                         targetPartition = GuestStorage.ReadLayout(mount.DiskNumber, false, ct).Last;
@@ -204,7 +204,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                         detail = $"Mounted as disk {mount.DiskNumber} of this host, without a drive letter.";
                         break;
 
-                    case DiskResizeStep.ShrinkVolume:
+                    case DiskResizeStep.ShrinkFilesystem:
                         // Item1 is the smallest size Windows will shrink to right now. Checking it
                         // before Resize means a too-small target fails with nothing changed.
                         var lowest = GuestStorage.SupportedSize(mount!.DiskNumber, targetPartition!.Number).Item1;
@@ -223,7 +223,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                         detail = $"{targetPartition.DisplayName} is now {ByteFormatter.Format(volumeSize)}.";
                         break;
 
-                    case DiskResizeStep.ExtendVolume:
+                    case DiskResizeStep.ExtendFilesystem:
                         // The layout is refreshed so that Windows sees the space the file resize
                         // added. Without it, the supported maximum could still be the old size.
                         GuestStorage.Refresh(mount!.DiskNumber);
@@ -245,7 +245,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                             + $"to {ByteFormatter.Format(volumeSize)}.";
                         break;
 
-                    case DiskResizeStep.Dismount:
+                    case DiskResizeStep.DetachDisk:
                         mount?.Detach();
                         mount?.Dispose();
                         // Clearing the field keeps the finally block from disposing the mount a
@@ -254,7 +254,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                         detail = "Dismounted; the disk belongs to the machine again.";
                         break;
 
-                    case DiskResizeStep.ResizeDisk:
+                    case DiskResizeStep.ResizeFile:
                         _image.Resize(plan.Info.Path, plan.TargetBytes,
                             new Progress<int>(p => Report(s, DiskResizeStepState.Running,
                                 DiskResizePlanner.Describe(s, plan) + "…", p)));
@@ -322,11 +322,11 @@ public sealed class WmiDiskResizeService : IDiskResizeService
             // The message depends on the partial state. After a shrink, a reduced volume on an
             // unchanged disk can be retried. After a grow, an enlarged disk with an unchanged
             // volume needs the guest to extend it.
-            var after = volumeChanged && !diskChanged && plan.Direction == DiskResizeDirection.Shrink
+            var after = volumeChanged && !diskChanged && plan.Direction == DiskResizeDirection.Decrease
                 ? $" The volume was already shrunk to {ByteFormatter.Format(volumeSize)}; the disk is still "
                   + $"{ByteFormatter.Format(onDisk)}, with the freed space unallocated at its end — safe, and "
                   + "the shrink can be run again."
-                : !volumeChanged && diskChanged && plan.Direction == DiskResizeDirection.Extend
+                : !volumeChanged && diskChanged && plan.Direction == DiskResizeDirection.Increase
                     ? $" The disk is {ByteFormatter.Format(onDisk)}; the new space is unallocated — extend the volume inside the guest."
                     : !volumeChanged && !diskChanged
                         ? " Nothing was changed."
