@@ -154,7 +154,7 @@ public sealed class DemoDiskResizeService : IDiskResizeService
                     DiskResizeStep.Dismount => "Dismounted; the disk belongs to the machine again.",
                     DiskResizeStep.ResizePartition or DiskResizeStep.ExtendPartition => $"{plan.Partition?.DisplayName ?? "The volume"} is now {ByteFormatter.Format(volumeSize)}.",
                     DiskResizeStep.GrowFile => $"Hyper-V reports {ByteFormatter.Format(plan.TargetBytes)}.",
-                    DiskResizeStep.ResizeInGuest => $"The guest sees {ByteFormatter.Format(plan.TargetBytes)}" + (volumeSize > 0 ? $"; its volume is {ByteFormatter.Format(volumeSize)}." : "."),
+                    DiskResizeStep.Verify => $"The guest sees {ByteFormatter.Format(plan.TargetBytes)}" + (volumeSize > 0 ? $"; its volume is {ByteFormatter.Format(volumeSize)}." : "."),
                     _ => string.Empty,
                 });
             }

@@ -189,7 +189,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                 {
                     case DiskResizeStep.OpenGuestDisk:
                         mount = VirtualDiskMount.Attach(plan.Info.Path, readOnly: false);
-                        GuestStorage.Prepare(mount.DiskNumber, offline: true, ct);
+                        GuestStorage.Prepare(mount.DiskNumber, writable: true, ct);
                         targetPartition = GuestStorage.ReadLayout(mount.DiskNumber, false, ct).Last;
                         // Both the number and the offset of the last partition must match the plan
                         // before anything is written. A different table would make the planned

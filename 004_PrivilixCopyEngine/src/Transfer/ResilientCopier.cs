@@ -185,6 +185,14 @@ public sealed class ResilientCopier
         // Resume starts right after the last journalled segment. Any bytes written past it are
         // rewritten.
         var offset = jf.Segments.Count * (long)seg;
+        // The journal has segments but the file is gone, so all of it is copied again from
+        // offset zero. Checked before the target is opened, which creates the file.
+        if (offset > 0 && !File.Exists(dest))
+        {
+            state.Meter.Add(-offset);
+            jf.Segments.Clear();
+            offset = 0;
+        }
 
         // A partial tail segment left by a cancel or a failed run has no
         // journal entry, so copying restarts at the last recorded segment.
@@ -200,13 +208,6 @@ public sealed class ResilientCopier
             : TargetFile.Create(dest, jf.Length, _options.Target, _logger);
         try
         {
-            // The journal has segments but the file is gone, so all of it is copied again from
-            // offset zero.
-            if (offset > 0 && !File.Exists(dest))
-            {
-                jf.Segments.Clear();
-                offset = 0;
-            }
             ConfigureTarget?.Invoke(target);
             state.Attach(target);
 
@@ -217,6 +218,7 @@ public sealed class ResilientCopier
             var committedBase = state.Meter.Processed - offset;
             while (offset < jf.Length)
             {
+              var read = Task.FromResult(0);
               try
               {
                 if (pause is not null) { await pause.WaitIfPausedAsync(ct).ConfigureAwait(false); }
@@ -228,7 +230,7 @@ public sealed class ResilientCopier
                 var hasher = new XxHash3();
                 // Reads are double-buffered: the next chunk goes into the other buffer while the
                 // current one is hashed and written, and the buffers swap each pass.
-                var read = ReadChunkAsync(source, buffers.A, offset, Math.Min(_options.ChunkBytes, segLen), ct);
+                read = ReadChunkAsync(source, buffers.A, offset, Math.Min(_options.ChunkBytes, segLen), ct);
                 var current = buffers.A;
                 var next = buffers.B;
                 for (var pos = 0; pos < segLen;)
@@ -262,6 +264,8 @@ public sealed class ResilientCopier
                   // Bytes past that point were never journalled, so the
                   // rewrite starts clean.
                   _logger.LogWarning(ex, "Drive lost while copying {File}; waiting", jf.RelativePath);
+                  // The read-ahead still fills a shared buffer; let it land before the rewrite reuses it.
+                  await Task.WhenAny(read).ConfigureAwait(false);
                   await target.RecoverAsync(w => state.Waiting = w, ct).ConfigureAwait(false);
                   // Any part of a segment written before the drive dropped is discarded, and the
                   // meter rolls back to match.

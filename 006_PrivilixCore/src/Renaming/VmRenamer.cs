@@ -6,6 +6,12 @@ public enum RenameItemKind
     Checkpoints,
     SmartPaging,
     Disk,
+    // The dialog's and the runners' names for the kinds above.
+    VirtualMachine = Folder,
+    Checkpoint = Checkpoints,
+    File = Disk,
+    DiskFile = Disk,
+    VirtualDisk = Disk,
 }
 
 /// <summary>
@@ -19,4 +25,10 @@ public enum RenameStep
     Configuration,
     Verify,
     Cleanup,
+    // The runners' and the dialog's names for the steps above.
+    RenameDisplayName = DisplayName,
+    RenameVm = DisplayName,
+    RenameDevice = Disks,
+    RenameDisks = Disks,
+    MoveConfiguration = Configuration,
 }
