@@ -30,4 +30,6 @@ public sealed record ClonePlan
     public IReadOnlyList<string> Blockers { get; init; } = [];
     public IReadOnlyList<string> Warnings { get; init; } = [];
     public bool CanRun => Blockers.Count == 0;
+    /// <summary>Free space left after the copy; -1 when the free space is unknown.</summary>
+    public long FreeBytesAfter => DestinationFreeBytes < 0 ? -1 : DestinationFreeBytes - TotalBytes;
 }

@@ -39,6 +39,10 @@ public sealed record DeleteResult
     public IReadOnlyList<string> Warnings { get; init; } = [];
     public DateTimeOffset StartedAt { get; init; }
     public DateTimeOffset FinishedAt { get; init; }
+
+    public int RemovedCount => Files.Count(f => f.Removed);
+    public long RemovedBytes => Files.Where(f => f.Removed).Sum(f => f.Bytes);
+    public TimeSpan Elapsed => FinishedAt - StartedAt;
 }
 
 /// <summary>A deletion stopped by the user; <see cref="Partial"/> tells whether anything had already changed.</summary>

@@ -24,6 +24,8 @@ public enum JobKind
     Delete = DeleteVm,
     Archive = ArchiveVm,
     Restore = RestoreVm,
+    /// <summary>A machine's storage moved to another folder or drive.</summary>
+    Move,
 }
 
 /// <summary>

@@ -26,8 +26,12 @@ public sealed record HostMetrics(
     long MemoryUsedBytes,
     long MemoryTotalBytes,
     double DiskQueueLength,
-    double DiskReadBytesPerSecond,
-    double DiskWriteBytesPerSecond);
+    long DiskReadBytesPerSecond,
+    long DiskWriteBytesPerSecond)
+{
+    /// <summary>Share of memory in use, 0 to 1; 0 when the total is unknown.</summary>
+    public double MemoryFraction => MemoryTotalBytes > 0 ? Math.Clamp((double)MemoryUsedBytes / MemoryTotalBytes, 0, 1) : 0;
+}
 
 /// <summary>What this host can do with Hyper-V, and why not when it cannot.</summary>
 public sealed record HostCapabilities

@@ -24,6 +24,12 @@ public enum HostMode
     Managed = Live,
     Direct = ReadOnlyLimited,
     Limited = ReadOnlyLimited,
+    // The pages' names: Production is Live, Recovery is Live with limited rights, the rest are Demo.
+    Production = Live,
+    Recovery = ReadOnlyLimited,
+    Sample = Demo,
+    Mock = Demo,
+    HyperVOnMac = Demo,
 }
 
 public enum ReplicationHealth

@@ -136,6 +136,7 @@ public static class PackagePlanner
         var total = files.Sum(f => f.Bytes);
         var archive = request.Mode == UsbCopyMode.Archive;
         var required = archive ? EstimateArchiveBytes(total, request.Level) : Math.Max(0, total - resumableBytes);
+        var needsFormat = false;
 
         if (vm.State != VmState.Off)
             blockers.Add($"{vm.Name} is {vm.State.ToDisplayString().ToLowerInvariant()}. Shut it down first; only a machine that is Off is copied.");
@@ -145,7 +146,8 @@ public static class PackagePlanner
         {
             if (drive.FreeBytes < required)
                 blockers.Add($"Not enough free space on {drive.DisplayName}: {ByteFormatter.Format(required)} needed, {ByteFormatter.Format(drive.FreeBytes)} free.");
-            if (IsFat32(drive.FileSystem) && (archive ? required : files.Select(f => f.Bytes).DefaultIfEmpty().Max()) > Fat32MaxFileBytes)
+            needsFormat = drive.IsFat32 && (archive ? required : files.Select(f => f.Bytes).DefaultIfEmpty().Max()) > Fat32MaxFileBytes;
+            if (needsFormat)
                 blockers.Add($"{drive.DisplayName} is FAT32, which cannot hold a file over 4 GB. Format it as exFAT or NTFS first.");
             if (alreadyThere)
                 warnings.Add(resumableBytes > 0
@@ -163,6 +165,7 @@ public static class PackagePlanner
             TotalBytes = total,
             ResumableBytes = resumableBytes,
             RequiredBytes = required,
+            NeedsFormat = needsFormat,
             Blockers = blockers,
             Warnings = warnings,
         };

@@ -28,12 +28,16 @@ public sealed record ArchiveResult(
     string Path,
     string VmName,
     long UncompressedBytes,
-    long CompressedBytes,
-    long CompactedBytes,
+    long ArchiveBytes,
+    long CompactionSavedBytes,
     bool Verified,
     TimeSpan Elapsed,
     int Reconnects,
-    IReadOnlyList<string> Warnings);
+    IReadOnlyList<string> Warnings)
+{
+    /// <summary>Archive size as a share of the machine's files.</summary>
+    public double Ratio => UncompressedBytes > 0 ? (double)ArchiveBytes / UncompressedBytes : 1;
+}
 
 public sealed record RestoreRequest
 {
@@ -89,13 +93,15 @@ public sealed record UsbCopyPlan
     public long ResumableBytes { get; init; }
     /// <summary>Space the copy needs on the drive.</summary>
     public long RequiredBytes { get; init; }
+    /// <summary>The drive is FAT32 and a file is too large for it: formatting it would let the copy run.</summary>
+    public bool NeedsFormat { get; init; }
     public IReadOnlyList<string> Blockers { get; init; } = [];
     public IReadOnlyList<string> Warnings { get; init; } = [];
     public bool CanRun => Blockers.Count == 0;
 }
 
 public sealed record UsbCopyResult(
-    string Path,
+    string Destination,
     string VmName,
     UsbCopyMode Mode,
     long Bytes,
@@ -106,6 +112,6 @@ public sealed record UsbCopyResult(
     int Retries,
     long ResumedBytes,
     bool Ejected,
-    string? EjectNote,
+    string? EjectMessage,
     string? Authenticity,
     IReadOnlyList<string> Warnings);

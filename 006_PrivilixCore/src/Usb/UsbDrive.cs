@@ -29,6 +29,9 @@ public sealed record UsbDrive(
         ? $"Disk {DiskNumber}"
         : string.IsNullOrWhiteSpace(Label) ? $"USB drive ({Letter})" : $"{Label} ({Letter})";
 
+    public bool IsFat32 =>
+        string.Equals(FileSystem, "FAT32", StringComparison.OrdinalIgnoreCase) || string.Equals(FileSystem, "FAT", StringComparison.OrdinalIgnoreCase);
+
     /// <summary>The root that stands for a whole disk with no volume.</summary>
     public static string DiskRoot(int diskNumber) => DiskRootPrefix + diskNumber.ToString(CultureInfo.InvariantCulture);
 

@@ -59,7 +59,7 @@ public class AtlasAndPackageTests
         var blocked = PackagePlanner.PlanUsb(vm, request, files, fat, 0, false);
         var resumed = PackagePlanner.PlanUsb(vm, request, files, exfat, 2 * GiB, true);
 
-        Assert.Contains(blocked.Blockers, b => b.Contains("FAT32"));
+        Assert.True(blocked.NeedsFormat);
         Assert.True(resumed.CanRun);
         Assert.Equal(4 * GiB, resumed.RequiredBytes);
         Assert.Equal(Path.Combine("/media/usb", "APP01"), resumed.Destination);
