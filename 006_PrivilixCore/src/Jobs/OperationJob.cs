@@ -19,13 +19,13 @@ public enum JobKind
     ArchiveVm,
     UsbCopy,
     RestoreVm,
-    /// <summary>A VM's storage moved to another folder or drive.</summary>
-    Move,
-    // The app's spellings for the kinds above.
+    // The job pages' names for the kinds above.
     Clone = CloneVm,
     Delete = DeleteVm,
     Archive = ArchiveVm,
     Restore = RestoreVm,
+    /// <summary>A machine's storage moved to another folder or drive.</summary>
+    Move,
 }
 
 /// <summary>
