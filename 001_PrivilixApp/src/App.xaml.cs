@@ -141,10 +141,10 @@ public partial class App : Application
         // The VM list and the torrent list keep their state between pages.
         services.AddSingleton<VirtualMachinesViewModel>();
         services.AddSingleton<TorrentsViewModel>();
-        services.AddSingleton<DashboardViewModel>();
-        services.AddSingleton<StorageViewModel>();
-        services.AddSingleton<SystemAtlasViewModel>();
-        services.AddSingleton<UsbLabViewModel>();
+        services.AddTransient<DashboardViewModel>();
+        services.AddTransient<StorageViewModel>();
+        services.AddTransient<SystemAtlasViewModel>();
+        services.AddTransient<UsbLabViewModel>();
         return services.BuildServiceProvider();
     }
 

@@ -115,11 +115,11 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
                     CpuPercent = m.CpuUtilizationPercent;
                     MemoryInUseBytes = m.MemoryUsedBytes;
                     MemoryTotalBytes = m.MemoryTotalBytes;
-                    MemoryFraction = m.MemoryTotalBytes > 0 ? (double)m.MemoryUsedBytes / m.MemoryTotalBytes : 0;
+                    MemoryFraction = m.MemoryFraction;
                     DiskQueueLength = m.DiskQueueLength;
                     // Read back from the property just set, so the history point matches the
                     // displayed total; the sum is a long, converted to double by Push.
-                    DiskBytesPerSecond = (long)(m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond);
+                    DiskBytesPerSecond = m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond;
                     NetworkInBytesPerSecond = inRate;
                     NetworkOutBytesPerSecond = outRate;
 

@@ -24,9 +24,9 @@ public enum HostMode
     Managed = Live,
     Direct = ReadOnlyLimited,
     Limited = ReadOnlyLimited,
+    // The pages' names: Production is Live, Recovery is Live with limited rights, the rest are Demo.
     Production = Live,
     Recovery = ReadOnlyLimited,
-    // The demo host: sample VMs driven by their own timers, without a console to connect to.
     Sample = Demo,
     Mock = Demo,
     HyperVOnMac = Demo,
@@ -84,6 +84,7 @@ public enum VhdType
     Dynamic,
     Differencing,
     Child = Differencing,
+    Undefined = Unknown,
 }
 
 public enum VmGeneration

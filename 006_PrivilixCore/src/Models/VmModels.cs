@@ -7,8 +7,6 @@ public sealed record VirtualMachine
     public required string Name { get; init; }
     public VmState State { get; init; }
     public VmHealth Health { get; init; }
-    /// <summary>Health reports a major or critical failure.</summary>
-    public bool IsCritical => Health is VmHealth.MajorFailure or VmHealth.CriticalFailure;
     public VmGeneration Generation { get; init; }
     public string ConfigurationVersion { get; init; } = string.Empty;
     public int ProcessorCount { get; init; }
@@ -34,6 +32,9 @@ public sealed record VirtualMachine
     public IReadOnlyList<NetworkAdapter> NetworkAdapters { get; init; } = [];
     public IReadOnlyList<VirtualHardDisk> HardDrives { get; init; } = [];
     public IReadOnlyList<string> Tags { get; init; } = [];
+
+    /// <summary>Hyper-V reports a major or critical failure.</summary>
+    public bool IsCritical => Health is VmHealth.MajorFailure or VmHealth.CriticalFailure;
 }
 
 /// <summary>A virtual hard disk attached to a machine.</summary>
