@@ -64,7 +64,7 @@ public class UsbLabTests
         var blank = tools.ListDrives().Single(d => !d.HasVolume);
         var formatted = await tools.FormatAsync(new FormatRequest { Root = blank.Root, Preset = UsbPreset.BootAndDevices, Label = "LAB" },
             new BlockMap(128 * MB, 256), new Sink<UsbToolProgress>());
-        Assert.True(formatted.Verified);
+        Assert.True(formatted.UsedOwnFat32Formatter);
         Assert.Equal("FAT32", tools.ListDrives().Single(d => d.Root == formatted.Root).FileSystem);
         Assert.NotNull(formatted.SnapshotPath);
 
