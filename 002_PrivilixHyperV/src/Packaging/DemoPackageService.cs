@@ -22,12 +22,15 @@ public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService
     private const long GB = 1024L * 1024 * 1024;
     private readonly object _gate = new();
 
-    /// <summary>The removable drives the demo offers; a format changes the listed file system.</summary>
+    /// <summary>
+    /// The removable drives the demo offers as copy targets, large enough for a machine; their letters
+    /// differ from the USB lab's small file-backed devices. A format changes the listed file system.
+    /// </summary>
     private readonly List<UsbDrive> _drives =
     [
-        new(@"E:\", "T7 SHIELD", "exFAT", 1863 * GB, 1490 * GB, "Samsung PSSD T7 Shield (demo)", "USB", 0x5A7E_0001, 1),
-        new(@"F:\", "KINGSTON", "FAT32", 58 * GB, 57 * GB, "Kingston DataTraveler (demo)", "USB", 0x4B1A_0002, 2),
-        new(@"G:\", "BACKUP", "NTFS", 931 * GB, 212 * GB, "WD Elements (demo)", "USB", 0x3D0C_0003, 3),
+        new(@"T:\", "T7 SHIELD", "exFAT", 1863 * GB, 1490 * GB, "Samsung PSSD T7 Shield (demo)", "USB", 0x5A7E_0001, 1),
+        new(@"U:\", "KINGSTON", "FAT32", 58 * GB, 57 * GB, "Kingston DataTraveler (demo)", "USB", 0x4B1A_0002, 2),
+        new(@"V:\", "BACKUP", "NTFS", 931 * GB, 212 * GB, "WD Elements (demo)", "USB", 0x3D0C_0003, 3),
     ];
 
     // --- archive ---------------------------------------------------------------

@@ -323,7 +323,7 @@ public sealed class WmiHyperVService : IHyperVService
                 SnapshotFileLocation = s?.GetString("SnapshotDataRoot") ?? string.Empty,
                 SmartPagingFilePath = s?.GetString("SwapFileDataRoot") ?? string.Empty,
                 SecureBootEnabled = s?.GetBool("SecureBootEnabled") == true,
-                CheckpointType = s is null ? CheckpointType.Standard : (s.GetUInt16("UserSnapshotType", 2)) switch { 2 => CheckpointType.Disabled, 3 => CheckpointType.Production, 4 => CheckpointType.ProductionOnly, _ => CheckpointType.Standard },
+                CheckpointType = s is null ? CheckpointType.Standard : s.GetUInt16("UserSnapshotType", 5) switch { 2 => CheckpointType.Disabled, 3 => CheckpointType.Production, 4 => CheckpointType.ProductionOnly, _ => CheckpointType.Standard },
                 CheckpointCount = checkpointCounts.GetValueOrDefault(name),
                 ReplicationState = (ReplicationState)c.GetUInt16("ReplicationState"),
                 ReplicationHealth = (ReplicationHealth)c.GetUInt16("ReplicationHealth"),
