@@ -24,6 +24,12 @@ public enum HostMode
     Managed = Live,
     Direct = ReadOnlyLimited,
     Limited = ReadOnlyLimited,
+    // The pages' names: Production is Live, Recovery is Live with limited rights, the rest are Demo.
+    Production = Live,
+    Recovery = ReadOnlyLimited,
+    Sample = Demo,
+    Mock = Demo,
+    HyperVOnMac = Demo,
 }
 
 public enum ReplicationHealth
@@ -78,6 +84,7 @@ public enum VhdType
     Dynamic,
     Differencing,
     Child = Differencing,
+    Undefined = Unknown,
 }
 
 public enum VmGeneration
@@ -98,6 +105,7 @@ public enum VmHealth
     Ok = 5,
     MajorFailure = 20,
     CriticalFailure = 25,
+    Critical = CriticalFailure,
 }
 
 /// <summary>
