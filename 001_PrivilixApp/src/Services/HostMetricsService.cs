@@ -86,8 +86,8 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
                 // sample that cannot be queued is dropped.
                 _dispatcher.TryEnqueue(() =>
                 {
-                    CpuPercent = m.CpuPercent;
-                    MemoryInUseBytes = m.MemoryInUseBytes;
+                    CpuPercent = m.CpuUtilizationPercent;
+                    MemoryInUseBytes = m.MemoryUsedBytes;
                     MemoryTotalBytes = m.MemoryTotalBytes;
                     MemoryFraction = m.MemoryFraction;
                     DiskQueueLength = m.DiskQueueLength;
@@ -95,7 +95,7 @@ public sealed partial class HostMetricsService : ObservableObject, IDisposable
                     // displayed total; the sum is a long, converted to double by Push.
                     DiskBytesPerSecond = m.DiskReadBytesPerSecond + m.DiskWriteBytesPerSecond;
 
-                    Push(CpuHistory, m.CpuPercent);
+                    Push(CpuHistory, m.CpuUtilizationPercent);
                     Push(DiskHistory, DiskBytesPerSecond);
                 });
             }

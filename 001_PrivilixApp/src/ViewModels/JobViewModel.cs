@@ -466,7 +466,7 @@ public sealed partial class JobViewModel : ObservableObject
         Refresh();
 
         ResultMessage = $"{result.VmName} is on {UsbPlan?.Drive?.DisplayName}: {ByteFormatter.Format(result.Bytes)}" +
-                        (result.Mode == UsbCopyMode.Archive ? $" packed into {ByteFormatter.Format(result.WrittenBytes)}" : " as a ready-to-use VM folder") +
+                        (result.Mode == UsbCopyMode.Archive ? $" packed into {ByteFormatter.Format(result.BytesWritten)}" : " as a ready-to-use VM folder") +
                         (result.Verified ? ", read back from the drive and verified." : ".") +
                         (result.Reconnects > 0
                             ? $" The drive disconnected {result.Reconnects} time(s); the copy resumed each time without starting over."
@@ -718,7 +718,7 @@ public sealed partial class JobViewModel : ObservableObject
         Refresh();
 
         // Files kept because they are shared count as kept, not deleted.
-        var shared = result.Files.Count(f => f.Action == DeletionAction.KeptShared);
+        var shared = result.Files.Count(f => f.Action == DeletionAction.Keep);
         var empty = result.RemovedFolders.Count;
         var foldersNote = empty > 0 ? $" and {empty} empty folder(s) removed." : ".";
         var keptNote = shared > 0 ? $" {shared} shared file(s) were kept." : string.Empty;
@@ -770,15 +770,15 @@ public sealed partial class JobViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Ends the job without success. cancelled picks Aborted over Failed. EndPhase runs first so
+    /// Ends the job without success. aborted picks Aborted over Failed. EndPhase runs first so
     /// the interrupted phase's time is recorded.
     /// </summary>
-    public void Fail(string message, bool cancelled)
+    public void Fail(string message, bool aborted)
     {
         EndPhase();
         _finishedAt = DateTimeOffset.Now;
-        State = cancelled ? JobState.Aborted : JobState.Failed;
-        StatusText = cancelled ? (IsDelete ? "Aborted" : "Aborted · rolled back") : "Failed";
+        State = aborted ? JobState.Aborted : JobState.Failed;
+        StatusText = aborted ? (IsDelete ? "Aborted" : "Aborted · rolled back") : "Failed";
         ResultMessage = message;
 
         // Only the step that was running is marked failed. Done and pending steps keep their
@@ -786,9 +786,9 @@ public sealed partial class JobViewModel : ObservableObject
         foreach (var step in Steps.Where(s => s.State == StepState.Active)) step.State = StepState.Failed;
         Refresh();
         if (IsDelete)
-            AddLog(cancelled ? message : "Failed: " + message, LogKind.Warn);
+            AddLog(aborted ? message : "Failed: " + message, LogKind.Warn);
         else
-            AddLog(cancelled ? "Aborted by user. Partial files removed; nothing registered; source unchanged." : "Failed: " + message, LogKind.Warn);
+            AddLog(aborted ? "Aborted by user. Partial files removed; nothing registered; source unchanged." : "Failed: " + message, LogKind.Warn);
         Finished?.Invoke(this, false);
     }
 

@@ -140,6 +140,10 @@ public enum VmState
     ShuttingDown = Stopping,
     Resetting = Reset,
     FastSuspending = FastSaving,
+    FastPaused = FastSaved,
+    // A state Hyper-V reports only as Other, such as a crashed or critical VM.
+    Crashed = Other,
+    Critical = Other,
 }
 
 /// <summary>
