@@ -1,10 +1,10 @@
 using System.Diagnostics;
-using System.IO.Compression;
 using Privilix.Core.Abstractions;
 using Privilix.Core.Jobs;
 using Privilix.Core.Models;
 using Privilix.Core.Packaging;
 using Privilix.Core.Utilities;
+using Privilix.CopyEngine.Zip;
 using Privilix.HyperV.Cloning;
 using Privilix.HyperV.Demo;
 using Privilix.HyperV.Moving;
@@ -14,7 +14,8 @@ namespace Privilix.HyperV.Packaging;
 /// <summary>
 /// Archiving, restoring and copying to USB against the <see cref="DemoHyperVService"/>, through the same
 /// plans and phases as <see cref="WmiPackageService"/>. The demo's disks exist only in the model, so
-/// their bytes are simulated; an archive is a real ZIP holding the package's manifest, README and import
+/// their bytes are simulated; an archive is a real ZIP, written and read by the project's own
+/// <see cref="ParallelZipWriter"/> and <see cref="ParallelZipReader"/>, holding the package's manifest, README and import
 /// script, so it can be inspected and restored, and a restore registers the machine in the model.
 /// </summary>
 public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService, IUsbService
@@ -82,7 +83,7 @@ public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService
         await SimulateAsync(jobId, fresh.Files, JobPhase.Writing, from, verifyStart, progress, pause, cancellationToken).ConfigureAwait(false);
 
         var compressed = PackagePlanner.EstimateArchiveBytes(fresh.TotalBytes - saved, plan.Request.Level);
-        WritePackage(plan.Request.DestinationPath.Trim(), vm, "archive", fresh.Files);
+        await WritePackageAsync(plan.Request.DestinationPath.Trim(), vm, "archive", fresh.Files, plan.Request.Level, cancellationToken).ConfigureAwait(false);
         log.Report($"Archive written ✓ {ByteFormatter.Format(fresh.TotalBytes)} → {ByteFormatter.Format(compressed)}.");
 
         if (plan.Request.Verify)
@@ -109,13 +110,9 @@ public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService
                 : throw new FileNotFoundException("This folder is not a Privilix VM package: it has no privilix-vm.json.");
         }
 
-        using var zip = ZipFile.OpenRead(sourcePath);
-        var entry = zip.Entries.FirstOrDefault(e => e.FullName == PackageSteps.ManifestName || e.FullName.EndsWith("/" + PackageSteps.ManifestName, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new FileNotFoundException("This archive was not made by Privilix: it has no privilix-vm.json.");
-        await using var stream = entry.Open();
-        using var buffer = new MemoryStream();
-        await stream.CopyToAsync(buffer, cancellationToken).ConfigureAwait(false);
-        return PackageSteps.Deserialize(buffer.ToArray());
+        using var reader = await ParallelZipReader.OpenAsync(sourcePath, cancellationToken: cancellationToken).ConfigureAwait(false);
+        var entry = WmiPackageService.ManifestEntry(reader) ?? throw new FileNotFoundException("This archive was not made by Privilix: it has no privilix-vm.json.");
+        return PackageSteps.Deserialize(await reader.ReadAllBytesAsync(entry.Name, cancellationToken).ConfigureAwait(false));
     }
 
     public async Task<RestorePlan> PlanRestoreAsync(RestoreRequest request, CancellationToken cancellationToken = default)
@@ -311,7 +308,7 @@ public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService
     }
 
     /// <summary>Writes the package's manifest, README and import script as a standard ZIP, rooted in a folder named after the machine.</summary>
-    private static void WritePackage(string destination, VirtualMachine vm, string kind, IReadOnlyList<PackageFile> disks)
+    private static async Task WritePackageAsync(string destination, VirtualMachine vm, string kind, IReadOnlyList<PackageFile> disks, ArchiveLevel level, CancellationToken ct)
     {
         var vmcx = Path.Combine("Virtual Machines", vm.Id.ToString().ToUpperInvariant() + ".vmcx");
         var manifest = PackageSteps.Manifest(vm, kind, vmcx,
@@ -319,12 +316,9 @@ public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService
                 .Concat(disks.Select(d => new ManifestFile(d.RelativePath, PackageFileKind.Disk, d.Bytes, string.Empty, d.Source))));
         var root = PackagePlanner.SafeName(vm.Name) + "/";
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(destination))!);
-        using var zip = ZipFile.Open(destination, ZipArchiveMode.Create);
-        foreach (var (name, bytes) in new[] { (PackageSteps.ManifestName, PackageSteps.Serialize(manifest)), (PackageSteps.ReadmeName, PackageSteps.Readme(manifest)), (PackageSteps.ImportScriptName, PackageSteps.ImportScript()) })
-        {
-            using var stream = zip.CreateEntry(root + name).Open();
-            stream.Write(bytes);
-        }
+        var sources = new[] { (PackageSteps.ManifestName, PackageSteps.Serialize(manifest)), (PackageSteps.ReadmeName, PackageSteps.Readme(manifest)), (PackageSteps.ImportScriptName, PackageSteps.ImportScript()) }
+            .Select(e => new ZipSource(root + e.Item1, null, e.Item2)).ToList();
+        await new ParallelZipWriter(new ZipWriterOptions { Level = PackageSteps.ToZip(level) }).WriteAsync(destination, sources, cancellationToken: ct).ConfigureAwait(false);
     }
 
     /// <summary>

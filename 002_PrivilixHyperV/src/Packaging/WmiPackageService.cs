@@ -480,7 +480,7 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
     }
 
     /// <summary>Finds the manifest entry whatever folder the writer rooted the archive in.</summary>
-    private static ZipDirectoryEntry? ManifestEntry(ParallelZipReader reader) =>
+    internal static ZipDirectoryEntry? ManifestEntry(ParallelZipReader reader) =>
         reader.Entries.FirstOrDefault(e => e.Name == PackageSteps.ManifestName || e.Name.EndsWith("/" + PackageSteps.ManifestName, StringComparison.OrdinalIgnoreCase));
 
 
