@@ -196,6 +196,13 @@ public sealed class VmInventoryService : IDisposable
 
 	public Task<IReadOnlyList<VirtualHardDisk>> GetDisksAsync(Guid id) => _hyperV.GetHardDisksAsync(id, _cts.Token);
 
+	/// <summary>Whether each machine's Time Synchronization service is on; null where unknown.</summary>
+	public Task<IReadOnlyDictionary<Guid, bool?>> GetTimeSyncServiceStateAsync() => _hyperV.GetTimeSyncServiceStateAsync(_cts.Token);
+
+	/// <summary>Sets one machine's clock from the host the way the chosen mode plans it.</summary>
+	public Task<Core.ClockSync.ClockSyncResult> SyncClockAsync(VmItemViewModel vm, Core.ClockSync.ClockSyncMode mode, IProgress<string>? log = null) =>
+		_hyperV.SyncClockToHostAsync(vm.Id, mode, log, _cts.Token);
+
 	public void Dispose()
 	{
 		// Cancelling stops the watch and poll loops and aborts any in-flight host calls that were

@@ -1,10 +1,5 @@
 using System.IO;
-using Privilix.Core.CloudInit;
-using Privilix.Core.Launcher;
 using Privilix.Core.Models;
-using Privilix.Core.Services;
-using Privilix.Core.State;
-using Privilix.Core.VirtualDisks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 

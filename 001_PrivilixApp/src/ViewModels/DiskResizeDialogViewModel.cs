@@ -103,6 +103,7 @@ public sealed partial class DiskResizeDialogViewModel : ObservableObject
 
     public bool IsExtend => Direction == DiskResizeDirection.Extend;
     public bool IsShrink => Direction == DiskResizeDirection.Shrink;
+    public bool HasDirection => Direction is not null;
 
     /// <summary>The size to resize to, in gibibytes; NaN while nothing valid is entered.</summary>
     [ObservableProperty]

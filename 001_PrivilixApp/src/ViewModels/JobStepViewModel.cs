@@ -18,6 +18,9 @@ public enum LogKind
     Info,
     Ok,
     Warn,
+    Error,
+    // The jobs page's name for Ok.
+    Success = Ok,
 }
 
 /// <summary>One numbered step of a job (Preflight, Copy, Verify…) and its state.</summary>

@@ -99,6 +99,9 @@ public sealed partial class VirtualMachinesViewModel : ObservableObject
     [RelayCommand]
     private Task RefreshAsync() => _inventory.RefreshAsync();
 
+    /// <summary>Reads the selected machine's checkpoints and disks again.</summary>
+    public Task ReloadDetailsAsync() => LoadDetailsAsync(Selected);
+
     /// <summary>
     /// A missing or unknown key falls back to showing all machines.
     /// </summary>

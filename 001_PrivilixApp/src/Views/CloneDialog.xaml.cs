@@ -15,7 +15,7 @@ public sealed partial class CloneDialog : ContentDialog
 
         // Plans once on opening, so sizes, free space and problems show before the user changes
         // anything.
-        Opened += async (_, _) => await ViewModel.ReplanAsync(includeOptions: true);
+        Opened += async (_, _) => await ViewModel.ReplanAsync(immediate: true);
     }
 
     public CloneDialogViewModel ViewModel { get; }
@@ -32,7 +32,7 @@ public sealed partial class CloneDialog : ContentDialog
         {
             // Re-plan with the options included: a stale plan mustn't start a
             // clone, and neither should a plan that found something wrong.
-            await ViewModel.ReplanAsync(includeOptions: true);
+            await ViewModel.ReplanAsync(immediate: true);
 
             if (!ViewModel.CanStart)
                 args.Cancel = true; // keep the dialog open on their way to fixing whatever's wrong

@@ -52,7 +52,7 @@ public sealed partial class JobsPage : Page
     }
 
     /// <summary>Manually eject the job's removable drive (by its root, e.g. "E:\").</summary>
-    private void OnEjectClick(object sender, RoutedEventArgs e)
+    private async void OnEjectClick(object sender, RoutedEventArgs e)
     {
         var usbDrive = _job?.UsbPlan?.Drive;
         if (usbDrive == null) return;
@@ -62,7 +62,7 @@ public sealed partial class JobsPage : Page
             ShowToast($"{usbDrive.Letter} IS ALREADY EJECTED · SAFE TO REMOVE", "HudGreen");
             return;
         }
-        var (ok, message) = Jobs.EjectUsb(usbDrive.Root);
+        var (ok, message) = await Jobs.EjectUsbAsync(usbDrive.Root);
         _job.AddLog(message, ok ? LogKind.Success : LogKind.Error);
         ShowToast(ok ? $"{usbDrive.Letter} EJECTED · SAFE TO REMOVE" : "COULD NOT EJECT · SEE LOG", ok ? "HudGreen" : "HudRed");
     }

@@ -14,5 +14,5 @@ public sealed partial class VirtualMachinesPage : Page
     /// <summary>
     /// Resolved once when the page is constructed; every read returns that same instance.
     /// </summary>
-    public VirtualMachinesViewModel ViewModel { get; } = AppServices.GetRequiredService<VirtualMachinesViewModel>();
+    public VirtualMachinesViewModel ViewModel { get; } = App.GetService<VirtualMachinesViewModel>();
 }

@@ -1,4 +1,3 @@
-using Privilix.App.Native;
 using Privilix.App.ViewModels;
 using Privilix.Core.Abstractions;
 using Windows.Storage.Pickers;

@@ -46,14 +46,14 @@ public sealed partial class VirtualMachinesPage : Page
         string info = type switch
         {
             _ when (type & VhdType.Differencing) != 0
-                => $"differencing · {Formatters.FormatBytes(fileSizeBytes)}",
+                => $"differencing · {Formatters.Bytes(fileSizeBytes)}",
             _ when (type & VhdType.Fixed) != 0
-                => $"fixed · {Formatters.FormatBytes(sizeBytes)}",
+                => $"fixed · {Formatters.Bytes(sizeBytes)}",
             _ when (type & VhdType.Dynamic) != 0
-                => $"dynamic {Formatters.FormatBytes(fileSizeBytes)} / {Formatters.FormatBytes(sizeBytes)}",
+                => $"dynamic {Formatters.Bytes(fileSizeBytes)} / {Formatters.Bytes(sizeBytes)}",
             _ when type == VhdType.Undefined
-                => $"undefined · {Formatters.FormatBytes(sizeBytes)}",
-            _ => $"{type} · {Formatters.FormatBytes(sizeBytes)}",
+                => $"undefined · {Formatters.Bytes(sizeBytes)}",
+            _ => $"{type} · {Formatters.Bytes(sizeBytes)}",
         };
         return $"{controllerType} {controllerLocation} · {info}";
     }

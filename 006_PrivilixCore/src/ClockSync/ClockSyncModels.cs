@@ -45,6 +45,8 @@ public enum ClockSyncAction
     RestoredRunning = SaveAndStart,
     RestoredPaused = SaveStartPause,
     StoppedNothingToDo = Wait,
+    // The clock sync dialog's name for a machine nothing is done to before its next start.
+    OffStandaloneEnable = NextStart,
 }
 
 /// <summary>How a running or paused machine's clock is to be set.</summary>
@@ -55,6 +57,11 @@ public enum ClockSyncMode
 
     /// <summary>Save and start: the clock is set as it restores; a paused machine is paused again.</summary>
     SaveAndStart,
+    // The clock sync dialog's names: Auto plans as the default, Sync is its save-and-start button,
+    // RefreshStatus its quick re-arm.
+    Auto = Rearm,
+    Sync = SaveAndStart,
+    RefreshStatus = Rearm,
 }
 
 /// <summary>

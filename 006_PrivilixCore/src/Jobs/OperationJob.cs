@@ -80,4 +80,10 @@ public enum JobPhase
     Finalising = Finalize,
     Switching = Finalize,
     Complete = Done,
+    // The jobs page's names for the phases above.
+    Setup = Preflight,
+    Clone = Copy,
+    Eject = Finalize,
+    Delete = Shred,
+    ShrinkDisks = Compact,
 }
