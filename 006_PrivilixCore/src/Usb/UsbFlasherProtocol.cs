@@ -30,7 +30,6 @@ public enum DiskImageKind
     DvdOnlyIso,
     Compressed,
     Unknown,
-    // A raw image read off a whole device.
     DiskImage = RawDisk,
     WholeDevice = RawDisk,
     Iso = HybridIso,
