@@ -90,8 +90,8 @@ public sealed partial class DeleteDialogViewModel : PlanDialogViewModel
         foreach (var file in plan.Files) Files.Add(file);
         SetIssues(plan.Blockers, plan.Warnings);
 
-        SummaryText = $"{plan.RemoveCount} file(s) · {ByteFormatter.Format(plan.RemoveBytes)} to remove";
-        CountsText = $"{plan.RemoveCount} removed · {plan.KeepCount} kept · {plan.Folders.Count} folder(s)";
+        SummaryText = $"{DeletePlanner.ShortName(plan.Method)} · {DeletePlanner.Standard(plan.Method)}";
+        CountsText = $"{plan.RemoveCount} file(s) · {ByteFormatter.Format(plan.RemoveBytes)} removed · {plan.KeepCount} kept";
         EstimateText = plan.Passes.Count > 0
             ? $"{plan.Passes.Count} overwrite pass(es) · {ByteFormatter.Format(plan.WriteBytes)} to write{(plan.Verify ? " · verified" : string.Empty)}"
             : plan.RemoveCount > 0 ? "Files are deleted without overwriting" : "Files stay where they are";
