@@ -63,4 +63,25 @@ public sealed class AppJoinTests
         await TorrentFixtures.WaitAsync(() => download.IsComplete);
         TorrentFixtures.AssertSameFiles(share, Path.Combine(t.Root, "dl", "share"));
     }
+    [Fact]
+    public async Task A_skipped_file_is_left_out_and_the_rest_downloads()
+    {
+        await using var t = new TorrentFixtures();
+        string share = t.Share(), folder = Path.Combine(t.Root, "dl");
+        Metainfo meta = await TorrentFixtures.CreateAsync(share, TorrentVersion.V1);
+        TorrentEngine seeder = await t.EngineAsync(), leecher = await t.EngineAsync();
+        await seeder.AddAsync(meta, t.Root);
+        TorrentSession download = await leecher.AddAsync(meta, folder);
+        // TorrentService.SetFilePriority with priority 0, as the Files tab's Skip does.
+        download.Picker.SetFilePriority(meta.Files.Single(f => f.Path[^1] == "a.bin"), 0);
+        download.AddPeer(new IPEndPoint(IPAddress.Loopback, seeder.ListenPort!.Value));
+
+        await TorrentFixtures.WaitAsync(() => download.Picker.Wanted == 0);
+        var skipped = Enumerable.Range(0, meta.PieceCount).Where(p => download.Picker.Priority(p) == 0).ToList();
+        Assert.NotEmpty(skipped);
+        Assert.All(skipped, p => Assert.False(download.Picker.Have[p]));
+        Assert.False(download.IsComplete);
+        foreach (string name in new[] { "c.txt", Path.Combine("sub", "b.bin") })
+            Assert.Equal(File.ReadAllBytes(Path.Combine(share, name)), File.ReadAllBytes(Path.Combine(folder, "share", name)));
+    }
 }
