@@ -12,6 +12,7 @@ public enum HeartbeatStatus
     LostCommunication,
     Paused,
     Disabled,
+    OkApplicationsHealthy = Ok,
 }
 
 public enum HostMode
@@ -19,6 +20,16 @@ public enum HostMode
     Live,
     ReadOnlyLimited,
     Demo,
+    // Other spellings: Managed is Live with management rights, Direct and Limited are Live without.
+    Managed = Live,
+    Direct = ReadOnlyLimited,
+    Limited = ReadOnlyLimited,
+    Production = Live,
+    Recovery = ReadOnlyLimited,
+    // The demo host: sample VMs driven by their own timers, without a console to connect to.
+    Sample = Demo,
+    Mock = Demo,
+    HyperVOnMac = Demo,
 }
 
 public enum ReplicationHealth
@@ -47,6 +58,7 @@ public enum ReplicationState
     FailbackInProgress,
     FailbackComplete,
     Unknown,
+    NotApplicable = Disabled,
 }
 
 public enum SwitchType
@@ -71,6 +83,7 @@ public enum VhdType
     Fixed,
     Dynamic,
     Differencing,
+    Child = Differencing,
 }
 
 public enum VmGeneration
@@ -78,6 +91,7 @@ public enum VmGeneration
     Unknown,
     Generation1,
     Generation2,
+    Second = Generation2,
 }
 
 /// <summary>
@@ -90,6 +104,7 @@ public enum VmHealth
     Ok = 5,
     MajorFailure = 20,
     CriticalFailure = 25,
+    Critical = CriticalFailure,
 }
 
 /// <summary>
@@ -120,6 +135,14 @@ public enum VmState
     ForceReboot = 32782,
     Hibernated = 32783,
     ComponentServicing = 32784,
+    // Other spellings for the same raw state codes.
+    ShuttingDown = Stopping,
+    Resetting = Reset,
+    FastSuspending = FastSaving,
+    FastPaused = FastSaved,
+    // A state Hyper-V reports only as Other, such as a crashed or critical VM.
+    Crashed = Other,
+    Critical = Other,
 }
 
 /// <summary>
@@ -134,4 +157,7 @@ public enum VmStateRequest
     Pause = 4,
     Resume = 5,
     Reset = 6,
+    /// <summary>Discards a saved machine's memory state, leaving it Off.</summary>
+    DeleteSavedState = 7,
+    Shutdown = ShutDown,
 }
