@@ -19,6 +19,13 @@ public enum JobKind
     ArchiveVm,
     UsbCopy,
     RestoreVm,
+    /// <summary>A VM's storage moved to another folder or drive.</summary>
+    Move,
+    // The app's spellings for the kinds above.
+    Clone = CloneVm,
+    Delete = DeleteVm,
+    Archive = ArchiveVm,
+    Restore = RestoreVm,
 }
 
 /// <summary>
@@ -40,4 +47,37 @@ public enum JobPhase
     Compress,
     Extract,
     Finalize,
+    /// <summary>Names are scrubbed and the erased files deleted.</summary>
+    Shred,
+    Failed,
+    Cancelled,
+    /// <summary>Work already done is being undone after a failure.</summary>
+    Compensating,
+    // Other spellings the job runners use for the phases above.
+    Resolving = Queued,
+    Planning = Preflight,
+    Preparing = Preflight,
+    Examining = Preflight,
+    Validating = Preflight,
+    Scanning = Preflight,
+    ExportingConfig = Preflight,
+    Copying = Copy,
+    CopyingDisk = Copy,
+    Verifying = Verify,
+    VerifyingDisk = Verify,
+    ImportingConfig = Register,
+    Configuring = Register,
+    Completed = Done,
+    Unregistering = Unregister,
+    Erasing = Erase,
+    Overwriting = Erase,
+    Deleting = Shred,
+    CleaningUp = Cleanup,
+    Compacting = Compact,
+    Writing = Compress,
+    Extracting = Extract,
+    Finalizing = Finalize,
+    Finalising = Finalize,
+    Switching = Finalize,
+    Complete = Done,
 }
