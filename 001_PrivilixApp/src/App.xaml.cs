@@ -136,6 +136,7 @@ public partial class App : Application
         services.AddSingleton<TorrentService>();
         services.AddSingleton<NavigationService>();
         services.AddSingleton<ThemeService>();
+        services.AddTransient<SettingsViewModel>();
 
         services.AddSingleton<ShellViewModel>();
         // The VM list and the torrent list keep their state between pages.

@@ -6,7 +6,6 @@ using Microsoft.UI.Xaml;
 using static System.Environment;
 using Windows.UI.ApplicationSettings;
 using System.Linq.Expressions;
-using Privilix.Contracts.Services;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Microsoft.UI.Xaml.Markup;
