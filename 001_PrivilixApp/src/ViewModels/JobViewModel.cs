@@ -421,7 +421,7 @@ public sealed partial class JobViewModel : ObservableObject
         ArgumentNullException.ThrowIfNull(result);
 
         ArchiveResult = result;
-        CompressedBytes = result.CompressedBytes;
+        CompressedBytes = result.ArchiveBytes;
         // Keeps the larger count, so a value already reported during progress is never lowered by
         // the result.
         Reconnects = Math.Max(Reconnects, result.Reconnects);
@@ -431,18 +431,18 @@ public sealed partial class JobViewModel : ObservableObject
         Refresh();
 
         // The share of the VM's size that the archive takes up.
-        var kept = TotalBytes > 0 ? (double)result.CompressedBytes / TotalBytes : result.Ratio;
+        var kept = TotalBytes > 0 ? (double)result.ArchiveBytes / TotalBytes : result.Ratio;
         ResultMessage = $"{result.VmName} is packed into {Path.GetFileName(result.Path)}: {ByteFormatter.Format(TotalBytes)} → " +
-                        $"{ByteFormatter.Format(result.CompressedBytes)} ({kept:P0} of the VM)" +
+                        $"{ByteFormatter.Format(result.ArchiveBytes)} ({kept:P0} of the VM)" +
                         (result.Verified ? ", read back and verified." : ".") +
-                        (result.CompactedBytes > 0
-                            ? $" Compaction reclaimed {ByteFormatter.Format(result.CompactedBytes)} of that before compressing."
+                        (result.CompactionSavedBytes > 0
+                            ? $" Compaction reclaimed {ByteFormatter.Format(result.CompactionSavedBytes)} of that before compressing."
                             : string.Empty);
-        Stat1Value = ByteFormatter.Format(result.CompressedBytes);
+        Stat1Value = ByteFormatter.Format(result.ArchiveBytes);
         Stat1Label = $"archive · {kept:P0} of the VM";
         // Clamped at zero so an archive larger than its input shows 0 rather than a negative
         // saving.
-        Stat2Value = ByteFormatter.Format(Math.Max(0, TotalBytes - result.CompressedBytes));
+        Stat2Value = ByteFormatter.Format(Math.Max(0, TotalBytes - result.ArchiveBytes));
         Stat2Label = "smaller than the VM";
         Stat3Value = ElapsedText;
         Stat3Label = result.Verified ? "verified · every chunk" : "not verified";
@@ -472,7 +472,7 @@ public sealed partial class JobViewModel : ObservableObject
                             ? $" The drive disconnected {result.Reconnects} time(s); the copy resumed each time without starting over."
                             : string.Empty) +
                         (result.ResumedBytes > 0 ? $" {ByteFormatter.Format(result.ResumedBytes)} was resumed from an earlier run." : string.Empty) +
-                        $" {result.EjectNote}";
+                        $" {result.EjectMessage}";
         Stat1Value = ByteFormatter.Format(result.Bytes);
         Stat1Label = result.Verified ? "on the drive · verified" : "on the drive";
         // Copied from CopyAvgText, which is already fixed above, so the stat and the closing
