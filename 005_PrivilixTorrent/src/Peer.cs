@@ -32,6 +32,7 @@ internal sealed class Peer
     /// </summary>
     private DateTime _lastActivity = DateTime.UtcNow;
     private CancellationTokenSource? _cts;
+    private int _closed;
 
     /// <summary>The extension message id we assign to <c>ut_pex</c>.</summary>
     internal const int PexId = 1;
@@ -112,9 +113,13 @@ internal sealed class Peer
     public void Close()
     {
         // Stops both loops, hands this peer's outstanding requests back to the picker and removes
-        // its pieces from availability before the connection is disposed.
+        // its pieces from availability before the connection is disposed. StopAsync and
+        // AttachAsync's finally may both close the same peer: the release is repeated, since the
+        // read loop may pick again until it ends, the rest is done once.
         _cts?.Cancel();
         _session.Picker.Release(this);
+        if (Interlocked.Exchange(ref _closed, 1) != 0)
+            return;
         _session.Picker.PeerGone(_theirs);
         _connection.Dispose();
     }
