@@ -21,9 +21,10 @@ public sealed class SwarmTests
         Assert.Equal(TorrentState.Seeding, seed.State);
         await TorrentFixtures.WaitAsync(() => tracker.Peers(meta.InfoHashHex).Count == 1);
         TorrentSession download = await leecher.AddAsync(meta, Path.Combine(t.Root, "dl"));
-        await TorrentFixtures.WaitAsync(() => download.IsComplete);
+        // The session turns to Seeding just after the last piece is marked done.
+        await TorrentFixtures.WaitAsync(() => download.State == TorrentState.Seeding);
 
-        Assert.Equal(TorrentState.Seeding, download.State);
+        Assert.True(download.IsComplete);
         TorrentFixtures.AssertSameFiles(share, Path.Combine(t.Root, "dl", "share"));
         if (encryption == EncryptionMode.Required)
         {
