@@ -83,7 +83,7 @@ public partial class App : Application
         _logger.LogInformation("Starting (demo: {Demo}, page: {Page})", IsDemo, startPage);
 
         LegacyTunnelCleanup.Run(_logger);
-        MotionService.Attach(GetService<PlatformService>().License, dispatcher);
+        MotionService.Attach(GetService<PlatformService>(), dispatcher);
 
         GetService<PlatformService>().Start();
         GetService<VmInventoryService>().Start();

@@ -5,28 +5,29 @@ using Windows.UI.ViewManagement;
 namespace Privilix.App.Services;
 
 /// <summary>
-/// The motion level every animated control follows: the licence's presentation policy, lowered to
+/// The motion level every animated control follows: the presentation policy (licence or update check), lowered to
 /// Minimal when Windows has animations switched off. Changes are raised on the UI thread.
 /// </summary>
 public static class MotionService
 {
-    private static LicenseManager? _license;
+    private static PlatformService? _platform;
 
     public static MotionLevel Level { get; private set; } = ClientPolicy.Default.Motion;
 
     public static event EventHandler? LevelChanged;
 
     /// <summary>Follows the licence's policy from now on; called once at start.</summary>
-    public static void Attach(LicenseManager license, DispatcherQueue dispatcher)
+    public static void Attach(PlatformService platform, DispatcherQueue dispatcher)
     {
-        _license = license;
-        license.PolicyChanged += (_, _) => dispatcher.TryEnqueue(Update);
+        _platform = platform;
+        platform.License.PolicyChanged += (_, _) => dispatcher.TryEnqueue(Update);
+        platform.Updates.PolicyChanged += (_, _) => dispatcher.TryEnqueue(Update);
         Update();
     }
 
     private static void Update()
     {
-        var policy = _license?.Policy ?? ClientPolicy.Default;
+        var policy = _platform?.Policy ?? ClientPolicy.Default;
         var level = policy.Effective(null, new UISettings().AnimationsEnabled);
         if (level == Level)
             return;

@@ -89,6 +89,10 @@ public sealed partial class PlatformService : ObservableObject, IDisposable
 
     public UpdateManager Updates { get; }
 
+    /// <summary>The newest presentation policy, from the licence or from an update check.</summary>
+    public ClientPolicy Policy =>
+        (Updates.Policy?.IssuedAt ?? 0) > (License.Policy?.IssuedAt ?? 0) ? Updates.Policy! : License.Policy ?? ClientPolicy.Default;
+
     /// <summary>The licensing server's host name.</summary>
     public string ServerHost { get; }
 
