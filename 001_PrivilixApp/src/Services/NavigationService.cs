@@ -4,22 +4,22 @@ namespace Privilix.App.Services;
 
 /// <summary>
 /// Moves the shell's frame between pages by key. A key may be set before the frame is attached;
-/// the shell shows it once loaded. A key whose page is not in this build is kept but not shown.
+/// the shell shows it once loaded.
 /// </summary>
 public sealed class NavigationService
 {
-    private static readonly Dictionary<string, string> Pages = new(StringComparer.OrdinalIgnoreCase)
+    private static readonly Dictionary<string, Type> Pages = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["dashboard"] = "DashboardPage",
-        ["vms"] = "VirtualMachinesPage",
-        ["jobs"] = "JobsPage",
-        ["usblab"] = "UsbLabPage",
-        ["updates"] = "UpdatesPage",
-        ["settings"] = "SettingsPage",
-        ["torrents"] = "TorrentsPage",
-        ["storage"] = "StoragePage",
-        ["atlas"] = "SystemAtlasPage",
-        ["about"] = "AboutPage",
+        ["dashboard"] = typeof(Views.DashboardPage),
+        ["vms"] = typeof(Views.VirtualMachinesPage),
+        ["jobs"] = typeof(Views.JobsPage),
+        ["usblab"] = typeof(Views.UsbLabPage),
+        ["updates"] = typeof(Views.UpdatesPage),
+        ["settings"] = typeof(Views.SettingsPage),
+        ["torrents"] = typeof(Views.TorrentsPage),
+        ["storage"] = typeof(Views.StoragePage),
+        ["atlas"] = typeof(Views.SystemAtlasPage),
+        ["about"] = typeof(Views.AboutPage),
     };
 
     private Frame? _frame;
@@ -34,11 +34,10 @@ public sealed class NavigationService
     public void NavigateTo(string key, object? parameter = null)
     {
         ArgumentException.ThrowIfNullOrEmpty(key);
-        if (!Pages.TryGetValue(key, out var name))
+        if (!Pages.TryGetValue(key, out var page))
             return;
         CurrentKey = key.ToLowerInvariant();
-        var page = typeof(NavigationService).Assembly.GetType("Privilix.App.Views." + name);
-        if (_frame is null || page is null)
+        if (_frame is null)
             return;
         // The page already on screen is not stacked again unless it is handed something new.
         if (_frame.Content?.GetType() != page || parameter is not null)
