@@ -99,21 +99,8 @@ public sealed class DemoPackageService(DemoHyperVService demo) : IArchiveService
 
     // --- inspect and restore -------------------------------------------------------
 
-    public async Task<VmPackageManifest> InspectAsync(string sourcePath, CancellationToken cancellationToken = default)
-    {
-        ArgumentNullException.ThrowIfNull(sourcePath);
-        if (Directory.Exists(sourcePath))
-        {
-            var manifest = Path.Combine(sourcePath, PackageSteps.ManifestName);
-            return File.Exists(manifest)
-                ? PackageSteps.Deserialize(await File.ReadAllBytesAsync(manifest, cancellationToken).ConfigureAwait(false))
-                : throw new FileNotFoundException("This folder is not a Privilix VM package: it has no privilix-vm.json.");
-        }
-
-        using var reader = await ParallelZipReader.OpenAsync(sourcePath, cancellationToken: cancellationToken).ConfigureAwait(false);
-        var entry = WmiPackageService.ManifestEntry(reader) ?? throw new FileNotFoundException("This archive was not made by Privilix: it has no privilix-vm.json.");
-        return PackageSteps.Deserialize(await reader.ReadAllBytesAsync(entry.Name, cancellationToken).ConfigureAwait(false));
-    }
+    public Task<VmPackageManifest> InspectAsync(string sourcePath, CancellationToken cancellationToken = default) =>
+        WmiPackageService.InspectPackageAsync(sourcePath, null, cancellationToken);
 
     public async Task<RestorePlan> PlanRestoreAsync(RestoreRequest request, CancellationToken cancellationToken = default)
     {

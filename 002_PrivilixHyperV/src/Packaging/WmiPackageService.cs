@@ -256,7 +256,11 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
     // --- inspection and restore of packages made by this program -------------------
 
     /// <inheritdoc />
-    public async Task<VmPackageManifest> InspectAsync(string sourcePath, CancellationToken cancellationToken = default)
+    public Task<VmPackageManifest> InspectAsync(string sourcePath, CancellationToken cancellationToken = default) =>
+        InspectPackageAsync(sourcePath, _logger, cancellationToken);
+
+    /// <summary>Reads the manifest of a package folder or archive; the demo provider reads packages the same way.</summary>
+    internal static async Task<VmPackageManifest> InspectPackageAsync(string sourcePath, ILogger? logger, CancellationToken cancellationToken)
     {
         ArgumentNullException.ThrowIfNull(sourcePath);
         if (Directory.Exists(sourcePath))
@@ -269,7 +273,7 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
 
         // Anything other than an existing folder is treated as an archive, so a missing path fails
         // inside the reader.
-        using var reader = await ParallelZipReader.OpenAsync(sourcePath, _logger, cancellationToken: cancellationToken).ConfigureAwait(false);
+        using var reader = await ParallelZipReader.OpenAsync(sourcePath, logger, cancellationToken: cancellationToken).ConfigureAwait(false);
         var entry = ManifestEntry(reader) ?? throw new FileNotFoundException("This archive was not made by Privilix: it has no privilix-vm.json.");
         return PackageSteps.Deserialize(await reader.ReadAllBytesAsync(entry.Name, cancellationToken).ConfigureAwait(false));
     }
@@ -480,7 +484,7 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
     }
 
     /// <summary>Finds the manifest entry whatever folder the writer rooted the archive in.</summary>
-    internal static ZipDirectoryEntry? ManifestEntry(ParallelZipReader reader) =>
+    private static ZipDirectoryEntry? ManifestEntry(ParallelZipReader reader) =>
         reader.Entries.FirstOrDefault(e => e.Name == PackageSteps.ManifestName || e.Name.EndsWith("/" + PackageSteps.ManifestName, StringComparison.OrdinalIgnoreCase));
 
 
