@@ -54,6 +54,8 @@ public sealed partial class TorrentsPage : Page
     {
         ViewModel.OrbitChanged += OnOrbitChanged;
         ViewModel.OverviewChanged += OnOverviewChanged;
+        ViewModel.MapChanged += OnMapChanged;
+        OnMapChanged(null, EventArgs.Empty);
         OpenWithService.Arrived += OnOpenWithArrived;
         // Files and links the app was opened with, queued before this page existed.
         TakeOpenWithRequests();
@@ -63,12 +65,20 @@ public sealed partial class TorrentsPage : Page
     {
         ViewModel.OrbitChanged -= OnOrbitChanged;
         ViewModel.OverviewChanged -= OnOverviewChanged;
+        ViewModel.MapChanged -= OnMapChanged;
         OpenWithService.Arrived -= OnOpenWithArrived;
     }
 
     private void OnOrbitChanged(object? sender, EventArgs e) => Orbit.SetFleet(ViewModel.OrbitNodes, ViewModel.OrbitCore);
 
     private void OnOverviewChanged(object? sender, EventArgs e) => Orbit.SetFleet(ViewModel.OverviewNodes, ViewModel.OverviewCore);
+
+    /// <summary>Shows the selected torrent's pieces.</summary>
+    private void OnMapChanged(object? sender, EventArgs e)
+    {
+        if (ViewModel.Map is { } map)
+            MapCanvas.SetMap(map);
+    }
 
     private void OnOpenWithArrived() => DispatcherQueue.TryEnqueue(TakeOpenWithRequests);
 
