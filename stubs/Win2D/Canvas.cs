@@ -69,7 +69,6 @@ public sealed class CanvasDrawingSession : IDisposable
     public void FillCircle(float x, float y, float radius, ICanvasBrush brush) { }
 
     public void DrawEllipse(Vector2 center, float radiusX, float radiusY, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
-    public void FillEllipse(Vector2 center, float radiusX, float radiusY, Color color) { }
 
     public void DrawRectangle(float x, float y, float w, float h, Color color, float strokeWidth = 1) { }
     public void DrawRectangle(float x, float y, float w, float h, ICanvasBrush brush, float strokeWidth = 1) { }

@@ -10,16 +10,12 @@ public enum CanvasLineJoin { Miter, Bevel, Round, MiterOrBevel }
 
 public enum CanvasFigureLoop { Open, Closed }
 
-public enum CanvasDashStyle { Solid, Dash, Dot, DashDot, DashDotDot }
-
 public sealed class CanvasStrokeStyle : IDisposable
 {
     public CanvasCapStyle StartCap { get; set; }
     public CanvasCapStyle EndCap { get; set; }
     public CanvasCapStyle DashCap { get; set; }
     public CanvasLineJoin LineJoin { get; set; }
-    public CanvasDashStyle DashStyle { get; set; }
-    public float DashOffset { get; set; }
     public float[] CustomDashStyle { get; set; } = [];
 
     public void Dispose()
