@@ -161,16 +161,4 @@ public sealed class UsbEngineTests : IDisposable
         using var other = Device("other.bin", 8 * MB);
         Assert.Throws<InvalidOperationException>(() => PartitionSnapshot.Restore(other, saved));
     }
-
-    [Fact]
-    public void Benchmark_measures_reads_and_writes()
-    {
-        using var device = Device("ssd.bin", 8 * MB);
-
-        var result = DeviceBenchmark.Run(device, true, new BlockMap(device.Length), Quiet, Options, testLength: TimeSpan.FromMilliseconds(50), maxBytes: 4 * MB);
-
-        Assert.True(result.SequentialReadBytesPerSecond > 0 && result.SequentialWriteBytesPerSecond > 0);
-        Assert.True(result.RandomReadIops > 0 && result.RandomWriteIops > 0);
-        Assert.False(string.IsNullOrEmpty(result.Classification));
-    }
 }

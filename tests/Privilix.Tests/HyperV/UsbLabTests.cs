@@ -101,8 +101,8 @@ public class UsbLabTests
         var ssd = Drive(tools, "DEMO-SSD");
         var result = await tools.BenchmarkAsync(new BenchmarkRequest(ssd.Root, IncludeWrites: true), new BlockMap(256 * MB, 256), new Sink<UsbToolProgress>());
 
-        Assert.True(result.SequentialReadBytesPerSecond > 0);
-        Assert.NotNull(result.SequentialWriteBytesPerSecond);
+        Assert.True(result.SequentialReadBytesPerSecond > 0 && result.SequentialWriteBytesPerSecond > 0);
+        Assert.True(result.RandomReadIops > 0 && result.RandomWriteIops > 0);
         Assert.False(string.IsNullOrEmpty(result.Classification));
     }
 }
