@@ -21,7 +21,6 @@ namespace Privilix.CopyEngine.Zip;
 public sealed class ParallelZipReader : IDisposable
 {
     private const int DefaultChunkBytes = 4 << 20;
-    private static readonly byte[] FinalBlock = [0x03, 0x00];
 
     private readonly SafeFileHandle _file;
     private readonly ILogger _logger;
@@ -203,13 +202,13 @@ public sealed class ParallelZipReader : IDisposable
     private async Task<ulong> InflateChunkAsync(ZipDirectoryEntry entry, ZipChunkInfo chunk, long dataOffset,
         Func<long, ReadOnlyMemory<byte>, CancellationToken, ValueTask>? sink, CancellationToken ct)
     {
-        var packed = ArrayPool<byte>.Shared.Rent(chunk.CompressedLength + FinalBlock.Length);
+        var packed = ArrayPool<byte>.Shared.Rent(chunk.CompressedLength + ParallelZipWriter.FinalBlock.Length);
         var plain = ArrayPool<byte>.Shared.Rent(chunk.Length);
         try
         {
             await ReadExactlyAsync(dataOffset + chunk.CompressedOffset, packed.AsMemory(0, chunk.CompressedLength), ct).ConfigureAwait(false);
-            FinalBlock.CopyTo(packed, chunk.CompressedLength);
-            using (var inflate = new DeflateStream(new MemoryStream(packed, 0, chunk.CompressedLength + FinalBlock.Length), CompressionMode.Decompress))
+            ParallelZipWriter.FinalBlock.CopyTo(packed, chunk.CompressedLength);
+            using (var inflate = new DeflateStream(new MemoryStream(packed, 0, chunk.CompressedLength + ParallelZipWriter.FinalBlock.Length), CompressionMode.Decompress))
             {
                 inflate.ReadExactly(plain, 0, chunk.Length);
             }

@@ -362,7 +362,7 @@ public sealed partial class ParallelZipWriter
         return Convert.ToHexString(XxHash128.Hash(buffer)).ToLowerInvariant();
     }
 
-    private static readonly byte[] FinalBlock = { 0x03, 0x00 };
+    internal static readonly byte[] FinalBlock = { 0x03, 0x00 };
 
     private static byte[] BuildLocalHeader(byte[] name, DateTime modified, long length)
     {
