@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Web;
 
 namespace Privilix.Stubs.Tracker;
 
@@ -81,7 +82,8 @@ public sealed class TrackerServer : IDisposable
         {
             int eq = pair.IndexOf('=');
             if (eq > 0)
-                query[pair[..eq]] = PercentDecode(pair[(eq + 1)..]);
+                // Query values are raw bytes, each one %XX unless it is unreserved.
+                query[pair[..eq]] = HttpUtility.UrlDecodeToBytes(pair[(eq + 1)..]);
         }
         string Text(string key) => query.TryGetValue(key, out byte[]? v) ? Encoding.ASCII.GetString(v) : "";
 
@@ -118,23 +120,6 @@ public sealed class TrackerServer : IDisposable
     private static byte[] Failure(string reason) => Encoding.ASCII.GetBytes($"d14:failure reason{reason.Length}:{reason}e");
 
     private static void Write(Stream s, string text) => s.Write(Encoding.ASCII.GetBytes(text));
-
-    /// <summary>Query values are raw bytes, each one %XX unless it is unreserved.</summary>
-    private static byte[] PercentDecode(string value)
-    {
-        var bytes = new List<byte>(value.Length);
-        for (int i = 0; i < value.Length; i++)
-        {
-            if (value[i] == '%' && i + 2 < value.Length && byte.TryParse(value.AsSpan(i + 1, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out byte b))
-            {
-                bytes.Add(b);
-                i += 2;
-            }
-            else
-                bytes.Add(value[i] == '+' ? (byte)' ' : (byte)value[i]);
-        }
-        return [.. bytes];
-    }
 
     public void Dispose()
     {
