@@ -150,7 +150,7 @@ internal static class RenameSupport
         sb.AppendLine("$ErrorActionPreference = 'Continue'");
         sb.AppendLine($"$vm = Get-VM -Id {Q(vmId.ToString())}");
         if (plan.MovesConfiguration)
-            sb.AppendLine($"Move-VMStorage -VM $vm -VirtualMachinePath {Q(plan.OldRoot)} -SnapshotFilePath {Q(Or(plan.OldSnapshotRoot, plan.OldRoot))} -SmartPagingFilePath {Q(Or(plan.OldSmartPagingRoot, plan.OldRoot))}");
+            sb.AppendLine($"Move-VMStorage -VM $vm -VirtualMachinePath {Q(plan.OldRoot)} -SnapshotFilePath {Q(WmiRenameService.Or(plan.OldSnapshotRoot, plan.OldRoot))} -SmartPagingFilePath {Q(WmiRenameService.Or(plan.OldSmartPagingRoot, plan.OldRoot))}");
         foreach (var disk in plan.Disks.Where(d => d.Changes))
         {
             sb.AppendLine($"if (Test-Path -LiteralPath {Q(disk.NewPath)}) {{ Move-Item -LiteralPath {Q(disk.NewPath)} -Destination {Q(disk.OldPath)} }}");
@@ -194,8 +194,6 @@ internal static class RenameSupport
         fileName.Contains(oldName, StringComparison.OrdinalIgnoreCase)
             ? fileName.Replace(oldName, newName, StringComparison.OrdinalIgnoreCase)
             : fileName;
-
-    private static string Or(string value, string fallback) => string.IsNullOrWhiteSpace(value) ? fallback : value;
 
     // Hyper-V paths use '\'; these split on either separator, so a plan reads the same on any host.
     private static string Leaf(string path) => path[(path.LastIndexOfAny(Separators) + 1)..];

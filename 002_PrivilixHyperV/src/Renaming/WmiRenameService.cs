@@ -231,7 +231,7 @@ public sealed class WmiRenameService : IRenameService
         return new RenameResult(vmId, fresh.OldName, fresh.NewName, moved, notRemoved, warnings, undoScript, sw.Elapsed);
     }
 
-    private static string Or(string value, string fallback) => string.IsNullOrWhiteSpace(value) ? fallback : value;
+    internal static string Or(string value, string fallback) => string.IsNullOrWhiteSpace(value) ? fallback : value;
 
     private static void EnsureNotInUse(string path)
     {
