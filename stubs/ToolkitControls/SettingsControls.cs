@@ -1,5 +1,5 @@
-// STAND-IN for the CommunityToolkit.WinUI settings controls (SettingsCard, SettingsExpander,
-// SettingsExpanderItem), which NuGet does not serve here. Only the members the app's XAML sets:
+// STAND-IN for the CommunityToolkit.WinUI settings controls (SettingsCard, SettingsExpander),
+// which NuGet does not serve here. Only the members the app's XAML sets:
 // each is a ContentControl that shows its Content and keeps Header, Description, icons,
 // alignment, IsExpanded and Items as plain properties; none draws its own chrome.
 using System.Collections.ObjectModel;
@@ -37,19 +37,6 @@ public partial class SettingsCard : ContentControl
     public IconElement? HeaderIcon { get => (IconElement?)GetValue(HeaderIconProperty); set => SetValue(HeaderIconProperty, value); }
 
     public ContentAlignment ContentAlignment { get => (ContentAlignment)GetValue(ContentAlignmentProperty); set => SetValue(ContentAlignmentProperty, value); }
-}
-
-public partial class SettingsExpanderItem : SettingsCard
-{
-    public static readonly DependencyProperty FooterProperty =
-        DependencyProperty.Register(nameof(Footer), typeof(object), typeof(SettingsExpanderItem), new PropertyMetadata(null));
-
-    public static readonly DependencyProperty IconProperty =
-        DependencyProperty.Register(nameof(Icon), typeof(IconElement), typeof(SettingsExpanderItem), new PropertyMetadata(null));
-
-    public object? Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-
-    public IconElement? Icon { get => (IconElement?)GetValue(IconProperty); set => SetValue(IconProperty, value); }
 }
 
 [ContentProperty(Name = nameof(Content))]

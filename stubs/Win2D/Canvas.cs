@@ -46,22 +46,15 @@ public sealed class CanvasDrawingSession : IDisposable
 {
     public Matrix3x2 Transform { get; set; } = Matrix3x2.Identity;
 
-    public CanvasActiveLayer CreateLayer(float opacity) => new();
-
     public CanvasActiveLayer CreateLayer(float opacity, Rect clipRectangle) => new();
-
-    public void Clear(Color color) { }
 
     public void DrawImage(ICanvasImage image) { }
 
     public void DrawLine(Vector2 point0, Vector2 point1, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
     public void DrawLine(Vector2 point0, Vector2 point1, ICanvasBrush brush, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
     public void DrawLine(float x0, float y0, float x1, float y1, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
-    public void DrawLine(float x0, float y0, float x1, float y1, ICanvasBrush brush, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
 
     public void DrawCircle(Vector2 center, float radius, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
-    public void DrawCircle(Vector2 center, float radius, ICanvasBrush brush, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
-    public void DrawCircle(float x, float y, float radius, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
 
     public void FillCircle(Vector2 center, float radius, Color color) { }
     public void FillCircle(Vector2 center, float radius, ICanvasBrush brush) { }
@@ -69,29 +62,18 @@ public sealed class CanvasDrawingSession : IDisposable
     public void FillCircle(float x, float y, float radius, ICanvasBrush brush) { }
 
     public void DrawEllipse(Vector2 center, float radiusX, float radiusY, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
-    public void FillEllipse(Vector2 center, float radiusX, float radiusY, Color color) { }
 
     public void DrawRectangle(float x, float y, float w, float h, Color color, float strokeWidth = 1) { }
-    public void DrawRectangle(float x, float y, float w, float h, ICanvasBrush brush, float strokeWidth = 1) { }
-    public void DrawRectangle(Rect rect, Color color, float strokeWidth = 1) { }
     public void FillRectangle(float x, float y, float w, float h, Color color) { }
     public void FillRectangle(float x, float y, float w, float h, ICanvasBrush brush) { }
-    public void FillRectangle(Rect rect, Color color) { }
-    public void FillRectangle(Rect rect, ICanvasBrush brush) { }
 
     public void DrawRoundedRectangle(float x, float y, float w, float h, float radiusX, float radiusY, Color color, float strokeWidth = 1) { }
-    public void DrawRoundedRectangle(Rect rect, float radiusX, float radiusY, Color color, float strokeWidth = 1) { }
-    public void FillRoundedRectangle(float x, float y, float w, float h, float radiusX, float radiusY, Color color) { }
-    public void FillRoundedRectangle(Rect rect, float radiusX, float radiusY, Color color) { }
-    public void FillRoundedRectangle(Rect rect, float radiusX, float radiusY, ICanvasBrush brush) { }
 
     public void DrawGeometry(CanvasGeometry geometry, Color color, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
     public void DrawGeometry(CanvasGeometry geometry, ICanvasBrush brush, float strokeWidth = 1, CanvasStrokeStyle? strokeStyle = null) { }
     public void FillGeometry(CanvasGeometry geometry, Color color) { }
-    public void FillGeometry(CanvasGeometry geometry, ICanvasBrush brush) { }
 
     public void DrawText(string text, float x, float y, Color color, CanvasTextFormat format) { }
-    public void DrawText(string text, Vector2 point, Color color, CanvasTextFormat format) { }
     public void DrawText(string text, Rect layoutRectangle, Color color, CanvasTextFormat format) { }
 
     public void Dispose()

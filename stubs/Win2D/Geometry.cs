@@ -10,16 +10,12 @@ public enum CanvasLineJoin { Miter, Bevel, Round, MiterOrBevel }
 
 public enum CanvasFigureLoop { Open, Closed }
 
-public enum CanvasDashStyle { Solid, Dash, Dot, DashDot, DashDotDot }
-
 public sealed class CanvasStrokeStyle : IDisposable
 {
     public CanvasCapStyle StartCap { get; set; }
     public CanvasCapStyle EndCap { get; set; }
     public CanvasCapStyle DashCap { get; set; }
     public CanvasLineJoin LineJoin { get; set; }
-    public CanvasDashStyle DashStyle { get; set; }
-    public float DashOffset { get; set; }
     public float[] CustomDashStyle { get; set; } = [];
 
     public void Dispose()
@@ -32,9 +28,7 @@ public sealed class CanvasPathBuilder : IDisposable
     public CanvasPathBuilder(ICanvasResourceCreator resourceCreator) => ArgumentNullException.ThrowIfNull(resourceCreator);
 
     public void BeginFigure(Vector2 startPoint) { }
-    public void BeginFigure(float x, float y) { }
     public void AddLine(Vector2 endPoint) { }
-    public void AddLine(float x, float y) { }
     public void AddArc(Vector2 centerPoint, float radiusX, float radiusY, float startAngle, float sweepAngle) { }
     public void EndFigure(CanvasFigureLoop figureLoop) { }
 

@@ -10,18 +10,14 @@ public enum CanvasVerticalAlignment { Top, Bottom, Center }
 
 public enum CanvasWordWrapping { Wrap, NoWrap, EmergencyBreak, WholeWord, Character }
 
-public enum CanvasTextTrimmingGranularity { None, Character, Word }
-
 public sealed class CanvasTextFormat : IDisposable
 {
     public string FontFamily { get; set; } = "Segoe UI";
     public float FontSize { get; set; } = 20;
     public FontWeight FontWeight { get; set; }
-    public FontStyle FontStyle { get; set; }
     public CanvasHorizontalAlignment HorizontalAlignment { get; set; }
     public CanvasVerticalAlignment VerticalAlignment { get; set; }
     public CanvasWordWrapping WordWrapping { get; set; }
-    public CanvasTextTrimmingGranularity TrimmingGranularity { get; set; }
 
     public void Dispose()
     {
