@@ -51,9 +51,6 @@ public partial class App : Application
     /// <summary>The main window; null until launch.</summary>
     public Window? MainWindow { get; private set; }
 
-    /// <summary>True when started with <c>--demo</c>.</summary>
-    public bool IsDemo { get; private set; }
-
     /// <summary>Resolves a registered service or view model.</summary>
     public static T GetService<T>() where T : notnull =>
         (Current._services ?? throw new InvalidOperationException("The app has not started yet."))
@@ -73,14 +70,14 @@ public partial class App : Application
             return;
         }
 
-        IsDemo = arguments.Contains("--demo", StringComparer.OrdinalIgnoreCase);
+        var demo = arguments.Contains("--demo", StringComparer.OrdinalIgnoreCase);
         var pageIndex = Array.FindIndex(arguments, a => string.Equals(a, "--page", StringComparison.OrdinalIgnoreCase));
         var startPage = pageIndex >= 0 && pageIndex + 1 < arguments.Length ? arguments[pageIndex + 1] : "dashboard";
 
         var dispatcher = DispatcherQueue.GetForCurrentThread();
-        _services = ConfigureServices(dispatcher, IsDemo);
+        _services = ConfigureServices(dispatcher, demo);
         _logger = GetService<ILoggerFactory>().CreateLogger("Privilix.App");
-        _logger.LogInformation("Starting (demo: {Demo}, page: {Page})", IsDemo, startPage);
+        _logger.LogInformation("Starting (demo: {Demo}, page: {Page})", demo, startPage);
 
         LegacyTunnelCleanup.Run(_logger);
         MotionService.Attach(GetService<PlatformService>(), dispatcher);
@@ -185,7 +182,7 @@ public partial class App : Application
         var owner = app.MainWindow is null ? nint.Zero : WindowNative.GetWindowHandle(app.MainWindow);
         // The new instance must become the main one, so this one gives up the key first.
         AppInstance.GetCurrent().UnregisterKey();
-        var result = await Elevation.RunAsync(path, "--page " + pageKey + (app.IsDemo ? " --demo" : string.Empty), owner, waitForExit: false);
+        var result = await Elevation.RunAsync(path, "--page " + pageKey + (GetService<PlatformService>().IsDemo ? " --demo" : string.Empty), owner, waitForExit: false);
         if (result.Outcome != ElevationOutcome.Succeeded)
         {
             AppInstance.FindOrRegisterForKey(InstanceKey);
