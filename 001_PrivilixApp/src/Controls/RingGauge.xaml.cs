@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
+using Privilix.App.Helpers;
 using Windows.Foundation;
 
 namespace Privilix.App.Controls;
@@ -54,7 +55,7 @@ public sealed partial class RingGauge : UserControl
         Arc.StrokeThickness = Thickness;
         if (Stroke is not null) Arc.Stroke = Stroke;
         ValueLabel.FontSize = ValueFontSize;
-        ValueLabel.Text = !string.IsNullOrEmpty(ValueText) ? ValueText : ShowPercent ? $"{Math.Round(Math.Clamp(Value, 0, 1) * 100)}%" : string.Empty;
+        ValueLabel.Text = !string.IsNullOrEmpty(ValueText) ? ValueText : ShowPercent ? Formatters.Percent(Math.Clamp(Value, 0, 1)) : string.Empty;
         LabelText.Text = Label;
         LabelText.Visibility = LabelVisibility;
         Arc.Data = ArcGeometry();
