@@ -42,7 +42,7 @@ public sealed partial class RingGauge : UserControl
 
     public double ValueFontSize => Math.Max(10, Diameter * 0.22);
 
-    public Visibility LabelVisibility => string.IsNullOrEmpty(Label) ? Visibility.Collapsed : Visibility.Visible;
+    public Visibility LabelVisibility => Formatters.VisibleIfNotEmpty(Label);
 
     private static DependencyProperty Register(string name, Type type, object? initial) =>
         DependencyProperty.Register(name, type, typeof(RingGauge), new PropertyMetadata(initial, (d, _) => ((RingGauge)d).Update()));

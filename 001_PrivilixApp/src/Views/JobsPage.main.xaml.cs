@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Animation;
+using Privilix.App.Helpers;
 using Privilix.App.Services;
 using Privilix.App.ViewModels;
 
@@ -54,7 +55,7 @@ public sealed partial class JobsPage : Page
         }
         _job = job;
         Jobs.Selected = job;
-        DoneOverlay.Visibility = job?.IsCompleted == true ? Visibility.Visible : Visibility.Collapsed;
+        DoneOverlay.Visibility = Formatters.VisibleIf(job?.IsCompleted == true);
         Spark.Clear();
         if (job is null) return;
         foreach (var sample in job.Samples) Spark.Add(sample.Gbps);

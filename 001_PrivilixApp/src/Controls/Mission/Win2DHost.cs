@@ -1,8 +1,8 @@
 using Microsoft.Graphics.Canvas;
 using Microsoft.Graphics.Canvas.UI.Xaml;
 using Microsoft.UI.Dispatching;
-using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Privilix.App.Helpers;
 using Privilix.App.Services;
 using Privilix.Licensing;
 using Windows.Foundation;
@@ -70,7 +70,7 @@ public abstract class Win2DHost : UserControl
     {
         var animating = IsAnimating;
         if (HideWhenStill)
-            _canvas.Visibility = animating ? Visibility.Visible : Visibility.Collapsed;
+            _canvas.Visibility = Formatters.VisibleIf(animating);
         var rate = animating ? _fps : StillFramesPerSecond;
         _timer.Stop();
         if (rate > 0)
