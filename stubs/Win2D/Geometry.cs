@@ -28,9 +28,7 @@ public sealed class CanvasPathBuilder : IDisposable
     public CanvasPathBuilder(ICanvasResourceCreator resourceCreator) => ArgumentNullException.ThrowIfNull(resourceCreator);
 
     public void BeginFigure(Vector2 startPoint) { }
-    public void BeginFigure(float x, float y) { }
     public void AddLine(Vector2 endPoint) { }
-    public void AddLine(float x, float y) { }
     public void AddArc(Vector2 centerPoint, float radiusX, float radiusY, float startAngle, float sweepAngle) { }
     public void EndFigure(CanvasFigureLoop figureLoop) { }
 
