@@ -32,7 +32,8 @@ public sealed partial class UsbLabPage : Page
             // subscribed never raise PropertyChanged here.
             MapCanvas.SetMap(ViewModel.Map);
             Gauge.Mode = ViewModel.GaugeMode;
-            ((Storyboard)AdminBanner.Resources["AdminPulse"]).Begin();
+            // The banner pulses only when it shows, that is when drives can't be reached without elevation.
+            if (ViewModel.NeedsElevation) ((Storyboard)AdminBanner.Resources["AdminPulse"]).Begin();
         };
         // The pulse repeats forever, so it is stopped when the page leaves the tree and started
         // again on the next Loaded.

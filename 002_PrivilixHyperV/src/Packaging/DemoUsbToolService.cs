@@ -467,7 +467,7 @@ public sealed class DemoUsbToolService : IUsbToolService, IDisposable
 
     private string Snapshot(FileBlockDevice device, string root)
         => PartitionSnapshot.Save(device, Path.Combine(_folder, "Reports"),
-            $"usb-demo-{root.Replace(":", string.Empty, StringComparison.Ordinal).TrimEnd('\\')}-{DateTime.Now:yyyyMMdd-HHmmss}");
+            $"usb-demo-{string.Concat(root.Where(char.IsLetterOrDigit))}-{DateTime.Now:yyyyMMdd-HHmmss}");
 
     private void Update(string root, Func<UsbDrive, UsbDrive> change)
     {

@@ -67,6 +67,9 @@ public class UsbLabTests
         Assert.True(formatted.UsedOwnFat32Formatter);
         Assert.Equal("FAT32", tools.ListDrives().Single(d => d.Root == formatted.Root).FileSystem);
         Assert.NotNull(formatted.SnapshotPath);
+        // The blank disk's root is \\.\PhysicalDrive4: its snapshot still lies directly in the Reports folder, on Windows too.
+        Assert.Equal("Reports", Path.GetFileName(Path.GetDirectoryName(formatted.SnapshotPath)));
+        Assert.Equal(-1, Path.GetFileName(formatted.SnapshotPath)!.IndexOfAny(@"\/:*?""<>|".ToCharArray()));
 
         var restored = await tools.RestorePartitionTableAsync(formatted.Root, formatted.SnapshotPath!);
         Assert.Contains("written back", restored);
