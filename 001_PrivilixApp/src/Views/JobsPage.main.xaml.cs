@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
@@ -19,14 +20,30 @@ public sealed partial class JobsPage : Page
 {
     private JobViewModel? _job;
     private Storyboard? _arrow;
+    private readonly DispatcherQueueTimer _clock;
 
     public JobsPage()
     {
         Jobs = App.GetService<JobService>();
         InitializeComponent();
         Jobs.PropertyChanged += OnJobsPropertyChanged;
-        Loaded += (_, _) => StartArrow();
-        Unloaded += (_, _) => _arrow?.Stop();
+        // The jobs' elapsed clocks run while the page shows, also while a job is paused or waits.
+        _clock = DispatcherQueue.CreateTimer();
+        _clock.Interval = TimeSpan.FromSeconds(1);
+        _clock.Tick += (_, _) =>
+        {
+            foreach (var job in Jobs.Jobs) job.Tick();
+        };
+        Loaded += (_, _) =>
+        {
+            StartArrow();
+            _clock.Start();
+        };
+        Unloaded += (_, _) =>
+        {
+            _arrow?.Stop();
+            _clock.Stop();
+        };
         Watch(Jobs.Selected ?? Jobs.Jobs.FirstOrDefault());
     }
 

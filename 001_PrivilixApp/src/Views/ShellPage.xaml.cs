@@ -133,8 +133,9 @@ public sealed partial class ShellPage : Page
             .OfType<NavigationViewItem>()
             .FirstOrDefault(i => string.Equals(i.Tag as string, key, StringComparison.OrdinalIgnoreCase));
         // Setting SelectedItem raises SelectionChanged, which navigates again. Assigning only on a
-        // change stops the loop.
-        if (match is not null && Nav.SelectedItem != match)
+        // change stops the loop. A page without an entry clears the selection, so any entry can be
+        // clicked again.
+        if (Nav.SelectedItem != match)
         {
             Nav.SelectedItem = match;
         }
