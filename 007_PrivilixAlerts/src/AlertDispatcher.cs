@@ -27,6 +27,8 @@ public sealed class AlertDispatcher
     private TaskCompletionSource _wake = new(TaskCreationOptions.RunContinuationsAsynchronously);
     private string? _lastError;
     private DateTimeOffset? _lastErrorAt;
+    /// <summary>The chats whose last delivery failed; the last error stays while any of them is left.</summary>
+    private readonly HashSet<string> _failing = [];
 
     /// <param name="settings">Read on every call, so a saved change applies at once.</param>
     /// <param name="apiBase">The Bot API base; null keeps <see cref="TelegramClient.DefaultBase"/>.</param>
@@ -209,8 +211,12 @@ public sealed class AlertDispatcher
                 item.Status = OutboxStatus.Sent;
                 item.SentAt = now;
                 item.LastError = null;
-                _lastError = null;
-                _lastErrorAt = null;
+                _failing.Remove(item.ChatId);
+                if (_failing.Count == 0)
+                {
+                    _lastError = null;
+                    _lastErrorAt = null;
+                }
                 return;
             case TelegramOutcome.Migrated when result.MigratedTo is { } to:
                 Migrate(item.ChatId, to);
@@ -228,6 +234,7 @@ public sealed class AlertDispatcher
                 break;
         }
         item.LastError = result.Error;
+        _failing.Add(item.ChatId);
         _lastError = result.Error;
         _lastErrorAt = now;
         _logger.LogWarning("Alert {Event} to chat {Chat} not delivered ({Outcome}): {Error}",

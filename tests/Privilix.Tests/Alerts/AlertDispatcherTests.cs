@@ -182,7 +182,8 @@ public sealed class AlertDispatcherTests : IDisposable
     [Fact]
     public async Task RefusedChatFailsVisiblyAndCanBeRetried()
     {
-        _settings = _settings with { Destinations = [new AlertDestination { ChatId = "555", Title = "Nobody" }] };
+        // The working chat is sent after the refused one; the refusal's reason stays until that chat gets its alert.
+        _settings = _settings with { Destinations = [new AlertDestination { ChatId = "555", Title = "Nobody" }, .. _settings.Destinations] };
         var dispatcher = Dispatcher();
         AlertDeliveryStatus? status = null;
         dispatcher.StatusChanged += (_, s) => status = s;
@@ -194,7 +195,8 @@ public sealed class AlertDispatcherTests : IDisposable
         _api.ChatWrites(555, "private", "Nobody", "/start");
         Assert.Equal(1, await dispatcher.RetryFailedAsync(CancellationToken.None));
         await dispatcher.ProcessOnceAsync(CancellationToken.None);
-        Assert.Equal(555, Assert.Single(_api.Messages).ChatId);
+        Assert.Equal([1001L, 555L], _api.Messages.Select(m => m.ChatId));
+        Assert.Null(status.LastError);
     }
 
     public void Dispose()

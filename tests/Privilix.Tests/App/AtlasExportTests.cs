@@ -14,12 +14,14 @@ public sealed class AtlasExportTests
         TakenAt = DateTimeOffset.UtcNow.AddDays(-2),
         MachineName = "HOST",
         Disks = [new AtlasDisk { Number = 0, Model = "NVMe A", SerialNumber = "SN-0000-1234", SizeBytes = 1L << 40 }],
+        Network = [new AtlasNetworkAdapter { Name = "Ethernet", MacAddress = "020000AABB01" }],
     };
 
     private static readonly AtlasSnapshot Current = Baseline with
     {
         TakenAt = DateTimeOffset.UtcNow,
         Disks = [.. Baseline.Disks, new AtlasDisk { Number = 1, Model = "SATA B", SerialNumber = "SN-9999-5678", SizeBytes = 1L << 39 }],
+        Network = [new AtlasNetworkAdapter { Name = "Ethernet", MacAddress = "020000AABB02" }],
     };
 
     [Fact]
@@ -31,6 +33,10 @@ public sealed class AtlasExportTests
         Assert.True(authentic);
         Assert.Equal(2, snapshot!.Disks.Count);
         Assert.DoesNotContain("SN-9999-5678", html);
+        // The MAC change is named, its old and new values are not.
+        Assert.Contains("MAC address changed", html);
+        Assert.DoesNotContain("AABB01", html);
+        Assert.DoesNotContain("AABB02", html);
         Assert.Contains("SATA B", html);
         Assert.False(AtlasReport.Verify(html.Replace("SATA B", "SATA C")).Authentic);
     }
