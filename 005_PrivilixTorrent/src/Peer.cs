@@ -506,6 +506,16 @@ internal sealed class Peer
         catch (Exception ex) when (ex is IOException or ObjectDisposedException) { }
     }
 
+    /// <summary>
+    /// Re-evaluates interest after a file priority change, which no message from the peer reports.
+    /// Errors from a closing connection are swallowed, as in SetChokedAsync.
+    /// </summary>
+    public async Task RefreshInterestAsync(CancellationToken ct)
+    {
+        try { await UpdateInterestAsync(ct).ConfigureAwait(false); }
+        catch (Exception ex) when (ex is IOException or ObjectDisposedException or OperationCanceledException) { }
+    }
+
     private async Task WriterGuardAsync(CancellationToken ct)
     {
         try { await WriterLoopAsync(ct).ConfigureAwait(false); }

@@ -87,6 +87,19 @@ public sealed class TorrentSession : IAsyncDisposable
         _known.TryAdd(endPoint, DateTime.UtcNow);
     }
 
+    /// <summary>
+    /// Sets one file's priority (0 = skip). The connected peers re-evaluate their interest at once;
+    /// otherwise only their next Have or Bitfield would request a file set back from skip.
+    /// </summary>
+    public void SetFilePriority(TorrentFile file, int priority)
+    {
+        Picker.SetFilePriority(file, priority);
+        // Not awaited, as the caller may be a UI thread; PeerConnection's send lock keeps these
+        // writes apart from the peer's own.
+        foreach (Peer p in _peers.Values)
+            _ = p.RefreshInterestAsync(_cts?.Token ?? CancellationToken.None);
+    }
+
     public TorrentStatus Status
     {
         get

@@ -195,7 +195,7 @@ public sealed class TorrentService : IAsyncDisposable
     {
         // An index outside the file list is ignored, with nothing changed or saved.
         if (fileIndex < 0 || fileIndex >= session.Meta.Files.Count) return;
-        session.Picker.SetFilePriority(session.Meta.Files[fileIndex], priority);
+        session.SetFilePriority(session.Meta.Files[fileIndex], priority);
         Update(session, s => s with
         {
             Skipped = priority == 0

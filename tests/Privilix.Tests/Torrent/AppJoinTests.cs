@@ -73,7 +73,7 @@ public sealed class AppJoinTests
         await seeder.AddAsync(meta, t.Root);
         TorrentSession download = await leecher.AddAsync(meta, folder);
         // TorrentService.SetFilePriority with priority 0, as the Files tab's Skip does.
-        download.Picker.SetFilePriority(meta.Files.Single(f => f.Path[^1] == "a.bin"), 0);
+        download.SetFilePriority(meta.Files.Single(f => f.Path[^1] == "a.bin"), 0);
         download.AddPeer(new IPEndPoint(IPAddress.Loopback, seeder.ListenPort!.Value));
 
         await TorrentFixtures.WaitAsync(() => download.Picker.Wanted == 0);
