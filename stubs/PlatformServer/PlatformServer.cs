@@ -1,5 +1,5 @@
-// STAND-IN, not the product's server. A small HTTP server on 127.0.0.1 (a free port) for
-// Platform:BaseUrl in tests and local runs:
+// STAND-IN, not the product's server. A small HTTP server on 127.0.0.1 (a free port, or the one
+// given) for Platform:BaseUrl in tests and local runs (Program.cs starts it on its own):
 // - licence calls always refuse: trial start answers TrialUsed, activation InvalidKey,
 //   heartbeat InvalidToken, deactivation Ok. It never makes or signs a licence token.
 // - update check and download are a small working replacement: the newest package in a folder
@@ -19,16 +19,18 @@ namespace Privilix.Stubs;
 public sealed class PlatformServer : IAsyncDisposable
 {
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
-    private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+    private readonly TcpListener _listener;
     private readonly CancellationTokenSource _stop = new();
     private readonly ECDsa _manifestKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
     private readonly string? _updateFolder;
     private readonly Task _loop;
 
     /// <param name="updateFolder">Folder of update packages named "&lt;version&gt;.msi"; null serves none.</param>
-    public PlatformServer(string? updateFolder = null)
+    /// <param name="port">The port on 127.0.0.1; 0 takes a free one.</param>
+    public PlatformServer(string? updateFolder = null, int port = 0)
     {
         _updateFolder = updateFolder;
+        _listener = new(IPAddress.Loopback, port);
         _listener.Start();
         BaseUrl = $"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}/";
         ManifestKey = TrustedKey.FromPem(_manifestKey.ExportSubjectPublicKeyInfoPem());

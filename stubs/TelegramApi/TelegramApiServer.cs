@@ -46,6 +46,9 @@ public sealed partial class TelegramApiServer : IDisposable
     /// <summary>What <c>Alerts:TelegramApi</c> is set to.</summary>
     public Uri BaseAddress { get; }
 
+    /// <summary>Raised for each message the bot sends.</summary>
+    public event Action<SentMessage>? Sent;
+
     public IReadOnlyList<SentMessage> Messages
     {
         get { lock (_gate) return [.. _sent]; }
@@ -170,6 +173,7 @@ public sealed partial class TelegramApiServer : IDisposable
         var message = new SentMessage(_nextMessageId++, chatId, text, parseMode, thread,
             parameters["disable_notification"]?.ToString() is "true" or "True");
         _sent.Add(message);
+        Sent?.Invoke(message);
         return Ok(new JsonObject { ["message_id"] = message.MessageId, ["date"] = Now(), ["chat"] = chat.DeepClone(), ["text"] = text });
     }
 
