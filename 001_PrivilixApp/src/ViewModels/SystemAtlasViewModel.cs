@@ -390,8 +390,7 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
         var changes = AtlasDiff.Compare(Baseline.Snapshot, Current);
         Replace(Changes, changes.Select(c => new AtlasChangeRow(
             c.Section.ToUpperInvariant(),
-            ShowSerials || !(c.Field.Contains("Serial", StringComparison.Ordinal) || c.Field.Contains("MAC", StringComparison.Ordinal))
-                ? c.Summary : $"{c.Item} · {c.Field} changed",
+            c.Shown(ShowSerials),
             c.Kind switch { AtlasChangeKind.Added => "g", AtlasChangeKind.Removed => "r", _ => "b" },
             c.Kind switch { AtlasChangeKind.Added => "\uE710", AtlasChangeKind.Removed => "\uE738", _ => "\uE70F" })));
         var since = DateTimeOffset.Now - Baseline.Snapshot.TakenAt;

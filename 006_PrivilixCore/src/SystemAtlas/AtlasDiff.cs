@@ -41,6 +41,11 @@ public sealed record AtlasChange(AtlasChangeKind Kind, string Section, string It
         AtlasChangeKind.Removed => $"{Item}: {(Field.Length == 0 ? "removed" : $"{Field} was {Before}")}",
         _ => $"{Item} · {Field}: {Before} → {After}",
     };
+
+    /// <summary>The summary; masked, a serial or MAC change names only its field.</summary>
+    public string Shown(bool unmask) =>
+        unmask || !(Field.Contains("Serial", StringComparison.Ordinal) || Field.Contains("MAC", StringComparison.Ordinal))
+            ? Summary : $"{Item} · {Field} changed";
 }
 
 /// <summary>Compares two Atlas snapshots into the list of what changed between them.</summary>

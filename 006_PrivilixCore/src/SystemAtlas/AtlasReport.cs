@@ -102,10 +102,7 @@ public static class AtlasReport
                 foreach (var c in changes)
                 {
                     var cls = c.Kind == AtlasChangeKind.Added ? "add" : c.Kind == AtlasChangeKind.Removed ? "rem" : string.Empty;
-                    // Masked, a serial or MAC change names only the field, as the page shows it.
-                    var text = unmask || !(c.Field.Contains("Serial", StringComparison.Ordinal) || c.Field.Contains("MAC", StringComparison.Ordinal))
-                        ? c.Summary : $"{c.Item} · {c.Field} changed";
-                    b.Append($"<tr><th>{Html(c.Section)}</th><td class=\"{cls}\">{Html(text)}</td></tr>");
+                    b.Append($"<tr><th>{Html(c.Section)}</th><td class=\"{cls}\">{Html(c.Shown(unmask))}</td></tr>");
                 }
                 b.Append("</table>");
             }
