@@ -64,7 +64,7 @@ public sealed class AppJoinTests
         TorrentFixtures.AssertSameFiles(share, Path.Combine(t.Root, "dl", "share"));
     }
     [Fact]
-    public async Task A_skipped_file_is_left_out_and_the_rest_downloads()
+    public async Task A_skipped_file_is_left_out_and_the_rest_downloads_then_set_back_to_normal_it_arrives()
     {
         await using var t = new TorrentFixtures();
         string share = t.Share(), folder = Path.Combine(t.Root, "dl");
@@ -73,7 +73,8 @@ public sealed class AppJoinTests
         await seeder.AddAsync(meta, t.Root);
         TorrentSession download = await leecher.AddAsync(meta, folder);
         // TorrentService.SetFilePriority with priority 0, as the Files tab's Skip does.
-        download.SetFilePriority(meta.Files.Single(f => f.Path[^1] == "a.bin"), 0);
+        TorrentFile file = meta.Files.Single(f => f.Path[^1] == "a.bin");
+        download.SetFilePriority(file, 0);
         download.AddPeer(new IPEndPoint(IPAddress.Loopback, seeder.ListenPort!.Value));
 
         await TorrentFixtures.WaitAsync(() => download.Picker.Wanted == 0);
@@ -83,5 +84,10 @@ public sealed class AppJoinTests
         Assert.False(download.IsComplete);
         foreach (string name in new[] { "c.txt", Path.Combine("sub", "b.bin") })
             Assert.Equal(File.ReadAllBytes(Path.Combine(share, name)), File.ReadAllBytes(Path.Combine(folder, "share", name)));
+
+        // Normal again once the rest is in, as the Files tab's Normal does: the peer is asked for it.
+        download.SetFilePriority(file, 1);
+        await TorrentFixtures.WaitAsync(() => download.IsComplete);
+        TorrentFixtures.AssertSameFiles(share, Path.Combine(folder, "share"));
     }
 }

@@ -54,26 +54,6 @@ public sealed class SwarmTests
     }
 
     [Fact]
-    public async Task A_skipped_file_set_back_to_normal_after_the_rest_arrived_downloads()
-    {
-        await using var t = new TorrentFixtures();
-        string share = t.Share();
-        Metainfo meta = await TorrentFixtures.CreateAsync(share, TorrentVersion.V1);
-        TorrentEngine seeder = await t.EngineAsync(), leecher = await t.EngineAsync();
-        await seeder.AddAsync(meta, t.Root);
-        TorrentSession download = await leecher.AddAsync(meta, Path.Combine(t.Root, "dl"));
-        TorrentFile skipped = meta.Files.Single(f => f.Path[^1] == "a.bin");
-        // TorrentService.SetFilePriority: Skip before the first peer, Normal once the rest is in.
-        download.SetFilePriority(skipped, 0);
-        download.AddPeer(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, seeder.ListenPort!.Value));
-        await TorrentFixtures.WaitAsync(() => download.Picker.Wanted == 0);
-        download.SetFilePriority(skipped, 1);
-
-        await TorrentFixtures.WaitAsync(() => download.IsComplete);
-        TorrentFixtures.AssertSameFiles(share, Path.Combine(t.Root, "dl", "share"));
-    }
-
-    [Fact]
     public async Task A_seeder_that_requires_encryption_refuses_a_plain_peer()
     {
         await using var t = new TorrentFixtures();
