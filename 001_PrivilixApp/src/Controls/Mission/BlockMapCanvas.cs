@@ -108,13 +108,14 @@ public sealed class BlockMapCanvas : Win2DHost
             ds.FillRectangle(x + cell0 / 2, y + cell0 / 2, cell - cell0, cell - cell0, color);
         }
         // The frontier: the live edge of the work — the clone's cursor made visible.
-        if (states is not null && _frontier >= 0 && _frontier < total)
+        var frontierIndex = _frontier;
+        if (states is not null && frontierIndex >= 0 && frontierIndex < total)
         {
-            var fc = _frontier % cols;
-            var fr = _frontier / cols;
+            var fc = frontierIndex % cols;
+            var fr = frontierIndex / cols;
             var fx = ox + fc * cell + cell / 2;
             var fy = oy + fr * cell + cell / 2;
-            var state = states[_frontier];
+            var state = states[frontierIndex];
             var amber = state == CellState.Error ? Hud.Red
                 : state == CellState.Read || state == CellState.RepairedRead ? Hud.Blue
                 : Hud.Indigo;
