@@ -361,13 +361,16 @@ public sealed partial class JobService : ObservableObject
     {
         if (job.ResultVmId is { } id)
         {
-            // The id is tried first and the name second, ignoring case. With no ResultVmId the
-            // method returns null even if a VM with a matching name exists.
-            return _inventory.Items.FirstOrDefault(i => i.Id == id)
-                ?? _inventory.Items.FirstOrDefault(i => i.Name.Equals(job.ResultVmName, StringComparison.OrdinalIgnoreCase));
+            // The id is tried first and the name second, ignoring case. With no ResultVmId only
+            // the name is tried.
+            var byId = _inventory.Items.FirstOrDefault(i => i.Id == id);
+            if (byId is not null)
+            {
+                return byId;
+            }
         }
 
-        return null;
+        return _inventory.Items.FirstOrDefault(i => i.Name.Equals(job.ResultVmName, StringComparison.OrdinalIgnoreCase));
     }
 
     // --- Archive -------------------------------------------------------------
