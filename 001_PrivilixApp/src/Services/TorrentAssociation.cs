@@ -69,7 +69,7 @@ public static class TorrentAssociation
                 ext.CreateSubKey("OpenWithProgids")!.SetValue(ProgId, Array.Empty<byte>(), RegistryValueKind.None);
                 // An existing non-empty class default is left in place, so repeating the call
                 // never overrides another program's claim.
-                if (ext.GetValue(string.Empty) is not string current || current.Length == 0)
+                if (ClassDefault(".torrent") is not string current || current.Length == 0)
                     ext.SetValue(string.Empty, ProgId);
                 ext.SetValue("Content Type", "application/x-bittorrent");
             }
@@ -79,7 +79,7 @@ public static class TorrentAssociation
             using (var magnet = classes.OpenSubKey("magnet", true) ?? classes.CreateSubKey("magnet")!)
             {
                 // A missing command and an empty one both count as unclaimed.
-                var current = magnet.OpenSubKey(@"shell\open\command")?.GetValue(string.Empty) as string;
+                var current = Registry.ClassesRoot.OpenSubKey(@"magnet\shell\open\command")?.GetValue(string.Empty) as string;
                 // Ownership is recognised by the executable name appearing in the command,
                 // ignoring case.
                 if (current is null or { Length: 0 } || current.Contains("Privilix.exe", StringComparison.OrdinalIgnoreCase))
