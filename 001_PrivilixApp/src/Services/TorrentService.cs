@@ -91,22 +91,25 @@ public sealed class TorrentService : IAsyncDisposable
             _engine.StateChanged += OnEngineState;
             _engine.DownloadLimit.BytesPerSecond = Settings.DownloadLimit;
             _engine.UploadLimit.BytesPerSecond = Settings.UploadLimit;
+            // Records are loaded before the start, so a failed start does not leave the next
+            // SaveList writing an empty list over them.
+            foreach (var saved in LoadList()) _saved[saved.InfoHash] = saved;
 
             await _engine.StartAsync();
 
-            // Restore what was downloading before. Paused torrents are not started.
+            // Restore what was downloading before. Paused torrents are added but kept stopped.
             foreach (var saved in LoadList().OrderBy(s => s.Order).ThenBy(s => s.Added))
             {
                 // Every record is kept, including paused ones and ones whose .torrent file is
                 // gone, so the next SaveList does not drop them.
                 _saved[saved.InfoHash] = saved;
-                if (saved.Paused) continue;
                 if (!File.Exists(saved.TorrentPath)) continue;
                 try
                 {
                     var meta = Metainfo.Parse(await File.ReadAllBytesAsync(saved.TorrentPath));
                     var session = await _engine.AddAsync(meta, saved.Folder);
                     Watch(session);
+                    if (saved.Paused && session is not null) await session.StopAsync();
                 }
                 catch (Exception ex) when (ex is IOException or MetainfoException or BencodeException)
                 {
@@ -283,6 +286,13 @@ public sealed class TorrentService : IAsyncDisposable
             .ToList();
         var changed = false;
 
+        // A paused torrent that the engine brought up again, as it does when the VPN comes back, is stopped.
+        foreach (var session in sessions.Where(s => _saved.GetValueOrDefault(s.Meta.InfoHashHex) is { Paused: true } && s.State != TorrentState.Stopped))
+        {
+            await session.StopAsync();
+            changed = true;
+        }
+
         // Queue: downloading torrents get slots in order; the rest wait in line.
         var slots = Settings.MaxActiveDownloads <= 0 ? int.MaxValue : Settings.MaxActiveDownloads;
         foreach (var (session, _) in ordered)
@@ -417,8 +427,10 @@ public sealed class TorrentService : IAsyncDisposable
             Anonymous = Settings.Anonymous,
             Resolver = engine.ResolveAsync,
         };
-        // A client of its own for this lookup only, disposed when the lookup ends.
-        using var http = new HttpClient();
+        // The engine's own client, so the lookup's HTTP traffic leaves the way tracker traffic does;
+        // only when the engine has none is a client made for this lookup, disposed when it ends.
+        using var own = engine.Http is null ? new HttpClient() : null;
+        var http = engine.Http ?? own!;
         return await MetadataExchange.ResolveMagnetAsync(link, options, http, link.Peers, progress,
             _logger, ct);
     }
