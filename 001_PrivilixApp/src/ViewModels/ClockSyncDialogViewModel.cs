@@ -224,7 +224,7 @@ public sealed partial class ClockSyncDialogViewModel : ObservableObject
 
         // The selection is copied before the first await, so which rows run is fixed at this
         // point. They run one at a time.
-        foreach (ClockSyncRow row in Rows.Where(r => r.IsSelected).ToList())
+        foreach (ClockSyncRow row in Rows.Where(r => r.IsSelected && r.CanRun).ToList())
         {
             row.RowState = ClockSyncRowState.Active;
             row.Detail = "Working…";
