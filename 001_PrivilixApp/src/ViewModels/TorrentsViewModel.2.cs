@@ -867,7 +867,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
         }
         // With nothing selected, every torrent's peers around the whole library's rate, every
         // OTHER tick: a node array replaced wholesale is enough for an overview.
-        if (Selected == null && _tick % 2 == 0)
+        if (Selected == null && _tick++ % 2 == 0)
         {
             List<PeerInfo> all = readings.SelectMany(x => x.status.PeerList).ToList();
             // The floor of 1 avoids dividing by zero when every peer is idle. Rates of 300 and 100
@@ -881,7 +881,6 @@ public sealed partial class TorrentsViewModel : ObservableObject
             // gives 25.
             OverviewCore = Math.Round(Math.Min(100, (down + up) / 1e6 * 100));
             OverviewChanged?.Invoke(this, EventArgs.Empty);
-            _tick++;
         }
         // A selected item with no reading this pass, for example one just removed, is skipped.
         if (Selected is { } selected && readings.FirstOrDefault(x => ReferenceEquals(x.item, selected)) is { item: TorrentItemViewModel current } pair)
