@@ -137,6 +137,7 @@ public sealed partial class UsbCopyDialogViewModel : PlanDialogViewModel
         }
 
         IsFormatting = true;
+        OnPropertyChanged(nameof(CanStart));
         try
         {
             await _jobs.FormatUsbAsync(drive.Root, "exFAT", label);
