@@ -225,7 +225,7 @@ public sealed partial class VirtualMachinesViewModel : ObservableObject
         Checkpoints.Clear();
         Disks.Clear();
         OnPropertyChanged(nameof(SelectedDiskBytes));
-        if (item == null) return;
+        if (item == null) { IsLoadingDetails = false; return; }
 
         var cts = _detailCts = new CancellationTokenSource();
         IsLoadingDetails = true;
