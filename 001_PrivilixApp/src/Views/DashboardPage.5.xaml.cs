@@ -22,7 +22,7 @@ public sealed partial class DashboardPage : Page
     public static bool LegacyVpnPending { get; set; }
     public static string LegacyVpnMessage { get; set; } = "";
 
-    public string AcceleratorText => $"{ViewModel.Gpus.Count} CPU" + Formatters.Countable(ViewModel.Gpus.Count, "chip", "chips");
+    public string AcceleratorText => $"{ViewModel.Gpus.Count} GPU" + Formatters.Countable(ViewModel.Gpus.Count, "chip", "chips");
 
     public static string JobsText(int activeCount) => activeCount <= 0 ? "Idle" : $"{activeCount} running";
     public static SolidColorBrush JobBrush(int activeCount) => activeCount > 0 ? Formatters.Brush(0xFFC9A227) : Formatters.Brush(0xFF272A2F);
@@ -112,6 +112,9 @@ public sealed partial class DashboardPage : Page
         // page's dispatcher. Bindings.Update() re-reads every compiled binding, which is how the
         // computed Metrics properties below, which raise no change events of their own, get
         // redrawn.
-        Metrics.PropertyChanged += (_, _) => DispatcherQueue.TryEnqueue(() => Bindings.Update());
+        Loaded += (_, _) => Metrics.PropertyChanged += OnMetricsChanged;
+        Unloaded += (_, _) => Metrics.PropertyChanged -= OnMetricsChanged;
     }
+
+    private void OnMetricsChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) => DispatcherQueue.TryEnqueue(() => Bindings.Update());
 }
