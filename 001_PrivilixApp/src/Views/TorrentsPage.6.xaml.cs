@@ -97,7 +97,6 @@ public sealed partial class TorrentsPage : Page
 
     private void RelockRetryButton_Click(object sender, RoutedEventArgs e)
     {
-        App.Services.AppLockService.InsecureFallback = true;
         ViewModel.RefreshRelock();
     }
 
