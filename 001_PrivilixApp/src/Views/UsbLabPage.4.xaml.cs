@@ -149,7 +149,7 @@ public sealed partial class UsbLabPage : Page
         // null result or a null RecoveryKeyHex ends the handler without showing the dialog.
         _ = ViewModel.UnlockBackupAsync(ViewModel.ResetPlainPassword);
         if (!ViewModel.ResetHasBackup
-            || await ViewModel.WaitForUnlockAsync() is null or { RecoveryKeyHex: null })
+            || await ViewModel.WaitForUnlockAsync() is not { RecoveryKeyHex: { } key })
         {
             return;
         }
@@ -157,7 +157,7 @@ public sealed partial class UsbLabPage : Page
         {
             XamlRoot = XamlRoot,
             Title = "Your recovery code",
-            Content = "Set a new password first (Step 2), back up your build, and tap Create the bootable USB — the code changes then.",
+            Content = $"{key}\n\nSet a new password first (Step 2), back up your build, and tap Create the bootable USB — the code changes then.",
             CloseButtonText = "OK",
         }.ShowAsync();
     }
@@ -224,6 +224,7 @@ public sealed partial class UsbLabPage : Page
                 ? "erases every file on it — the drive's build backup would come with it"
                 : "erases every file on it";
         }
+        ViewModel.SelectedDrive = drive;
         if (!await ConfirmTypedAsync(operation, consequence))
         {
             return;
@@ -344,7 +345,7 @@ public sealed partial class UsbLabPage : Page
                     : "erases every file on it";
                 AddIntent(flyout, $"Reformat drive {drive.DriveLetter}",
                     () => ViewModel.FormatDriveAsync(drive), backupNote,
-                    confirm: () => ConfirmTypedAsync("Format", backupNote));
+                    confirm: () => { ViewModel.SelectedDrive = drive; return ConfirmTypedAsync("Format", backupNote); });
             }
 
             // The backup-removal entry needs a drive that holds a backup and is not the system
@@ -359,7 +360,7 @@ public sealed partial class UsbLabPage : Page
                 : "removes the build backup AND erases every file on it";
             AddIntent(flyout, $"Remove backup from drive {drive.DriveLetter}",
                 () => ViewModel.WipeDriveAsync(drive), wipeNote,
-                confirm: () => ConfirmTypedAsync("Remove backup from", wipeNote));
+                confirm: () => { ViewModel.SelectedDrive = drive; return ConfirmTypedAsync("Remove backup from", wipeNote); });
         }
 
         flyout.ShowAt((FrameworkElement)sender);
