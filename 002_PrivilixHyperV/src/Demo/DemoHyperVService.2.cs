@@ -425,9 +425,14 @@ public sealed class DemoHyperVService : IHyperVService
         // have run in between.
         foreach (var id in runningIds)
         {
-            VmState state;
-            lock (_gate) state = _vms[id].State;
-            Publish(id, state, state);
+            lock (_gate)
+            {
+                // The VM may have been removed since the drift update; skip it then.
+                if (_vms.TryGetValue(id, out var current))
+                {
+                    Publish(id, current.State, current.State);
+                }
+            }
         }
     }
 
