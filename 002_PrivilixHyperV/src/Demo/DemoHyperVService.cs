@@ -498,9 +498,18 @@ public sealed class DemoHyperVService : IHyperVService, IDisposable
         }
         foreach (var id in changed)
         {
-            VmState state;
-            lock (_gate) state = _vms[id].State;
-            Publish(id, state, state);
+            // The machine may have been removed since it was collected, so it is looked up once and
+            // skipped if gone; the change is built from that same record.
+            VirtualMachine vm;
+            List<Channel<VmStateChange>> subscribers;
+            lock (_gate)
+            {
+                if (!_vms.TryGetValue(id, out vm!)) continue;
+                subscribers = _subscribers.ToList();
+            }
+            var change = new VmStateChange(id, vm.Name, vm.State, vm.State, vm.Health, DateTimeOffset.Now);
+            foreach (var channel in subscribers)
+                channel.Writer.TryWrite(change);
         }
     }
 
