@@ -41,7 +41,7 @@ internal sealed class VmImporter {
 
         // Snapshot configurations are exported with the definition, but runtime state and disks
         // are not; the disks are copied separately and attached later by ConfigurePlanned.
-        settings["CopySnapshotConfiguration"] = (byte)1;
+        settings["CopySnapshotConfiguration"] = (byte)0;
         settings["CopyVmRuntimeInformation"] = false;
         settings["CopyVmStorage"] = false;
         // Without a subdirectory the definition lands directly in exportDirectory, where the

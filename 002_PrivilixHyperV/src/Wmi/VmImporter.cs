@@ -48,7 +48,7 @@ internal sealed class VmImporter
                                        "Hyper-V did not provide export settings for this virtual machine.");
 
         // Configuration and snapshot configuration only.
-        exportSettings["CopySnapshotConfiguration"] = (byte)1;
+        exportSettings["CopySnapshotConfiguration"] = (byte)0;
         exportSettings["CopyVmRuntimeInformation"] = false;
         exportSettings["CopyVmStorage"] = false;
         exportSettings["CreateVmExportSubdirectory"] = false;
