@@ -95,8 +95,17 @@ public sealed class FileCopyEngine
                     written.Add(items[i].Destination);
                     // Every file is copied and hashed first; verification runs in a second pass,
                     // after all copies exist.
-                    hashes[i] = await CopyFileAsync(items[i], lengths[i], buffers, state, pause, cancellationToken)
-                        .ConfigureAwait(false);
+                    try
+                    {
+                        hashes[i] = await CopyFileAsync(items[i], lengths[i], buffers, state, pause, cancellationToken)
+                            .ConfigureAwait(false);
+                    }
+                    catch (IOException ex) when (ex.HResult == 17 || (ex.HResult & 0xFFFF) == 80) // EEXIST, ERROR_FILE_EXISTS
+                    {
+                        // The create-new open found a file this call did not write, so it is not removed.
+                        written.RemoveAt(written.Count - 1);
+                        throw;
+                    }
                     _logger.LogInformation("Copied {Source} -> {Destination} ({Bytes} bytes, xxh128 {Hash})",
                         items[i].Source, items[i].Destination, lengths[i], hashes[i]);
                 }

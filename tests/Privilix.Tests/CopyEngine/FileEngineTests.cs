@@ -50,6 +50,19 @@ public sealed class FileEngineTests : IDisposable
 
         Assert.False(File.Exists(fresh));
         Assert.Equal(10, new FileInfo(taken).Length);
+
+        // A destination that another program makes while the copy runs is left to it.
+        var pause = new Privilix.Core.Jobs.PauseController();
+        pause.Pause();
+        var late = Path.Combine(_dir, "late.bin");
+        var copy = new FileCopyEngine().CopyAsync([new CopyItem(a, fresh), new CopyItem(b, late)], pause: pause);
+        while (!File.Exists(fresh)) await Task.Delay(10);
+        File.WriteAllBytes(late, [1, 2, 3]);
+        pause.Resume();
+
+        await Assert.ThrowsAsync<IOException>(() => copy);
+        Assert.False(File.Exists(fresh));
+        Assert.Equal([1, 2, 3], File.ReadAllBytes(late));
     }
 
     [Fact]
