@@ -127,7 +127,7 @@ public static class DeviceBenchmark
         }
 
         // Forced so the final state is always reported.
-        pacer.Advance(0, UsbToolStage.Recovery, "Benchmark complete", force: true);
+        pacer.Advance(0, UsbToolStage.Done, "Benchmark complete", force: true);
         return new BenchmarkResult(seqRead, seqWrite, randRead, randWrite, p50, p99,
             Classify(seqRead, randRead), total.Elapsed);
     }
