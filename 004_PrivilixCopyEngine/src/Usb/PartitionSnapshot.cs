@@ -79,8 +79,8 @@ public static class PartitionSnapshot
 
         using var head = new AlignedBuffer(headTake);
         using var tail = new AlignedBuffer(Math.Max(tailTake, 4096));
-        reader.Read(head.GetSpan().Slice(0, headTake));
-        reader.Read(tail.GetSpan().Slice(0, tailTake));
+        reader.BaseStream.ReadExactly(head.GetSpan().Slice(0, headTake));
+        reader.BaseStream.ReadExactly(tail.GetSpan().Slice(0, tailTake));
         // The head is written before the tail, and the flush follows both.
         device.Write(0, head.GetSpan().Slice(0, headTake));
         device.Write(tailStart, tail.GetSpan().Slice(0, tailTake));

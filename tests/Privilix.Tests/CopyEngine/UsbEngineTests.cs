@@ -160,5 +160,11 @@ public sealed class UsbEngineTests : IDisposable
         Assert.Equal(content, ReadAll(device));
         using var other = Device("other.bin", 8 * MB);
         Assert.Throws<InvalidOperationException>(() => PartitionSnapshot.Restore(other, saved));
+
+        // A snapshot cut short writes nothing.
+        using (var file = File.Open(saved, FileMode.Open)) file.SetLength(file.Length - 4096);
+        device.Write(0, new byte[MB]);
+        Assert.Throws<EndOfStreamException>(() => PartitionSnapshot.Restore(device, saved));
+        Assert.Equal(new byte[MB], ReadAll(device)[..(int)MB]);
     }
 }
