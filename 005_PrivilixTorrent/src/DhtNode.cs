@@ -75,6 +75,9 @@ public sealed partial class DhtNode : IDisposable
     /// <summary>Keeps the last lookup's nodes so announce_peer goes where get_peers got its tokens.</summary>
     private readonly System.Collections.Concurrent.ConcurrentDictionary<string,List<(Node Node,byte[] Token)>> _lastLookup = new(StringComparer.Ordinal);
 
+    /// <summary>When each hash's entry in <see cref="_lastLookup"/> was taken, so stale tokens are not reused.</summary>
+    private readonly System.Collections.Concurrent.ConcurrentDictionary<string,DateTime> _lastLookupAt = new(StringComparer.Ordinal);
+
     private List<IPEndPoint> _saved = [];
 
     /// <summary>Skips the well-known bootstrap routers.</summary>
@@ -121,6 +124,7 @@ public sealed partial class DhtNode : IDisposable
         // Keeps the responders and their tokens for AnnounceAsync, replacing the previous lookup
         // for this hash.
         _lastLookup[Key(infoHash)] = closest;
+        _lastLookupAt[Key(infoHash)] = DateTime.UtcNow;
         return found.ToList();
     }
 
@@ -128,7 +132,9 @@ public sealed partial class DhtNode : IDisposable
     public async Task AnnounceAsync(byte[] infoHash, int port, CancellationToken ct)
     {
         ArgumentNullException.ThrowIfNull(infoHash);
-        if (!_lastLookup.TryGetValue(Key(infoHash), out var closest) || closest.Count == 0)
+        // Tokens are only sure to last one secret rotation, so an older lookup is done again.
+        if (!_lastLookup.TryGetValue(Key(infoHash), out var closest) || closest.Count == 0 ||
+            !_lastLookupAt.TryGetValue(Key(infoHash), out var lookedUp) || DateTime.UtcNow - lookedUp > TimeSpan.FromMinutes(5))
         {
             await GetPeersAsync(infoHash, ct).ConfigureAwait(false);
             _lastLookup.TryGetValue(Key(infoHash), out closest);
