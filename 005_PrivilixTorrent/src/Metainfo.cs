@@ -347,7 +347,7 @@ public sealed class Metainfo
                         if (length < 0 || length > long.MaxValue - offset - pieceLength)
                             throw new MetainfoException($"A file's length {length} is not usable.");
                         byte[]? root = child.Bytes("pieces root");
-                        files.Add(new(SafePath([CleanName(name), .. path]), length, offset, root, false));
+                        files.Add(new(SafePath(path.Count == 1 && path[0] == name && tree.Items.Count() == 1 ? [name] : [CleanName(name), .. path]), length, offset, root, false));
                         // Rounds the span up to whole pieces, so every v2 file starts on a piece
                         // boundary. With a piece length of 16384, a 40000-byte file takes 3 pieces
                         // and moves the offset by 49152. An empty file does not move it.
