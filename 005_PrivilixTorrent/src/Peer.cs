@@ -259,7 +259,7 @@ internal sealed class Peer
                 // A peer is not entitled to a block we do not have, or more than 128 KiB of it.
                 if (block.Length <= 0 || block.Length > 131072 ||
                     block.Piece < 0 || block.Piece >= _session.Meta.PieceCount ||
-                    block.Offset < 0 || block.Offset + block.Length > _session.Meta.PieceSize(block.Piece) ||
+                    block.Offset < 0 || (long)block.Offset + block.Length > _session.Meta.PieceSize(block.Piece) ||
                     !_session.Picker.Have[block.Piece])
                     throw new PeerException("A request for a block we do not have or that is not valid.");
 
