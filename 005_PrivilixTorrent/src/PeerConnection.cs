@@ -65,7 +65,7 @@ public sealed class PeerConnection : IDisposable
     /// Connects to a peer and does the handshake.
     ///
     /// With encryption on, tries an encrypted connection first; if that fails at the socket
-    /// level, tries a plain one.
+    /// level and encryption is only preferred, tries a plain one.
     /// </summary>
     public static Task<PeerConnection> ConnectAsync(
         IPEndPoint peer,
@@ -92,7 +92,7 @@ public sealed class PeerConnection : IDisposable
                 return await ConnectOnceAsync(peer, infoHash, ourId, bindTo, timeout, encrypted: true, allowPlain: encryption != EncryptionMode.Required, ct)
                     .ConfigureAwait(false);
             }
-            catch (SocketException)
+            catch (SocketException) when (encryption != EncryptionMode.Required)
             {
                 // The encrypted attempt never reached a peer at all, so a plain one may still
                 // get through.
