@@ -45,9 +45,9 @@ public sealed class RateLimiter
             var now = Environment.TickCount64;
             var elapsed = (now - _lastTicks) / 1000.0;
             _lastTicks = now;
-            // The bucket holds at most one second of traffic. Example: at 1000 B/s, 0.5 s idle
-            // adds 500 tokens, capped at 1000.
-            _tokens = Math.Min(limit, _tokens + elapsed * limit);
+            // The bucket holds at most one second of traffic, or one request if that is larger.
+            // Example: at 1000 B/s, 0.5 s idle adds 500 tokens, capped at 1000.
+            _tokens = Math.Min(Math.Max(limit, bytes), _tokens + elapsed * limit);
             if (_tokens >= bytes)
             {
                 // Nothing is consumed on a shortfall. WaitAsync simply calls again after the

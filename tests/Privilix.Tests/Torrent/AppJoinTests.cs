@@ -63,6 +63,16 @@ public sealed class AppJoinTests
         await TorrentFixtures.WaitAsync(() => download.IsComplete);
         TorrentFixtures.AssertSameFiles(share, Path.Combine(t.Root, "dl", "share"));
     }
+
+    [Fact]
+    public async Task A_limit_below_one_block_still_lets_each_block_through()
+    {
+        // TorrentService.SetLimits takes any bytes per second; a block is 16 KiB.
+        var limit = new RateLimiter(10_000);
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        await limit.WaitAsync(16_384, cts.Token);
+    }
+
     [Fact]
     public async Task A_skipped_file_is_left_out_and_the_rest_downloads_then_set_back_to_normal_it_arrives()
     {
