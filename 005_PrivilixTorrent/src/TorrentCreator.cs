@@ -106,9 +106,8 @@ public static class TorrentCreator
             }
 
             info["pieces"] = new BString(await HashV1Async(v1Files, pieceLength, progress, ct).ConfigureAwait(false));
-            // Only a single-file v1-only torrent uses a top-level "length". Folders and hybrids
-            // always get a files list.
-            if (isDir || v2)
+            // A single file uses a top-level "length". Folders always get a files list.
+            if (isDir)
             {
                 BList files = new();
                 foreach (var f in v1Files)

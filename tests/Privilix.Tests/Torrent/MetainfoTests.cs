@@ -32,6 +32,22 @@ public sealed class MetainfoTests
 
     private static string P(params string[] parts) => Path.Combine(parts);
 
+    [Theory]
+    [InlineData(TorrentVersion.V2)]
+    [InlineData(TorrentVersion.Hybrid)]
+    public async Task A_torrent_made_from_one_file_holds_that_file_alone_where_it_lies(TorrentVersion version)
+    {
+        await using var t = new TorrentFixtures();
+        string file = Path.Combine(t.Share(), "a.bin");
+        Metainfo meta = await TorrentFixtures.CreateAsync(file, version);
+
+        Assert.False(meta.IsMultiFile);
+        Assert.Equal([("a.bin", 100_000L)], meta.Files.Select(f => (f.RelativePath, f.Length)));
+        // TorrentService.CreateTorrentAsync seeds it from the file's own folder.
+        using var storage = new TorrentStorage(meta, Path.GetDirectoryName(file)!);
+        Assert.True(storage.VerifyAll().IsComplete);
+    }
+
     [Fact]
     public void Damaged_metainfo_is_refused()
     {
