@@ -143,7 +143,15 @@ public sealed class TorrentEngine : IAsyncDisposable
         // closed.
         _watch?.Dispose();
         _watch = null;
-        await CloseAsync().ConfigureAwait(false);
+        await _gate.WaitAsync().ConfigureAwait(false);
+        try
+        {
+            await CloseAsync().ConfigureAwait(false);
+        }
+        finally
+        {
+            _gate.Release();
+        }
         // Cancellation comes after the close, so sessions are disposed through CloseAsync rather
         // than cut off mid-start.
         _cts.Cancel();
@@ -159,6 +167,11 @@ public sealed class TorrentEngine : IAsyncDisposable
         var entry = new Entry(meta, downloadFolder);
         // Find looks torrents up by Convert.ToHexStringLower, so this key must be the same
         // lowercase hex form. Adding the same info hash again replaces the entry.
+        if (_torrents.TryRemove(meta.InfoHashHex, out var old) && old.Session is { } oldSession)
+        {
+            old.Session = null;
+            await oldSession.DisposeAsync().ConfigureAwait(false);
+        }
         _torrents[meta.InfoHashHex] = entry;
         if (_state == EngineState.Running)
         {
@@ -236,6 +249,10 @@ public sealed class TorrentEngine : IAsyncDisposable
         await _gate.WaitAsync().ConfigureAwait(false);
         try
         {
+            if (_watch is null)
+            {
+                return;   // The engine was stopped while this change waited.
+            }
             if (info is { Up: true })
             {
                 // If the same address is reported again while running, it must not cost a
@@ -271,6 +288,8 @@ public sealed class TorrentEngine : IAsyncDisposable
         catch (Exception ex) when (ex is IOException or SocketException or InvalidOperationException)
         {
             _log.LogError(ex, "Tunnel change failed");
+            await CloseAsync().ConfigureAwait(false);
+            SetState(EngineState.WaitingForVpn);
         }
         finally
         {
@@ -463,8 +482,9 @@ public sealed class TorrentEngine : IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         await StopAsync().ConfigureAwait(false);
-        // The gate is disposed only after StopAsync has disposed the watch, so no handler can
-        // still be waiting on it.
+        // The gate is disposed only after StopAsync has disposed the watch and any handler already
+        // holding or awaiting it has finished.
+        await _gate.WaitAsync().ConfigureAwait(false);
         _gate.Dispose();
     }
 
