@@ -126,14 +126,27 @@ public sealed class TorrentSession : IAsyncDisposable
     /// <summary>Checks the data, announces and starts talking to peers.</summary>
     public async Task StartAsync(CancellationToken ct = default)
     {
-        // A second start while running does nothing. StopAsync clears _main, so the session can be
-        // started again.
-        if (_main is not null)
+        // A second start while starting or running does nothing. StopAsync clears _cts, so the
+        // session can be started again.
+        if (_cts is not null)
             return;
-        _cts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        CancellationTokenSource cts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+        _cts = cts;
         _state = TorrentState.Checking;
         // The check runs on the thread pool, so a caller on a UI thread is not blocked.
-        await Task.Run(() => LoadOrCheck(_cts.Token), _cts.Token).ConfigureAwait(false);
+        try
+        {
+            await Task.Run(() => LoadOrCheck(cts.Token), cts.Token).ConfigureAwait(false);
+        }
+        catch
+        {
+            if (ReferenceEquals(_cts, cts))
+            {
+                _cts = null;
+                cts.Dispose();
+            }
+            throw;
+        }
         _state = IsComplete ? TorrentState.Seeding : TorrentState.Downloading;
         if (IsComplete)
             Storage.ReopenReadOnly();
