@@ -3,19 +3,19 @@ using System.Text.Json.Serialization;
 namespace Privilix.Licensing;
 
 /// <summary>
-/// The presentation policy (<i>product edition</i>, §5.2, ADR 022): how the client looks and moves. It is part of the
+/// The presentation policy (<i>product edition</i>): how the client looks and moves. It is part of the
 /// token's customer payload, so a purchase or a renewal changes the presentation without touching the app.
 /// </summary>
 /// <remarks>
 /// <para>
 /// This is the <b>second, independent</b> dimension next to the <see cref="Features"/> gates and deliberately its own
-/// record rather than <c>Token.Features</c>: <c>Features</c> is an unordered capability <i>set</i> (§3.1, decision 7),
+/// record rather than <c>Token.Features</c>: <c>Features</c> is an unordered capability <i>set</i>,
 /// whereas this is an exact-fit struct where an <b>absent</b> field falls back to <see cref="Default"/> — Showcase,
 /// the user's own motion choice, honouring the OS switch. So a token minted before this
 /// field existed, and the unsigned fallback, both keep today's behaviour exactly.
 /// </para>
 /// <para>
-/// <see cref="Effective"/> is the rule that makes it <i>policy, not decoration</i> (ADR 022): the operating system's
+/// <see cref="Effective"/> is the rule that makes it <i>policy, not decoration</i>: the operating system's
 /// reduced-motion setting and the signed customer policy are an AND, and the customer's floor wins when neither lowers
 /// the bar. An imposed visual language therefore still steps down when the person should not see it.
 /// </para>
@@ -32,7 +32,7 @@ public sealed record ClientPolicy
     [JsonPropertyName("motion"), JsonConverter(typeof(JsonStringEnumConverter<MotionLevel>))]
     public MotionLevel Motion { get; init; } = MotionLevel.Showcase;
 
-    /// <summary>The visual language, for an organisation that standardises one (§5.2, ADR 022).</summary>
+    /// <summary>The visual language, for an organisation that standardises one.</summary>
     [JsonPropertyName("theme"), JsonConverter(typeof(JsonStringEnumConverter<VisualTheme>))]
     public VisualTheme Theme { get; init; }
 
@@ -45,7 +45,7 @@ public sealed record ClientPolicy
 
     /// <summary>
     /// Whether the operating system's reduced-motion preference and the system switch for animations are honoured,
-    /// which is an accessibility duty (§5.2).
+    /// which is an accessibility duty.
     /// </summary>
     [JsonPropertyName("os")]
     public bool HonourOsReducedMotion { get; init; } = true;
@@ -57,9 +57,9 @@ public sealed record ClientPolicy
     [JsonPropertyName("v")]
     public int Version { get; init; }
 
-    /// <summary>The clock of a superseding policy issue — unix seconds — <b>in policy use only</b> (ADR 022 Amendment 4).</summary>
+    /// <summary>The clock of a superseding policy issue — unix seconds — <b>in policy use only</b>.</summary>
     /// <remarks>
-    /// Zero means an issue minted before this field existed, and is dominated by any issue that names one. Nothing in it is secret (§6.4).
+    /// Zero means an issue minted before this field existed, and is dominated by any issue that names one. Nothing in it is secret.
     /// </remarks>
     [JsonPropertyName("iat")]
     public long IssuedAt { get; init; }
@@ -74,10 +74,10 @@ public sealed record ClientPolicy
         // here, the highest level, so a user's choice can only ever lower it.
         var level = Motion;
 
-        // The customer's ceiling wins, and the user's choice cannot exceed it (§5.2).
+        // The customer's ceiling wins, and the user's choice cannot exceed it.
         if (UserMayLower && userChoice is { } chosen && chosen < level) level = chosen;
 
-        // Accessibility is policy's floor too (ADR 022): a motion-averse person keeps curation whatever was purchased.
+        // Accessibility is policy's floor too: a motion-averse person keeps curation whatever was purchased.
         if (HonourOsReducedMotion && !osAnimationsEnabled) level = MotionLevel.Minimal;
 
         // The result never exceeds Motion. When the OS switch is honoured and animations are off,
@@ -88,7 +88,7 @@ public sealed record ClientPolicy
 
     /// <summary>
     /// The settings labels every client reaches the levels through, so the Settings pages and the margin tray draw
-    /// the same names from one place (§5.4) rather than each carrying a copy of the mapping.
+    /// the same names from one place rather than each carrying a copy of the mapping.
     /// </summary>
     public static string Describe(VisualTheme theme) => theme == VisualTheme.Atlas ? "Atlas — enterprise" : "Mission Control — HUD";
 
