@@ -3,7 +3,7 @@ namespace Privilix.Alerts;
 /// <summary>
 /// The events the platform knows about.
 /// </summary>
-/// <remarks>Key is part of the API contract; rename one only together with the panel and the settings (§30.2).</remarks>
+/// <remarks>Key is part of the API contract; rename one only together with the panel and the settings.</remarks>
 public static class AlertCatalog
 {
     /// <summary>Event categories: the panel groups the events by this, keep the texts stable.</summary>

@@ -4,7 +4,7 @@ namespace Privilix.Alerts;
 
 /// <summary>
 /// What the queue looks like now: how many messages wait, and whether the last delivery worked
-/// (§30.7: "a failed delivery is visible, never silently swallowed").
+/// (a failed delivery is visible, never silently swallowed).
 /// </summary>
 public sealed record AlertDeliveryStatus(
     int Pending,
