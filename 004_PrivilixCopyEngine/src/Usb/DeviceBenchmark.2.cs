@@ -69,7 +69,7 @@ public static class DeviceBenchmark
         // Random read.
         var latencies = new List<double>();
         sw.Restart();
-        var at2 = 0;
+        var readOps = 0;
         while (sw.Elapsed < randomSpan)
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -79,18 +79,18 @@ public static class DeviceBenchmark
             var opStart = sw.Elapsed;
             device.Read(offset, small.GetSpan());
             latencies.Add((sw.Elapsed - opStart).TotalMilliseconds);
-            at2++;
+            readOps++;
             // Updating the map and progress only every 64 operations keeps the reporting cost out
             // of the latency being measured.
-            if ((at2 & 0x3F) == 0)
+            if ((readOps & 0x3F) == 0)
             {
                 map.Mark(offset, randomAlign, CellState.Good);
                 // The fraction has the first phase complete plus the elapsed share of the time
                 // budget. Example: halfway through with 4 phases gives 0.25 + 0.125.
-                pacer.Say(UsbToolStage.Benchmarking, $"Random 4 KiB reads · {at2 / sw.Elapsed.TotalSeconds:0} IOPS", 1.0 / phases + sw.Elapsed.TotalSeconds / randomSpan.TotalSeconds / phases);
+                pacer.Say(UsbToolStage.Benchmarking, $"Random 4 KiB reads · {readOps / sw.Elapsed.TotalSeconds:0} IOPS", 1.0 / phases + sw.Elapsed.TotalSeconds / randomSpan.TotalSeconds / phases);
             }
         }
-        var readIops = at2 / Math.Max(sw.Elapsed.TotalSeconds, 0.001);
+        var readIops = readOps / Math.Max(sw.Elapsed.TotalSeconds, 0.001);
         latencies.Sort();
 
         double? seqWrite = null, randWrite = null;
@@ -113,7 +113,7 @@ public static class DeviceBenchmark
 
             // Random write.
             sw.Restart();
-            var at3 = 0;
+            var writeOps = 0;
             while (sw.Elapsed < randomSpan)
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -122,16 +122,16 @@ public static class DeviceBenchmark
                 var offset = random.NextInt64(0, Math.Max(1, seqTotal / randomAlign)) * randomAlign;
                 Privilix.CopyEngine.Erase.ErasePatternGenerator.Fill(small.GetSpan(), offset, ErasePattern.PseudorandomStream, key);
                 device.Write(offset, small.GetSpan());
-                at3++;
-                if ((at3 & 0x3F) == 0)
+                writeOps++;
+                if ((writeOps & 0x3F) == 0)
                 {
-                    pacer.Say(UsbToolStage.Benchmarking, $"Random 4 KiB writes · {at3 / sw.Elapsed.TotalSeconds:0} IOPS", 3.0 / phases + sw.Elapsed.TotalSeconds / randomSpan.TotalSeconds / phases);
+                    pacer.Say(UsbToolStage.Benchmarking, $"Random 4 KiB writes · {writeOps / sw.Elapsed.TotalSeconds:0} IOPS", 3.0 / phases + sw.Elapsed.TotalSeconds / randomSpan.TotalSeconds / phases);
                 }
             }
             // The final flush is inside the timed span, so the write IOPS include any cached
             // writes still being drained.
             device.Flush();
-            randWrite = at3 / Math.Max(sw.Elapsed.TotalSeconds, 0.001);
+            randWrite = writeOps / Math.Max(sw.Elapsed.TotalSeconds, 0.001);
         }
 
         pacer.Advance(0, UsbToolStage.Done, "Benchmark complete", force: true);
