@@ -93,11 +93,11 @@ public static class Mse
         // One write: HASH('req1', S), the masked torrent hash, then the encrypted payload and IA.
         await raw.WriteAsync(Concat(Hash("req1", secret), keyed, payload, initial), ct).ConfigureAwait(false);
 
-        var raw2 = new byte[8];
-        decrypt.Clone().Process(raw2);   // encrypt the VC at a copy, so the stream's own keystream is untouched
+        var encryptedVc = new byte[8];
+        decrypt.Clone().Process(encryptedVc);   // encrypt the VC at a copy, so the stream's own keystream is untouched
         var buffered = new PrefixedStream(raw);
         // Up to 512 bytes of PadB precede the encrypted VC, hence a window of MaxPad + 8.
-        await buffered.SyncAsync(raw2, MaxPad + 8, ct).ConfigureAwait(false);
+        await buffered.SyncAsync(encryptedVc, MaxPad + 8, ct).ConfigureAwait(false);
         // The VC bytes were matched, not decrypted, so the live keystream is moved past them here.
         decrypt.Skip(8);
 
