@@ -399,7 +399,7 @@ public sealed partial class DhtNode : IDisposable
             }
             case "announce_peer":
             {
-                var ann = args.Bytes("info_hash") ?? throw new DhtException("no info_hash");
+                var hash = args.Bytes("info_hash") ?? throw new DhtException("no info_hash");
                 // A missing token becomes empty, which never equals a 4-byte token.
                 var token = args.Bytes("token") ?? [];
                 if (!token.AsSpan().SequenceEqual(Token(from.Address, _secret)) &&
@@ -416,7 +416,7 @@ public sealed partial class DhtNode : IDisposable
                     await SendErrorAsync(from, t, 203, "bad port", ct).ConfigureAwait(false);
                     return;
                 }
-                var peers = _peers.GetOrAdd(Key(ann), _ => new System.Collections.Concurrent.ConcurrentDictionary<IPEndPoint,DateTime>());
+                var peers = _peers.GetOrAdd(Key(hash), _ => new System.Collections.Concurrent.ConcurrentDictionary<IPEndPoint,DateTime>());
                 // Stored under the sender's own address. A repeat announce only refreshes the
                 // time.
                 peers[new IPEndPoint(from.Address, port)] = DateTime.UtcNow;
