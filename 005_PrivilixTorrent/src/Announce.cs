@@ -206,30 +206,30 @@ public sealed class Tracker
     private async Task<AnnounceResponse> UdpAnnounceAsync(UdpClient udp, IPEndPoint target, AnnounceRequest r, TimeSpan timeout, CancellationToken ct)
     {
         int transaction = RandomNumberGenerator.GetInt32(int.MaxValue);
-        var p = new byte[98];
-        BinaryPrimitives.WriteInt64BigEndian(p, _udpConnectionId);
-        BinaryPrimitives.WriteInt32BigEndian(p.AsSpan(8), 1);                         // action: announce
-        BinaryPrimitives.WriteInt32BigEndian(p.AsSpan(12), transaction);
+        var packet = new byte[98];
+        BinaryPrimitives.WriteInt64BigEndian(packet, _udpConnectionId);
+        BinaryPrimitives.WriteInt32BigEndian(packet.AsSpan(8), 1);                    // action: announce
+        BinaryPrimitives.WriteInt32BigEndian(packet.AsSpan(12), transaction);
         // InfoHash needs at least 20 bytes, or AsSpan throws. Only the first 20 are sent.
-        r.InfoHash.AsSpan(0, 20).CopyTo(p.AsSpan(16));
+        r.InfoHash.AsSpan(0, 20).CopyTo(packet.AsSpan(16));
         // PeerId must be 20 bytes, filling offsets 36 to 55. A shorter one leaves zeros, and the
         // next write overwrites bytes past 56.
-        r.PeerId.CopyTo(p, 36);
-        BinaryPrimitives.WriteInt64BigEndian(p.AsSpan(56), r.Downloaded);
-        BinaryPrimitives.WriteInt64BigEndian(p.AsSpan(64), r.Left);
-        BinaryPrimitives.WriteInt64BigEndian(p.AsSpan(72), r.Uploaded);
-        BinaryPrimitives.WriteInt32BigEndian(p.AsSpan(80), r.Event switch
+        r.PeerId.CopyTo(packet, 36);
+        BinaryPrimitives.WriteInt64BigEndian(packet.AsSpan(56), r.Downloaded);
+        BinaryPrimitives.WriteInt64BigEndian(packet.AsSpan(64), r.Left);
+        BinaryPrimitives.WriteInt64BigEndian(packet.AsSpan(72), r.Uploaded);
+        BinaryPrimitives.WriteInt32BigEndian(packet.AsSpan(80), r.Event switch
         {
             AnnounceEvent.Completed => 1, AnnounceEvent.Started => 2, AnnounceEvent.Stopped => 3, _ => 0,
         });
-        BinaryPrimitives.WriteInt32BigEndian(p.AsSpan(84), 0);                        // IP: the tracker takes ours
+        BinaryPrimitives.WriteInt32BigEndian(packet.AsSpan(84), 0);                   // IP: the tracker takes ours
         // A fresh random key is sent with each announce.
-        BinaryPrimitives.WriteInt32BigEndian(p.AsSpan(88), RandomNumberGenerator.GetInt32(int.MaxValue));   // key
-        BinaryPrimitives.WriteInt32BigEndian(p.AsSpan(92), r.NumWant);
+        BinaryPrimitives.WriteInt32BigEndian(packet.AsSpan(88), RandomNumberGenerator.GetInt32(int.MaxValue));   // key
+        BinaryPrimitives.WriteInt32BigEndian(packet.AsSpan(92), r.NumWant);
         // Only the low 16 bits of Port are sent.
-        BinaryPrimitives.WriteUInt16BigEndian(p.AsSpan(96), (ushort)r.Port);
+        BinaryPrimitives.WriteUInt16BigEndian(packet.AsSpan(96), (ushort)r.Port);
 
-        var answer = await UdpExchangeAsync(udp, target, p, transaction, timeout, ct).ConfigureAwait(false);
+        var answer = await UdpExchangeAsync(udp, target, packet, transaction, timeout, ct).ConfigureAwait(false);
         int action = BinaryPrimitives.ReadInt32BigEndian(answer);
         // Action 3 is an error. Its text starts at byte 8 and is reported as the exception
         // message.
