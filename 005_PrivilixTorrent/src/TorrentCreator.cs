@@ -31,12 +31,12 @@ public static class TorrentCreator
     /// <returns>Chosen piece length in bytes (16 KiB .. 16 MiB).</returns>
     public static long SuggestPieceLength(long totalBytes)
     {
-        // Starts at 16 KiB and doubles while the floor of totalBytes / l is above 2000, stopping
+        // Starts at 16 KiB and doubles while the floor of totalBytes / pieceLength is above 2000, stopping
         // at 16 MiB. For example, 1 GiB gives 2048 pieces at 512 KiB, so it picks 1 MiB (1024
         // pieces).
-        long l = 16 << 10;
-        while (l < 16 << 20 && totalBytes / l > 2000) l *= 2;
-        return l;
+        long pieceLength = 16 << 10;
+        while (pieceLength < 16 << 20 && totalBytes / pieceLength > 2000) pieceLength *= 2;
+        return pieceLength;
     }
 
     public static async Task<byte[]> CreateAsync(
