@@ -352,9 +352,9 @@ internal sealed class Peer
         // A leading extended id byte then a bencoded dictionary; anything else is ignored rather
         // than ending the connection.
         if (payload.Length < 2) return;
-        BDict handshake;
-        int idAt = 1;
-        try { if (BValue.Parse(payload, ref idAt) is BDict d) handshake = d; else return; }
+        BDict body;
+        int position = 1;
+        try { if (BValue.Parse(payload, ref position) is BDict d) body = d; else return; }
         catch (BencodeException) { return; }
 
         switch (payload[0])
@@ -362,13 +362,13 @@ internal sealed class Peer
             // Id 0 is the extension handshake; the peer's own ids are recorded, because messages
             // to it must use its numbering, not ours.
             case 0:
-                if (handshake.Dict("m") is { } map)
+                if (body.Dict("m") is { } map)
                     foreach (var (name, value) in map.Items)
                         if (value is BInteger id)
                             _connection.RemoteExtensions[Encoding.UTF8.GetString(name)] = (int)id.Value;
-                _connection.RemoteMetadataSize = (int)(handshake.Number("metadata_size") ?? 0);
+                _connection.RemoteMetadataSize = (int)(body.Number("metadata_size") ?? 0);
                 {
-                    var advertised = handshake.Number("p");
+                    var advertised = body.Number("p");
                     // A port outside 1 to 65535 is stored as 0, so ReachableEndPoint falls back to
                     // the connection's endpoint.
                     _connection.RemoteListenPort = advertised is > 0 and <= 65535 ? (int)advertised.Value : 0;
@@ -379,12 +379,12 @@ internal sealed class Peer
             {
                 // Only requests are answered, and only if the peer announced its own ut_metadata
                 // id.
-                if (handshake.Number("msg_type") != MetadataExchange.Request ||
+                if (body.Number("msg_type") != MetadataExchange.Request ||
                     !_connection.RemoteExtensions.TryGetValue("ut_metadata", out var theirId) || theirId <= 0)
                     break;
 
                 // A missing piece number becomes -1 and is left to Serve to refuse.
-                var (reply, data) = MetadataExchange.Serve(_session.Meta.InfoBytes, (int)(handshake.Number("piece") ?? -1));
+                var (reply, data) = MetadataExchange.Serve(_session.Meta.InfoBytes, (int)(body.Number("piece") ?? -1));
                 await _connection.SendExtendedAsync(theirId, reply, data, ct).ConfigureAwait(false);
                 break;
             }
@@ -395,8 +395,8 @@ internal sealed class Peer
                     var added = 0;
                     // IPv4 entries are 6 bytes each, IPv6 entries 18; IPv4 entries are taken first
                     // toward the limit.
-                    foreach (var ep in Tracker.ParseCompact(handshake.Bytes("added") ?? [], 4)
-                        .Concat(Tracker.ParseCompact(handshake.Bytes("added6") ?? [], 16)))
+                    foreach (var ep in Tracker.ParseCompact(body.Bytes("added") ?? [], 4)
+                        .Concat(Tracker.ParseCompact(body.Bytes("added6") ?? [], 16)))
                     {
                         // Zero-port entries are skipped before counting, so up to 50 usable
                         // endpoints are taken.
@@ -416,14 +416,14 @@ internal sealed class Peer
             !_connection.RemoteExtensions.TryGetValue("ut_pex", out var theirId) || theirId <= 0)
             return;
 
-        var now = _session.Peers
+        var current = _session.Peers
             .Where(p => !ReferenceEquals(p, this))
             .Select(p => p.ReachableEndPoint)
             .ToHashSet();
         // At most 50 each way per message; the rest follow in later rounds, since _pexSent records
         // only what was actually sent.
-        var added = now.Except(_pexSent).Take(50).ToList();
-        var dropped = _pexSent.Except(now).Take(50).ToList();
+        var added = current.Except(_pexSent).Take(50).ToList();
+        var dropped = _pexSent.Except(current).Take(50).ToList();
         if (added.Count == 0 && dropped.Count == 0) return;
 
         var message = new BDict
@@ -479,9 +479,9 @@ internal sealed class Peer
         // Even while choked, requests may go out for allowed-fast pieces.
         if (_peerChoking && _allowedFast.Count == 0) return;
 
-        var need = _session.Picker.InFlight(this);
+        var inFlight = _session.Picker.InFlight(this);
         // With a depth of 16 and 10 in flight, up to 6 more are picked.
-        var want = _session.Options.PipelineDepth - need;
+        var want = _session.Options.PipelineDepth - inFlight;
         if (want <= 0) return;
 
         // The allowed-fast set is passed only while the peer chokes us; otherwise null.
