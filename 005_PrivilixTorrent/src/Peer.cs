@@ -473,7 +473,7 @@ internal sealed class Peer
         if (want && !_peerChoking) await FillPipelineAsync(ct).ConfigureAwait(false);
     }
 
-    /// <summary>Keeps <see cref="TorrentOptions.PipelineDepth"/> requests outstanding.</summary>
+    /// <summary>Keeps <see cref="SessionOptions.PipelineDepth"/> requests outstanding.</summary>
     private async Task FillPipelineAsync(CancellationToken ct)
     {
         // Even while choked, requests may go out for allowed-fast pieces.
