@@ -81,7 +81,7 @@ public static class MerkleV2
         ArgumentNullException.ThrowIfNull(meta);
         if (meta.PieceLayers is null) return false;
         // Byte offset of the piece's start, computed in long so large torrents don't overflow int.
-        var global = (long)piece * meta.PieceLength;
+        var global = piece * meta.PieceLength;
 
         TorrentFile? file = null;
         foreach (var f in meta.Files)

@@ -59,7 +59,7 @@ public sealed class PiecePicker
     private int SharedPriority(int piece, TorrentFile except)
     {
         // The multiply is done in long so offsets past 2 GiB don't overflow.
-        var start = piece * (long)_meta.PieceLength;
+        var start = piece * _meta.PieceLength;
         var end = start + _meta.PieceSize(piece);
         // This is a half-open overlap test against [start, end). Padding and empty files never
         // keep a piece wanted.

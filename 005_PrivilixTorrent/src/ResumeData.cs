@@ -48,7 +48,7 @@ public sealed record ResumeData(
                 root.Number("uploaded") ?? 0,
                 root.Number("downloaded") ?? 0,
                 root.Text("folder") ?? string.Empty,
-                (PickMode)(int)(root.Number("mode") ?? 0),
+                (PickMode)(root.Number("mode") ?? 0),
                 priorities);
         }
         catch (Exception e) when (e is BencodeException or ArgumentException)

@@ -232,7 +232,7 @@ public sealed class TorrentSession : IAsyncDisposable
             Recheck(ct: ct);
             // Estimated from whole pieces, so it can overshoot by the amount the last piece is
             // short.
-            Interlocked.Exchange(ref _downloaded, Picker.Have.Count * (long)Meta.PieceLength);
+            Interlocked.Exchange(ref _downloaded, Picker.Have.Count * Meta.PieceLength);
         }
     }
 
@@ -367,7 +367,7 @@ public sealed class TorrentSession : IAsyncDisposable
         // This is an estimate from whole pieces. The last piece is usually shorter, so the result
         // can dip below zero and is clamped. For example, 10 pieces of 100 with a total of 950
         // gives -50, which is clamped to 0.
-        long left = Math.Max(0, Meta.TotalLength - (long)Picker.Have.Count * Meta.PieceLength);
+        long left = Math.Max(0, Meta.TotalLength - Picker.Have.Count * Meta.PieceLength);
         var request = new AnnounceRequest(Meta.InfoHash, PeerId, Options.ListenPort, Interlocked.Read(ref _uploaded), Interlocked.Read(ref _downloaded),
             IsComplete ? 0 : left, evt);
         // This is also the upper bound: a tracker asking for more than 30 minutes is still
