@@ -181,7 +181,7 @@ public static class Fat32Formatter
         var window = new byte[Math.Min(fatBytes, 4 << 20) / 4096 * 4096 + 4096];
         for (int f = 0; f < NumberOfFats; f++)
         {
-            long fatStart = partitionOffset + (reserved + (long)f * layout.FatSectors) * bytesPerSector;
+            long fatStart = partitionOffset + (reserved + f * layout.FatSectors) * bytesPerSector;
             for (long off = 0; off < fatBytes; off += window.Length)
             {
                 ct.ThrowIfCancellationRequested();
@@ -243,7 +243,7 @@ public static class Fat32Formatter
         byte spc = boot[13];
         uint total = BinaryPrimitives.ReadUInt32LittleEndian(boot[32..]);
         uint fatSectors = BinaryPrimitives.ReadUInt32LittleEndian(boot[36..]);
-        if (spc != expected.SectorsPerCluster || (long)total != expected.TotalSectors || (long)fatSectors != expected.FatSectors)
+        if (spc != expected.SectorsPerCluster || total != expected.TotalSectors || fatSectors != expected.FatSectors)
             return (false, $"geometry differs (spc {spc}, total {total}, fat {fatSectors})");
 
         device.Read(partitionOffset + 6L * expected.BytesPerSector, buffer.GetSpan());
