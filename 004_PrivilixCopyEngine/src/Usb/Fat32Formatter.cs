@@ -82,18 +82,18 @@ public static class Fat32Formatter
             // fatSectors only grows, until one FAT holds clusters + 2 entries. In the 8 GiB case:
             // clusters = (16777184 − 32768) / 8 = 2093052, and 2093054 × 4 ≤ 8388608, so the first
             // pass breaks.
-            clusters = (data - 2 * fatSectors) / spc;
+            clusters = (data - NumberOfFats * fatSectors) / spc;
             if ((clusters + 2) * 4 <= fatSectors * bytesPerSector) break;
             fatSectors++;
         }
 
         // The data region must begin on a cluster boundary for the device that will mount it.
-        int adjust = (int)((spc - ((32 + 2 * fatSectors) % spc)) % spc);
+        int adjust = (int)((spc - ((reserved + NumberOfFats * fatSectors) % spc)) % spc);
         // The padding is added to the reserved area, so clusters is recomputed and can fall below
         // the loop's value.
         int reservedTotal = reserved + adjust;
-        clusters = (total - reservedTotal - 2 * fatSectors) / spc;
-        return new Layout(bytesPerSector, spc, total, fatSectors, clusters, reservedTotal + 2 * fatSectors, reservedTotal);
+        clusters = (total - reservedTotal - NumberOfFats * fatSectors) / spc;
+        return new Layout(bytesPerSector, spc, total, fatSectors, clusters, reservedTotal + NumberOfFats * fatSectors, reservedTotal);
     }
 
     /// <summary>
