@@ -163,7 +163,7 @@ public sealed class SecureFileEraser
             // Write-through, asynchronous and unbuffered (FILE_FLAG_NO_BUFFERING), so neither the
             // writes nor the verification reads are served from the cache.
             handle = File.OpenHandle(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Delete,
-                WriteThrough | FileOptions.Asynchronous | (FileOptions)0x20000000);
+                WriteThrough | FileOptions.Asynchronous | FileCopyEngine.NoBuffering);
         }
         catch (IOException ex) when ((ex.HResult & 0xFFFF) is 32 or 33)
         {

@@ -73,7 +73,7 @@ public sealed partial class ParallelZipWriter
 
             // the index is the last entry — written only after every chunk hash is known
             var index = new ZipIndex(1, _options.ChunkBytes, entries.ToList());
-            var trailerSources = new List<ZipSource> { new("privilix-index.json", null, JsonSerializer.SerializeToUtf8Bytes(index, Json)) };
+            var trailerSources = new List<ZipSource> { new(ZipIndex.EntryName, null, JsonSerializer.SerializeToUtf8Bytes(index, Json)) };
             if (trailer is not null) trailerSources.Insert(0, trailer(entries));
             foreach (var source in trailerSources)
             {
