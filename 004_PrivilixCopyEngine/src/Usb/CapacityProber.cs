@@ -163,9 +163,8 @@ public static class CapacityProber
             pacer.Say(UsbToolStage.Verifying, $"Narrowing the real capacity: between {low / 1e9:0.00} and {high / 1e9:0.00} GB", 0.98);
         }
 
-        var realEndFinal = high;
         pacer.Advance(0, UsbToolStage.Done, "Counterfeit capacity detected", force: true);
-        return new CapacityProbeResult(CapacityVerdict.Counterfeit, device.Length, realEndFinal, pacer.Done / 2, points.Count,
+        return new CapacityProbeResult(CapacityVerdict.Counterfeit, device.Length, high, pacer.Done / 2, points.Count,
             $"Data written beyond {high / 1e9:0.00} GB does not read back. The drive claims {device.Length / 1e9:0.0} GB but really holds about {high / 1e9:0.00} GB. Do not trust it with data.",
             clock.Elapsed);
     }

@@ -87,13 +87,12 @@ public static class SurfaceScanner
         pacer.Advance(0, UsbToolStage.Done, "Scan complete", force: true);
         // Zero reads leaves min at double.MaxValue, which is why the fastest time is reported as 0
         // in that case.
-        var avg = timings.Count == 0 ? 0 : sum / timings.Count;
         return new SurfaceScanResult(
             BytesRead: pacer.Done,
             BadRanges: bad,
             SlowCells: slow,
             MinLatencyMs: timings.Count == 0 ? 0 : min,
-            AverageLatencyMs: avg,
+            AverageLatencyMs: timings.Count == 0 ? 0 : sum / timings.Count,
             MaxLatencyMs: max,
             BytesPerSecond: pacer.Done / Math.Max(clock.Elapsed.TotalSeconds, 0.001),
             Elapsed: clock.Elapsed);
