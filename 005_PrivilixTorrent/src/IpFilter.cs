@@ -35,10 +35,7 @@ public sealed class IpFilter
             address = address.MapToIPv4();
 
         if (address.AddressFamily == AddressFamily.InterNetwork)
-        {
-            var v = V4(address);
-            return Find(_v4, v);
-        }
+            return Find(_v4, V4(address));
         if (address.AddressFamily == AddressFamily.InterNetworkV6)
             return Find(_v6, V6(address));
 
