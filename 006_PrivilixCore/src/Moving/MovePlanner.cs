@@ -6,7 +6,7 @@ using Privilix.Core.Utilities;
 namespace Privilix.Core.Moving;
 
 /// <summary>
-/// Pure logic of moving a VM's files to another folder or drive (design section 4.8). No Hyper-V
+/// Pure logic of moving a VM's files to another folder or drive. No Hyper-V
 /// commands and no disk access live here: the caller reads the VM's readiness and its disks'
 /// sizes into plain values, inspects paths through <see cref="MoveEnvironment"/>, and feeds both
 /// to <see cref="Build"/>. The service executes a finished plan, so every refusal of the verified
@@ -34,7 +34,7 @@ public static class MovePlanner
     }
 
     /// <summary>
-    /// The sensible preselection (design section 4.8.2): a drive other than the current one, with
+    /// The sensible preselection: a drive other than the current one, with
     /// room for the files, a VM-capable file system; drives other than the system drive preferred,
     /// then the one with the most room. Null when nothing qualifies; the user types a path instead.
     /// <paramref name="vmBytes"/> is what the VM occupies here; the needed room adds a quarter of it
@@ -58,7 +58,7 @@ public static class MovePlanner
             .FirstOrDefault();
     }
 
-    /// <summary>Hyper-V keeps virtual machines only on NTFS or ReFS (design section 4.8.2).</summary>
+    /// <summary>Hyper-V keeps virtual machines only on NTFS or ReFS.</summary>
     public static bool IsVmFileSystem(string fileSystem)
         => string.Equals(fileSystem, "NTFS", StringComparison.OrdinalIgnoreCase)
             || string.Equals(fileSystem, "ReFS", StringComparison.OrdinalIgnoreCase);
