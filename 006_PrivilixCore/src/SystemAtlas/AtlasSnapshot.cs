@@ -4,7 +4,7 @@ namespace Privilix.Core.SystemAtlas;
 /// The portable, hardware-only fingerprint of a machine. Everything an LLM or a recycle planner needs to identify,
 /// repair or re-image the box later, and everything a Templater needs to capture a backup before an OS install.
 ///
-/// Deliberately host-free (architecture.SEM.md:118): it names the *hosts* this machine consumes, it does not run on
+/// Deliberately host-free: it names the *hosts* this machine consumes, it does not run on
 /// them. That is what lets one snapshot message drive an Archonmagus restore across a hardware generation.
 /// </summary>
 public sealed record AtlasSnapshot
@@ -21,25 +21,25 @@ public sealed record AtlasSnapshot
     /// <summary>Operator-supplied label ("Templater", "Archonmagus", …) threaded through from <c>--label</c>.</summary>
     public string Label { get; init; } = string.Empty;
 
-    /// <summary>Dimension 1: the machine's identity (computer-atlas.md §1 Identity).</summary>
+    /// <summary>The machine's identity.</summary>
     public AtlasSystem System { get; init; } = new();
 
-    /// <summary>Dimension 2: the processor, one socket per entry.</summary>
+    /// <summary>The processor, one socket per entry.</summary>
     public AtlasCpu Cpu { get; init; } = new();
 
-    /// <summary>Dimension 4: system RAM (Archonmagus's HALT boundary).</summary>
+    /// <summary>System RAM (Archonmagus's HALT boundary).</summary>
     public AtlasMemory Memory { get; init; } = new();
 
-    /// <summary>Dimension 3: graphics adapters.</summary>
+    /// <summary>Graphics adapters.</summary>
     public IReadOnlyList<AtlasGpu> Gpus { get; init; } = Array.Empty<AtlasGpu>();
 
-    /// <summary>Dimension 7: ML accelerators other than GPUs.</summary>
+    /// <summary>ML accelerators other than GPUs.</summary>
     public IReadOnlyList<AtlasAccelerator> Accelerators { get; init; } = Array.Empty<AtlasAccelerator>();
 
-    /// <summary>Dimension 5: physical disks (the Templater backup payload is derived from these).</summary>
+    /// <summary>Physical disks (the Templater backup payload is derived from these).</summary>
     public IReadOnlyList<AtlasDisk> Disks { get; init; } = Array.Empty<AtlasDisk>();
 
-    /// <summary>Dimension 6: physical adapters, with role and LAN/WAN plane.</summary>
+    /// <summary>Physical adapters, with role and LAN/WAN plane.</summary>
     public IReadOnlyList<AtlasNetworkAdapter> Network { get; init; } = Array.Empty<AtlasNetworkAdapter>();
 
     /// <summary>L2 switching fabric: learned bridge topology, VLAN map, STP port states. Empty if no bridge.</summary>

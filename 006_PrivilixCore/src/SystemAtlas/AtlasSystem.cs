@@ -1,7 +1,7 @@
 namespace Privilix.Core.SystemAtlas;
 
 /// <summary>
-/// Machine identity (computer-atlas.md §1). The <see cref="Uuid"/> and <see cref="SerialNumber"/> are the join keys
+/// Machine identity. The <see cref="Uuid"/> and <see cref="SerialNumber"/> are the join keys
 /// every later system uses to tell this machine apart from a look-alike.
 /// </summary>
 public sealed record AtlasSystem
