@@ -878,7 +878,7 @@ public sealed class WmiUsbToolService : IUsbToolService
                         p["RemoveData"] = true;
                         p["RemoveOEM"] = true;
                         p["ZeroOutEntireDisk"] = false;
-                    }, "Clear the disk", 41000u)?.Dispose();
+                    }, "Clear the disk", StorageErrors.NotInitialized)?.Dispose();
                 }
                 catch (StorageApiException ex)
                 {
@@ -911,7 +911,7 @@ public sealed class WmiUsbToolService : IUsbToolService
                 if (action == TableAction.Initialize)
                 {
                     Invoke(disk, "Initialize", p => p["PartitionStyle"] = MsftStyle(scheme),
-                        $"Write the {name} partition table", 41001u)?.Dispose();
+                        $"Write the {name} partition table", StorageErrors.AlreadyInitialized)?.Dispose();
                 }
                 else if (action == TableAction.Convert)
                 {

@@ -39,8 +39,7 @@ public static class StorageErrors
 
     /// <summary>
     /// Codes not listed fall back to a generic phrase, so an unknown code never throws. The phrases
-    /// start lowercase with no full stop, so they read as the end of a sentence. The 41000 and
-    /// 41001 entries must stay in step with NotInitialized and AlreadyInitialized.
+    /// start lowercase with no full stop, so they read as the end of a sentence.
     /// </summary>
     public static string Describe(uint code) => code switch
     {
@@ -52,8 +51,8 @@ public static class StorageErrors
         4097 => "this size is not supported",
         40001 => "access was denied (restart XeroGent as administrator, and close programs using the drive)",
         40002 => "Windows ran out of resources for the operation",
-        41000 => "the disk has no partition table yet",
-        41001 => "the disk already has a partition table",
+        NotInitialized => "the disk has no partition table yet",
+        AlreadyInitialized => "the disk already has a partition table",
         _ => "Windows reported an error",
     };
 }
