@@ -305,7 +305,7 @@ public sealed class DemoHyperVService : IHyperVService, IDisposable
             }
         }
         // An unknown path changes nothing and publishes nothing.
-        if (id is { } guid2) Publish(guid2, state, state);
+        if (id is { } changedId) Publish(changedId, state, state);
     }
 
     public bool IsVmFolder(string folder)

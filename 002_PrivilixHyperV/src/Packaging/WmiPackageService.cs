@@ -185,7 +185,7 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
             var root = PackagePlanner.SafeName(vm.Name) + "/";
             // ZIP entry names use forward slashes and all sit under one folder named after the
             // machine, so the manifest is found later by suffix whatever the root is.
-            string E(string relative) => root + relative.Replace('\\', '/');
+            string EntryName(string relative) => root + relative.Replace('\\', '/');
 
             // The manifest embeds every entry's tree hash, which the writer only knows after it
             // has hashed the chunks. So the writer is handed a callback that builds the finished
@@ -194,10 +194,10 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
                 configFiles.Select(c => new ManifestFile(c.Relative, PackageFileKind.Configuration, new FileInfo(c.Path).Length, string.Empty)).Concat(
                 disks.Select(d => new ManifestFile(d.RelativePath, PackageFileKind.VirtualDisk, d.Bytes, string.Empty, d.Source))));
 
-            var sources = configFiles.Select(c => new ZipSource(E(c.Relative), c.Path))
-                .Concat(disks.Select(d => new ZipSource(E(d.RelativePath), d.Source)))
-                .Append(new ZipSource(E("README.txt"), null, PackageSteps.Readme(preliminary)))
-                .Append(new ZipSource(E("Import-VM.ps1"), null, PackageSteps.ImportScript()))
+            var sources = configFiles.Select(c => new ZipSource(EntryName(c.Relative), c.Path))
+                .Concat(disks.Select(d => new ZipSource(EntryName(d.RelativePath), d.Source)))
+                .Append(new ZipSource(EntryName("README.txt"), null, PackageSteps.Readme(preliminary)))
+                .Append(new ZipSource(EntryName("Import-VM.ps1"), null, PackageSteps.ImportScript()))
                 .ToList();
 
             // WaitForDevice lets the writer pause on a disconnected target instead of failing,
@@ -218,9 +218,9 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
                     var byName = entries.ToDictionary(e => e.Name, StringComparer.OrdinalIgnoreCase);
                     var manifest = preliminary with
                     {
-                        Files = preliminary.Files.Select(f => f with { Hash = byName.TryGetValue(E(f.Path), out var e) ? e.TreeHash : string.Empty }).ToList(),
+                        Files = preliminary.Files.Select(f => f with { Hash = byName.TryGetValue(EntryName(f.Path), out var e) ? e.TreeHash : string.Empty }).ToList(),
                     };
-                    return new ZipSource(E(PackageSteps.ManifestName), null, PackageSteps.Serialize(manifest));
+                    return new ZipSource(EntryName(PackageSteps.ManifestName), null, PackageSteps.Serialize(manifest));
                 },
                 new InlineProgress<ZipProgress>(p => progress.Report(PackageSteps.Map(jobId, p, JobPhase.Writing, from, verifyStart))),
                 pause, ct).ConfigureAwait(false);

@@ -227,10 +227,10 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                         // The layout is refreshed so that Windows sees the space the file resize
                         // added. Without it, the supported maximum could still be the old size.
                         GuestStorage.Refresh(mount!.DiskNumber);
-                        var semax = GuestStorage.SupportedSize(mount.DiskNumber, targetPartition!.Number).Item2;
+                        var supportedMax = GuestStorage.SupportedSize(mount.DiskNumber, targetPartition!.Number).Item2;
                         // If the maximum is not larger than the current partition, Windows offers
                         // no free space after it.
-                        if (semax <= targetPartition.SizeBytes)
+                        if (supportedMax <= targetPartition.SizeBytes)
                         {
                             throw new InvalidOperationException(
                                 $"Windows sees no free space after {targetPartition.DisplayName}; "
@@ -239,7 +239,7 @@ public sealed class WmiDiskResizeService : IDiskResizeService
                         }
                         // The volume is extended to the largest supported size, not to a planned
                         // value.
-                        volumeSize = GuestStorage.Resize(mount.DiskNumber, targetPartition.Number, semax);
+                        volumeSize = GuestStorage.Resize(mount.DiskNumber, targetPartition.Number, supportedMax);
                         volumeChanged = true;
                         detail = $"{targetPartition.DisplayName} grew from {ByteFormatter.Format(targetPartition.SizeBytes)} "
                             + $"to {ByteFormatter.Format(volumeSize)}.";
