@@ -58,8 +58,8 @@ public sealed class WmiPackageService : IArchiveService, IUsbService
             (freeBytes, volumeType) = VolumeProbe.Probe(destChoice);
         }
 
-        var ofDifferentKind = Path.IsPathFullyQualified(destChoice) && File.Exists(destChoice);
-        return PackagePlanner.PlanArchive(vm, request, files, freeBytes, volumeType, ofDifferentKind);
+        var destinationExists = Path.IsPathFullyQualified(destChoice) && File.Exists(destChoice);
+        return PackagePlanner.PlanArchive(vm, request, files, freeBytes, volumeType, destinationExists);
     }
 
     /// <inheritdoc />

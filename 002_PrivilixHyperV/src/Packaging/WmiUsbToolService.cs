@@ -369,14 +369,14 @@ public sealed class WmiUsbToolService : IUsbToolService
                 // that a FAT32 plan the custom writer cannot lay out is refused while the drive is
                 // still untouched. For example, a 64,000,000,000-byte stick gives 63,997,902,848
                 // bytes, above the 34,359,738,368-byte limit, so the cluster size is checked here.
-                long paymentCapacity = info.Size - 2 * MiB;
-                if (fileSystem == UsbFileSystem.Fat32 && paymentCapacity > Fat32WindowsLimit)
+                long estimatedPartitionBytes = info.Size - 2 * MiB;
+                if (fileSystem == UsbFileSystem.Fat32 && estimatedPartitionBytes > Fat32WindowsLimit)
                 {
                     int candidateCluster = request.ClusterBytes > 0
                         ? request.ClusterBytes
-                        : UsbPresets.DefaultClusterBytes(fileSystem, paymentCapacity);
+                        : UsbPresets.DefaultClusterBytes(fileSystem, estimatedPartitionBytes);
                     string? capacityError = Fat32Formatter.Validate(
-                        paymentCapacity,
+                        estimatedPartitionBytes,
                         candidateCluster,
                         Fat32Formatter.SectorBytesFor(info.LogicalSector));
                     if (capacityError is not null) throw new ArgumentException(capacityError);

@@ -14,18 +14,18 @@ public static class UsbDriveSelection
     public static UsbDrive? Follow(IReadOnlyList<UsbDrive> drives, UsbDrive? current)
     {
         ArgumentNullException.ThrowIfNull(drives);
-        static bool sameLayout(UsbDrive d, UsbDrive current) =>
+        static bool sameRoot(UsbDrive d, UsbDrive current) =>
             string.Equals(d.Root, current.Root, StringComparison.OrdinalIgnoreCase);
 
         // With nothing chosen yet, the first drive is offered, or null on an empty list.
         if (current is null) return drives.Count > 0 ? drives[0] : null;
         // A negative disk number can only be matched by root.
         if (current.DiskNumber < 0)
-            return drives.FirstOrDefault(d => sameLayout(d, current));
+            return drives.FirstOrDefault(d => sameRoot(d, current));
 
         // A match on disk number alone comes before a disk-less volume at the same root.
-        return drives.FirstOrDefault(d => d.DiskNumber == current.DiskNumber && sameLayout(d, current))
+        return drives.FirstOrDefault(d => d.DiskNumber == current.DiskNumber && sameRoot(d, current))
             ?? drives.FirstOrDefault(d => d.DiskNumber == current.DiskNumber)
-            ?? drives.FirstOrDefault(d => d.DiskNumber < 0 && sameLayout(d, current));
+            ?? drives.FirstOrDefault(d => d.DiskNumber < 0 && sameRoot(d, current));
     }
 }
