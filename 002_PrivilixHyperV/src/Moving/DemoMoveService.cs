@@ -150,7 +150,7 @@ public sealed class DemoMoveService : IMoveService
         await Task.Delay(Scale(300), CancellationToken.None).ConfigureAwait(false);
         progress.Report(MoveSupport.Step(jobId, JobPhase.Completed, 1, "Completed", total));
 
-        var result = new MoveResult
+        return new MoveResult
         {
             VmId = planned.Request.VmId,
             VmName = planned.VmName,
@@ -164,7 +164,6 @@ public sealed class DemoMoveService : IMoveService
             Elapsed = timer.Elapsed,
             Warnings = retries > 0 ? new[] {"1 transient I/O error was retried successfully."} : []
         };
-        return result;
     }
 
     /// <summary>Simulates the copy stages: jittered hops, an EMA rate and an ETA, and one retry

@@ -284,9 +284,8 @@ internal static class GuestStorage
         using ManagementObjectCollection.ManagementObjectEnumerator it = results.GetEnumerator();
         while (it.MoveNext())
         {
-            ManagementBaseObject current = it.Current;
             // Yielded objects are not disposed here; the caller owns each one.
-            yield return current;
+            yield return it.Current;
         }
     }
 

@@ -28,10 +28,9 @@ public sealed class AtlasStore
     {
         ArgumentNullException.ThrowIfNull(snapshot);
         Directory.CreateDirectory(_folder);
-        var folder = _folder;
         // The name carries UTC time to the second. Two snapshots taken in the same second share a
         // path, and the later one overwrites the earlier.
-        var path = Path.Combine(folder, $"atlas-{snapshot.TakenAt.UtcDateTime:yyyyMMdd-HHmmss}.json");
+        var path = Path.Combine(_folder, $"atlas-{snapshot.TakenAt.UtcDateTime:yyyyMMdd-HHmmss}.json");
         File.WriteAllText(path, JsonSerializer.Serialize(snapshot, Json));
         return path;
     }
