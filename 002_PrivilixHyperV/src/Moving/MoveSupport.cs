@@ -124,7 +124,7 @@ internal static class MoveSupport
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { /* not ready / denied */ }
         }
 
-        return (IReadOnlyList<MoveTarget>)targets;
+        return targets;
     }, ct);
 
     /// <summary>Whether the real folder already holds anything; a folder that cannot be read counts as holding something.</summary>
