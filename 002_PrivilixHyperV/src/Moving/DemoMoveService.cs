@@ -119,7 +119,7 @@ public sealed class DemoMoveService : IMoveService
         // A cold move can still be cancelled before Relocate, but a live switch-over always runs
         // to the end.
         var switchCancel = live ? CancellationToken.None : cancellationToken;
-        progress.Report(MoveSupport.Step(jobId, JobPhase.Switching, 0.92,
+        progress.Report(MoveSupport.Step(jobId, JobPhase.Switching, MoveSupport.CopyEnd,
             live ? "Hyper-V is switching the VM over" : "Switching the VM over to its new home", total));
         if (!live)
         {
@@ -134,7 +134,7 @@ public sealed class DemoMoveService : IMoveService
         log.Report(live
             ? $"Hyper-V reports the configuration and every disk in {planned.NewRoot} ✓"
             : $"Registered in {planned.NewRoot}: configuration and every disk verified ✓");
-        progress.Report(MoveSupport.Step(jobId, JobPhase.Cleanup, 0.97,
+        progress.Report(MoveSupport.Step(jobId, JobPhase.Cleanup, MoveSupport.SwitchEnd,
             live ? "Removing empty folders" : "Removing the originals", total));
         if (!live && !planned.SameVolume)
         {

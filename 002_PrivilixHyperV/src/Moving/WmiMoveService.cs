@@ -187,7 +187,7 @@ public sealed class WmiMoveService : IMoveService
             ct.ThrowIfCancellationRequested();
 
             // The VM's registration has not been changed up to here.
-            progress.Report(MoveSupport.Step(jobId, JobPhase.Finalising, 0.92, "Switching the VM over to its new home", fresh.TotalBytes));
+            progress.Report(MoveSupport.Step(jobId, JobPhase.Finalising, MoveSupport.CopyEnd, "Switching the VM over to its new home", fresh.TotalBytes));
 
             var anyDisks = map.Count > 0;
             await Task.Run(
@@ -301,7 +301,7 @@ public sealed class WmiMoveService : IMoveService
                 ex);
         }
 
-        progress.Report(MoveSupport.Step(jobId, JobPhase.CleaningUp, 0.97, "Removing the originals", fresh.TotalBytes));
+        progress.Report(MoveSupport.Step(jobId, JobPhase.CleaningUp, MoveSupport.SwitchEnd, "Removing the originals", fresh.TotalBytes));
 
         // After same-volume renames the originals are the files now in use, so nothing is deleted.
         if (!fresh.SameVolume)
@@ -436,7 +436,7 @@ public sealed class WmiMoveService : IMoveService
             say("Abort was requested while Hyper-V was moving the files; Hyper-V finished the move first.");
         }
 
-        progress.Report(MoveSupport.Step(jobId, JobPhase.Finalising, 0.92, "Checking the VM in its new home", fresh.TotalBytes));
+        progress.Report(MoveSupport.Step(jobId, JobPhase.Finalising, MoveSupport.CopyEnd, "Checking the VM in its new home", fresh.TotalBytes));
 
         // exact: false only requires each disk to be under the new root, because Hyper-V chooses
         // its own file layout there.
@@ -457,7 +457,7 @@ public sealed class WmiMoveService : IMoveService
             warnings.Add("Hyper-V left " + file.SourcePath + " where it was; the VM still uses it from there.");
         }
 
-        progress.Report(MoveSupport.Step(jobId, JobPhase.CleaningUp, 0.97, "Removing empty folders", fresh.TotalBytes));
+        progress.Report(MoveSupport.Step(jobId, JobPhase.CleaningUp, MoveSupport.SwitchEnd, "Removing empty folders", fresh.TotalBytes));
 
         var leftovers = await TidyAsync(fresh, say).ConfigureAwait(false);
         if (leftovers.Count > 0)
