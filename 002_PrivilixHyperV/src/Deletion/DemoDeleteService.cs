@@ -112,7 +112,7 @@ public sealed class DemoDeleteService : IDeleteService
             _demo.RemoveVm(plan.Request.VmId);
             unregistered = true;
             log.Report($"Unregistered {plan.VmName}. Hyper-V no longer knows this VM.");
-            progress.Report(DeleteSteps.Step(jobId, JobPhase.Unregistering, 0.05, "Unregistered"));
+            progress.Report(DeleteSteps.Step(jobId, JobPhase.Unregistering, DeleteSteps.EraseStart, "Unregistered"));
 
             var targets = fresh.Files.Where(f => f.IsRemoved).ToList();
             var data = targets.Where(f => f.Action == DeletionAction.Erase).ToList();
@@ -123,7 +123,7 @@ public sealed class DemoDeleteService : IDeleteService
                 (written, verifiedBytes, retries, verified) = await SimulateEraseAsync(jobId, fresh, data, progress, log, pause, cancellationToken).ConfigureAwait(false);
             }
 
-            var fraction = fresh.Passes.Count > 0 ? 0.97 : 0.05;
+            var fraction = fresh.Passes.Count > 0 ? DeleteSteps.EraseEnd : DeleteSteps.EraseStart;
             for (var i = 0; i < targets.Count; i++)
             {
                 await pause.WaitIfPausedAsync(cancellationToken).ConfigureAwait(false);

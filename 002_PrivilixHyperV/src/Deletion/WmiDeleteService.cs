@@ -119,7 +119,7 @@ public sealed class WmiDeleteService : IDeleteService
             await Task.Run(() => Destroy(plan.Request.VmId), CancellationToken.None).ConfigureAwait(false);
             unregistered = true;
             Say($"Unregistered {plan.VmName}. Hyper-V no longer knows this VM.");
-            progress.Report(DeleteSteps.Step(jobId, JobPhase.Unregistering, 0.05, "Unregistered"));
+            progress.Report(DeleteSteps.Step(jobId, JobPhase.Unregistering, DeleteSteps.EraseStart, "Unregistered"));
 
             EraseResult? erased = null;
             var present = data.Where(f => pins.ContainsKey(f.Path) || File.Exists(f.Path)).ToList();
@@ -142,7 +142,7 @@ public sealed class WmiDeleteService : IDeleteService
                 var file = targets[i];
                 if (removed.Contains(file.Path)) continue;
                 await pause.WaitIfPausedAsync(cancellationToken).ConfigureAwait(false);
-                progress.Report(DeleteSteps.Step(jobId, JobPhase.Finalizing, 0.97 + 0.025 * (i + 1) / targets.Count, "Deleting files", fresh.RemoveBytes, i, targets.Count) with { CurrentFile = file.Path });
+                progress.Report(DeleteSteps.Step(jobId, JobPhase.Finalizing, DeleteSteps.EraseEnd + 0.025 * (i + 1) / targets.Count, "Deleting files", fresh.RemoveBytes, i, targets.Count) with { CurrentFile = file.Path });
                 if (File.Exists(file.Path)) File.Delete(file.Path);
                 removed.Add(file.Path);
                 Say($"Deleted {file.Name}{(file.Note == null ? string.Empty : $" ({file.Note})")}");
