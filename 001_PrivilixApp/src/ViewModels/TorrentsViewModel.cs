@@ -234,7 +234,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
 
     /// <summary>
     /// The block map: the selected torrent's own pieces, using the same <c>CellState</c> palette
-    /// the mission block reads (gauge-gear.md). The payload is the engine's own "have"/"active"
+    /// the mission block reads. The payload is the engine's own "have"/"active"
     /// bitfields, so this is the truth, not a progress approximation.
     /// </summary>
     public BlockMap? Map { get; private set; }
@@ -909,7 +909,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
         OnPropertyChanged(nameof(SelectedPieces));
 
         // Throughput over time, as episodes the chart paints in one colour each: downloading as
-        // copy, seeding as complete (block-mission-gauge.md).
+        // copy, seeding as complete.
         double now = (DateTime.UtcNow - _started).TotalSeconds;
         JobPhase phase = s.State == TorrentState.Completed ? JobPhase.Complete : JobPhase.Copy;
         // The rate is stored divided by 1e9, so 50 MB/s is 0.05. Seeding plots upload, otherwise

@@ -7,9 +7,9 @@ using Microsoft.UI.Xaml;
 
 namespace Privilix.App.Controls.Mission;
 
-/// <summary>The page ambience (mock 07): two soft radial glows + a 46px hex grid,
+/// <summary>The page ambience: two soft radial glows + a 46px hex grid,
 /// fixed. In Standard a sparse drift of motes floats up; under Reduce Motion the
-/// host stops its frame clock entirely (the mock's animations:none).</summary>
+/// host stops its frame clock entirely.</summary>
 public sealed class HudBackground : Win2DHost
 {
     private const float HexSize = 46f;

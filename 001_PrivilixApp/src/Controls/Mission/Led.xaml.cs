@@ -10,10 +10,9 @@ using Privilix.Licensing;
 namespace Privilix.App.Controls.Mission;
 
 /// <summary>
-/// A status LED: a small lit dot with a translucent halo — mock 07's
-/// <c>led + led::after</c>. The halo brush is the same Fill at 0.18, so the
-/// light-component color comes from one place (the status color) and never
-/// drifts from the mock.
+/// A status LED: a small lit dot with a translucent halo. The halo brush is the
+/// same Fill at 0.18, so the light-component color comes from one place (the
+/// status color).
 ///
 /// <para>The blink is quick at <c>Standard</c>, slow and shallow at <c>Basic</c>;
 /// at <c>Off</c> the dot is static (state is still shown).</para>

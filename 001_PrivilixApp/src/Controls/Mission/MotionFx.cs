@@ -5,7 +5,7 @@ namespace Privilix.App.Controls.Mission;
 
 /// <summary>Plays a storyboard honouring the Reduce-Motion ladder: at Off
 /// the animation is completed at once, so the state it expresses is reached without
-/// animating — the mission screen's half of the mock's `animations: none`.</summary>
+/// animating.</summary>
 public static class MotionFx
 {
     public static void Play(Storyboard storyboard)
