@@ -6,7 +6,7 @@ namespace Privilix.App.Views;
 
 public sealed partial class DashboardPage : Page
 {
-    private async void UpdateNotModifiableChip_Click(object sender, RoutedEventArgs e)
+    private async void OnRestartElevatedClick(object sender, RoutedEventArgs e)
     {
         var res = await App.RestartElevatedAsync("dashboard");
         // Every outcome except Restarting shows the returned message.
