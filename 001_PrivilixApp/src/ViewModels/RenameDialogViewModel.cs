@@ -237,10 +237,10 @@ public sealed partial class RenameDialogViewModel : ObservableObject
         }
 
         // An unchanged name does not repeat the "nothing would change" blocker.
-        var noName = string.Equals((NewName ?? string.Empty).Trim(), Vm.Name, StringComparison.Ordinal);
+        var nameUnchanged = string.Equals((NewName ?? string.Empty).Trim(), Vm.Name, StringComparison.Ordinal);
         foreach (var blocker in plan.Blockers)
         {
-            if (!noName || !blocker.StartsWith("Nothing would change", StringComparison.Ordinal))
+            if (!nameUnchanged || !blocker.StartsWith("Nothing would change", StringComparison.Ordinal))
             {
                 Blockers.Add(blocker);
             }

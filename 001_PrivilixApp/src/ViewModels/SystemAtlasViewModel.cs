@@ -350,7 +350,7 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
                 // label instead.
                 var path = v.Path.StartsWith(@"\\?\", StringComparison.Ordinal)
                     ? (v.Label.Length > 0 ? v.Label : "Hidden volume") + " (no drive letter)" : v.Path;
-                var vm = string.Join(" · ", new[] { v.Label, v.FileSystem,
+                var detail = string.Join(" · ", new[] { v.Label, v.FileSystem,
                     $"{ByteFormatter.Format(v.FreeBytes, 1)} free of {ByteFormatter.Format(v.SizeBytes, 1)}" }.Where(x => x.Length > 0));
                 // 100 GB with 25 GB free gives 0.75. The clamp keeps free space above size from
                 // going negative, and a zero size gives 0.
@@ -359,7 +359,7 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
                 var inside = new List<string>();
                 inside.AddRange(v.Vms.Select(vmp => $"{vmp.Name} · {vmp.DiskCount} disk{(vmp.DiskCount == 1 ? string.Empty : "s")}" +
                     (vmp.FileBytes > 0 ? $" · {ByteFormatter.Format(vmp.FileBytes, 0)}" : string.Empty)));
-                return new AtlasVolumeRow(path, vm, fill, inside);
+                return new AtlasVolumeRow(path, detail, fill, inside);
             }));
             return new AtlasDiskRow(title, meta, health, healthKind, glyph, children);
         }));

@@ -409,14 +409,14 @@ public sealed partial class TorrentsViewModel : ObservableObject
                 // below decides whether it is usable.
                 text = link; // a redirect to a magnet link: the same flow the clicked one takes
             }
-            if (!MagnetLink.TryParse(text, out MagnetLink link2))
+            if (!MagnetLink.TryParse(text, out MagnetLink magnet))
             {
                 throw new FormatException("That is neither a magnet link, a link to a .torrent file, nor a .torrent file on this PC.");
             }
             AddStatus = "Finding peers with the metadata…";
             (meta, torrent) = await _service.ResolveMagnetAsync(
                 text, new Progress<string>(s => AddStatus = s));
-            return new PendingAdd(meta, torrent, link2.Peers);
+            return new PendingAdd(meta, torrent, magnet.Peers);
         }
         catch (Exception ex) when (ex is FormatException or InvalidOperationException
             or TimeoutException or IOException or OperationCanceledException)
@@ -1015,13 +1015,13 @@ public sealed partial class TorrentsViewModel : ObservableObject
             int first = (int)(file.Offset / meta.PieceLength);
             int last = file.Length == 0 ? first : (int)((file.Offset + file.Length - 1) / meta.PieceLength);
             int count = Math.Max(1, last - first + 1);
-            int have_ = 0;
+            int piecesHeld = 0;
             // Stops at PieceCount for a file that starts at the very end of the torrent.
             for (int p = first; p <= last && p < meta.PieceCount; p++)
             {
                 if (have[p])
                 {
-                    have_++;
+                    piecesHeld++;
                 }
             }
             // Priority is read from the file's first piece, which a neighbouring file may share.
@@ -1030,7 +1030,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
             rows.Add(new FileRow(
                 string.Join('/', file.Path.Skip(meta.IsMultiFile ? 1 : 0)),
                 ByteFormatter.Format(file.Length, 1),
-                file.Length == 0 ? 1.0 : (double)have_ / count,
+                file.Length == 0 ? 1.0 : (double)piecesHeld / count,
                 priority switch { 0 => "Skip", 2 => "High", _ => "Normal" },
                 i));
         }

@@ -36,13 +36,13 @@ public sealed partial class VirtualMachinesPage : Page
         }
 
         // Fall back to the cached disk list when the engine returned none.
-        var volumes = disks.Count > 0 ? disks : vm.Snapshot.HardDrives;
+        var offeredDisks = disks.Count > 0 ? disks : vm.Snapshot.HardDrives;
 
         var jobs = App.GetService<JobService>();
 
         var model = new DiskResizeDialogViewModel(
             App.GetService<Privilix.Core.Abstractions.IDiskResizeService>(),
-            inventory, vm.Snapshot, volumes, diskPath, jobs.BusyReason(vm.Id));
+            inventory, vm.Snapshot, offeredDisks, diskPath, jobs.BusyReason(vm.Id));
 
         var dialog = new DiskResizeDialog(model)
         {
