@@ -19,11 +19,6 @@ public sealed class FleetOrbit : Win2DHost
     private static readonly Color Text = Color.FromArgb(255, 226, 232, 240);
     private static readonly Color TextDim = Color.FromArgb(255, 148, 163, 184);
 
-    private static class Colors
-    {
-        public static readonly Color White = Color.FromArgb(255, 255, 255, 255);
-    }
-
     private static readonly CanvasTextFormat CoreValue = new()
     {
         FontFamily = "Segoe UI Variable Display, Segoe UI",
@@ -197,7 +192,7 @@ public sealed class FleetOrbit : Win2DHost
         if (hostSweep > 0.01f)
             using (var arc = Arc(creator, c, radius: 38, start: -MathF.PI / 2, sweep: hostSweep))
                 ds.DrawGeometry(arc, Hud.BlueLight, 3f, RoundCap);
-        ds.DrawText($"{_hostCpu:0}%", c.X, c.Y - 4, Colors.White, CoreValue);
+        ds.DrawText($"{_hostCpu:0}%", c.X, c.Y - 4, Microsoft.UI.Colors.White, CoreValue);
         ds.DrawText("HOST CPU", c.X, c.Y + 15, Hud.A(Text, 0.85), CoreLabel);
 
         // ——— The planets themselves, in front of the lanes.
