@@ -1083,7 +1083,7 @@ public sealed partial class JobViewModel : ObservableObject
             var copied = IsVerifyStage ? VerifiedBytes : CopiedBytes;
             // Chunks done is rounded up from bytes. 9 MiB copied counts as 2 chunks, capped at
             // TotalChunks.
-            var done = IsCompleted ? TotalChunks : (int)Math.Min((long)TotalChunks, (copied + ChunkBytes - 1) / ChunkBytes);
+            var done = IsCompleted ? TotalChunks : (int)Math.Min(TotalChunks, (copied + ChunkBytes - 1) / ChunkBytes);
             ChunksText = done.ToString("N0", System.Globalization.CultureInfo.InvariantCulture);
             IntegritySub = $"of {TotalChunks:N0} · {Retries} retr{(Retries == 1 ? "y" : "ies")} recovered";
         }

@@ -278,7 +278,7 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
             F("Secure Boot", YesNo(s.Security.SecureBoot), KindOf(s.Security.SecureBoot)),
             F("TPM", s.Security.TpmPresent == true ? $"Version {s.Security.TpmVersion}" : YesNo(s.Security.TpmPresent), KindOf(s.Security.TpmPresent)),
             F("Virtualization-based security", s.Security.Vbs, s.Security.Vbs == "Running" ? "g" : "m"),
-            F("Memory integrity", YesNo(s.Security.MemoryIntegrity), (bool?)(s.Security.MemoryIntegrity == true) is true ? "g" : "m"),
+            F("Memory integrity", YesNo(s.Security.MemoryIntegrity), s.Security.MemoryIntegrity == true ? "g" : "m"),
             F("Credential Guard", YesNo(s.Security.CredentialGuard), s.Security.CredentialGuard == true ? "g" : "m"),
             F("IOMMU / DMA protection", YesNo(s.Security.DmaProtection), s.Security.DmaProtection == true ? "g" : "m")
         ]);

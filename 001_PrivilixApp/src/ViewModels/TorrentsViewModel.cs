@@ -951,7 +951,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
             // piece turning Pending rewrites its cell only when that cell shows Active, so an
             // abandoned request goes dim again, while a done or skipped neighbour sharing the cell
             // is not knocked back to pending.
-            if (map.States[cell] != state && (state != CellState.Pending || (CellState)map.States[cell] == CellState.Active))
+            if (map.States[cell] != state && (state != CellState.Pending || map.States[cell] == CellState.Active))
             {
                 map.Mark(p * meta.PieceLength, meta.PieceLength, state);
             }
