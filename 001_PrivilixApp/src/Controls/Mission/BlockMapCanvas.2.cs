@@ -148,7 +148,7 @@ public sealed class BlockMapCanvas : Win2DHost
                 : states[_frontier] is CellState.Working or CellState.Verified ? Hud.Blue : Hud.Indigo;
             using var glow = new CanvasRadialGradientBrush(creator, Hud.A(lit, 0.45), Hud.A(lit, 0)) { Center = new Vector2(x, y), RadiusX = cellSize * 5, RadiusY = cellSize * 5 };
             ds.FillCircle(x, y, cellSize * 5, glow);
-            ds.DrawRectangle(x - cellSize / 2, y - cellSize / 2, cellSize, cellSize, Colors(lit), MathF.Max(1, cellSize * 0.12f));
+            ds.DrawRectangle(x - cellSize / 2, y - cellSize / 2, cellSize, cellSize, lit, MathF.Max(1, cellSize * 0.12f));
         }
 
         if (_wave >= 0)
@@ -173,6 +173,4 @@ public sealed class BlockMapCanvas : Win2DHost
 
         ds.DrawRoundedRectangle(originX - 4, originY - 4, cols * cellSize + 8, rows * cellSize + 8, 8, 8, Hud.A(Hud.Indigo, 0.18), 1);
     }
-
-    private static Color Colors(Color c) => c;
 }
