@@ -89,8 +89,7 @@ public sealed partial class SystemAtlasViewModel : ObservableObject
         var watch = System.Diagnostics.Stopwatch.StartNew();
         try
         {
-            var snapshot = await _collector.CollectAsync();
-            Current = snapshot;
+            Current = await _collector.CollectAsync();
             var previous = await Task.Run(_store.List);
             if (previous.Count == 0)
             {

@@ -223,8 +223,7 @@ public sealed partial class JobsPage : Page
         if (_job == null) return;
         // Hide the overlay before launching the result VM.
         DoneOverlay.Visibility = Visibility.Collapsed;
-        var ok = await Jobs.StartResultVmAsync(_job);
-        if (ok) ShowToast($"{_job.DestName.ToUpperInvariant()} IS STARTING", "HudGreen");
+        if (await Jobs.StartResultVmAsync(_job)) ShowToast($"{_job.DestName.ToUpperInvariant()} IS STARTING", "HudGreen");
     }
 
     private void OnOpenFolderClick(object sender, RoutedEventArgs e)
