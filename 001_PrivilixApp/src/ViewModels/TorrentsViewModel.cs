@@ -234,7 +234,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
 
     /// <summary>
     /// The block map: the selected torrent's own pieces, using the same <c>CellState</c> palette
-    /// the mission block reads (gauge-gear.md). The payload is the engine's own "have"/"active"
+    /// the mission block reads. The payload is the engine's own "have"/"active"
     /// bitfields, so this is the truth, not a progress approximation.
     /// </summary>
     public BlockMap? Map { get; private set; }
@@ -409,14 +409,14 @@ public sealed partial class TorrentsViewModel : ObservableObject
                 // below decides whether it is usable.
                 text = link; // a redirect to a magnet link: the same flow the clicked one takes
             }
-            if (!MagnetLink.TryParse(text, out MagnetLink link2))
+            if (!MagnetLink.TryParse(text, out MagnetLink magnet))
             {
                 throw new FormatException("That is neither a magnet link, a link to a .torrent file, nor a .torrent file on this PC.");
             }
             AddStatus = "Finding peers with the metadata…";
             (meta, torrent) = await _service.ResolveMagnetAsync(
                 text, new Progress<string>(s => AddStatus = s));
-            return new PendingAdd(meta, torrent, link2.Peers);
+            return new PendingAdd(meta, torrent, magnet.Peers);
         }
         catch (Exception ex) when (ex is FormatException or InvalidOperationException
             or TimeoutException or IOException or OperationCanceledException)
@@ -909,7 +909,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
         OnPropertyChanged(nameof(SelectedPieces));
 
         // Throughput over time, as episodes the chart paints in one colour each: downloading as
-        // copy, seeding as complete (block-mission-gauge.md).
+        // copy, seeding as complete.
         double now = (DateTime.UtcNow - _started).TotalSeconds;
         JobPhase phase = s.State == TorrentState.Completed ? JobPhase.Complete : JobPhase.Copy;
         // The rate is stored divided by 1e9, so 50 MB/s is 0.05. Seeding plots upload, otherwise
@@ -951,7 +951,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
             // piece turning Pending rewrites its cell only when that cell shows Active, so an
             // abandoned request goes dim again, while a done or skipped neighbour sharing the cell
             // is not knocked back to pending.
-            if (map.States[cell] != state && (state != CellState.Pending || (CellState)map.States[cell] == CellState.Active))
+            if (map.States[cell] != state && (state != CellState.Pending || map.States[cell] == CellState.Active))
             {
                 map.Mark(p * meta.PieceLength, meta.PieceLength, state);
             }
@@ -1015,13 +1015,13 @@ public sealed partial class TorrentsViewModel : ObservableObject
             int first = (int)(file.Offset / meta.PieceLength);
             int last = file.Length == 0 ? first : (int)((file.Offset + file.Length - 1) / meta.PieceLength);
             int count = Math.Max(1, last - first + 1);
-            int have_ = 0;
+            int piecesHeld = 0;
             // Stops at PieceCount for a file that starts at the very end of the torrent.
             for (int p = first; p <= last && p < meta.PieceCount; p++)
             {
                 if (have[p])
                 {
-                    have_++;
+                    piecesHeld++;
                 }
             }
             // Priority is read from the file's first piece, which a neighbouring file may share.
@@ -1030,7 +1030,7 @@ public sealed partial class TorrentsViewModel : ObservableObject
             rows.Add(new FileRow(
                 string.Join('/', file.Path.Skip(meta.IsMultiFile ? 1 : 0)),
                 ByteFormatter.Format(file.Length, 1),
-                file.Length == 0 ? 1.0 : (double)have_ / count,
+                file.Length == 0 ? 1.0 : (double)piecesHeld / count,
                 priority switch { 0 => "Skip", 2 => "High", _ => "Normal" },
                 i));
         }
