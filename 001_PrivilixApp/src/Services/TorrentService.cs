@@ -92,17 +92,16 @@ public sealed class TorrentService : IAsyncDisposable
             _engine.DownloadLimit.BytesPerSecond = Settings.DownloadLimit;
             _engine.UploadLimit.BytesPerSecond = Settings.UploadLimit;
             // Records are loaded before the start, so a failed start does not leave the next
-            // SaveList writing an empty list over them.
-            foreach (var saved in LoadList()) _saved[saved.InfoHash] = saved;
+            // SaveList writing an empty list over them. Every record is kept, including paused ones
+            // and ones whose .torrent file is gone, so the next SaveList does not drop them.
+            var records = LoadList();
+            foreach (var saved in records) _saved[saved.InfoHash] = saved;
 
             await _engine.StartAsync();
 
             // Restore what was downloading before. Paused torrents are added but kept stopped.
-            foreach (var saved in LoadList().OrderBy(s => s.Order).ThenBy(s => s.Added))
+            foreach (var saved in records.OrderBy(s => s.Order).ThenBy(s => s.Added))
             {
-                // Every record is kept, including paused ones and ones whose .torrent file is
-                // gone, so the next SaveList does not drop them.
-                _saved[saved.InfoHash] = saved;
                 if (!File.Exists(saved.TorrentPath)) continue;
                 try
                 {
