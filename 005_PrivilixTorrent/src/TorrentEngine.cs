@@ -167,11 +167,8 @@ public sealed class TorrentEngine : IAsyncDisposable
         var entry = new Entry(meta, downloadFolder);
         // Find looks torrents up by Convert.ToHexStringLower, so this key must be the same
         // lowercase hex form. Adding the same info hash again replaces the entry.
-        if (_torrents.TryRemove(meta.InfoHashHex, out var old) && old.Session is { } oldSession)
-        {
-            old.Session = null;
-            await oldSession.DisposeAsync().ConfigureAwait(false);
-        }
+        // The replaced entry's running session is disposed, as RemoveAsync does.
+        await RemoveAsync(meta).ConfigureAwait(false);
         _torrents[meta.InfoHashHex] = entry;
         if (_state == EngineState.Running)
         {
