@@ -17,6 +17,7 @@ public sealed partial class DhtNode : IDisposable
     private const int K = 8;
     private const int MaxNodes = 1600;
     private const int MaxPeersPerHash = 200;
+    private const int MaxStoredHashes = 2000;
     private readonly ILogger _log;
     private readonly Socket _socket;
     private readonly string? _stateFile;
@@ -400,6 +401,7 @@ public sealed partial class DhtNode : IDisposable
             case "announce_peer":
             {
                 var hash = args.Bytes("info_hash") ?? throw new DhtException("no info_hash");
+                if (hash.Length != 20) throw new DhtException("bad info_hash");
                 // A missing token becomes empty, which never equals a 4-byte token.
                 var token = args.Bytes("token") ?? [];
                 if (!token.AsSpan().SequenceEqual(Token(from.Address, _secret)) &&
@@ -416,6 +418,9 @@ public sealed partial class DhtNode : IDisposable
                     await SendErrorAsync(from, t, 203, "bad port", ct).ConfigureAwait(false);
                     return;
                 }
+                // Beyond 2000 hashes, announces for a new one are answered but not stored.
+                if (_peers.Count >= MaxStoredHashes && !_peers.ContainsKey(Key(hash)))
+                    break;
                 var peers = _peers.GetOrAdd(Key(hash), _ => new System.Collections.Concurrent.ConcurrentDictionary<IPEndPoint,DateTime>());
                 // Stored under the sender's own address. A repeat announce only refreshes the
                 // time.

@@ -771,10 +771,12 @@ public sealed partial class JobViewModel : ObservableObject
 
     /// <summary>
     /// Ends the job without success. aborted picks Aborted over Failed. EndPhase runs first so
-    /// the interrupted phase's time is recorded.
+    /// the interrupted phase's time is recorded; it marks that step Done, so the step that was
+    /// running is taken before it.
     /// </summary>
     public void Fail(string message, bool aborted)
     {
+        var interrupted = Steps.Where(s => s.State == StepState.Active).ToList();
         EndPhase();
         _finishedAt = DateTimeOffset.Now;
         State = aborted ? JobState.Aborted : JobState.Failed;
@@ -783,7 +785,7 @@ public sealed partial class JobViewModel : ObservableObject
 
         // Only the step that was running is marked failed. Done and pending steps keep their
         // state.
-        foreach (var step in Steps.Where(s => s.State == StepState.Active)) step.State = StepState.Failed;
+        foreach (var step in interrupted) step.State = StepState.Failed;
         Refresh();
         if (IsDelete)
             AddLog(aborted ? message : "Failed: " + message, LogKind.Warn);

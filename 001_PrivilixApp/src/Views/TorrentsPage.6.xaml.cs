@@ -141,9 +141,10 @@ public sealed partial class TorrentsPage : Page
 
     private async void AddTorrentButton_Click(object sender, RoutedEventArgs e)
     {
-        // The clipboard text replaces whatever was typed, and an empty or non-text clipboard
-        // becomes an empty string before it is submitted.
-        MagnetInput.Text = await Ui.ReadClipboardTextAsync() ?? string.Empty;
+        // The clipboard text fills the box only when nothing was typed, and an empty or non-text
+        // clipboard then becomes an empty string before it is submitted.
+        if (string.IsNullOrWhiteSpace(MagnetInput.Text))
+            MagnetInput.Text = await Ui.ReadClipboardTextAsync() ?? string.Empty;
         await ViewModel.AddMagnetAsync(MagnetInput.Text);
     }
 
